@@ -1,0 +1,8 @@
+namespace DorneNor.Shared
+{
+    public class AppChargeSessionStatusRequest : AppRequest
+    {
+        public string chargeSessionId { get; set; }
+        
+    }
+}

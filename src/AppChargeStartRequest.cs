@@ -1,0 +1,7 @@
+namespace DorneNor.Shared
+{
+    public class AppChargeStartRequest
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace DorneNor.Shared
+{
+    public class AppResponse
+    {
+        public string requestId { get; set; }
+    }
+}

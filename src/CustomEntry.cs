@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+namespace DorneNor.Shared
+{
+    public class CustomEntry :Entry
+    {
+        public CustomEntry()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DorneNor.Shared.Helpers
+{
+    public interface IActiveParkingStatus
+    {
+        void ShowActiveParkingStatus();
+    }
+}

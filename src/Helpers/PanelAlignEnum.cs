@@ -1,0 +1,8 @@
+namespace DorneNor.Shared.Helpers
+{
+    public enum PanelAlignEnum
+    {
+        paLeft,
+        paRight
+    }
+}

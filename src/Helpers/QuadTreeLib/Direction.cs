@@ -1,0 +1,4 @@
+namespace DorneNor.Shared.Helpers.QuadTreeLib
+{
+    public enum Direction { NW, NE, SW, SE };
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Drawing;
+
+namespace DorneNor.Shared.Helpers.QuadTreeLib
+{
+    public interface IQuadObject
+    {
+        RectangleF Bounds { get; }
+        event EventHandler BoundsChanged;
+    }
+}

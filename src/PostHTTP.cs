@@ -1,0 +1,102 @@
+using System;
+using System.Diagnostics;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using DorneNor.Shared.Standard;
+using Newtonsoft.Json;
+using Xamarin.Android.Net;
+
+namespace DorneNor.Shared
+{
+    public class PostHTTP
+    {
+        public PostHTTP() { }
+
+        public async Task<AuthenticatedMessageResponse> PostAsync(string url, AuthenticatedMessageRequest authenticatedMessageRequest)
+        {
+
+            Stopwatch watch1;
+            long totalListSortTime;
+
+            var responseStr = String.Empty;
+            AndroidClientHandler handler = new AndroidClientHandler();
+            HttpClient client = new HttpClient(handler);
+            client.DefaultRequestHeaders.Accept.Clear();
+            client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
+            client.Timeout = TimeSpan.FromSeconds(30);
+
+            String json = JsonConvert.SerializeObject(authenticatedMessageRequest, new Newtonsoft.Json.Converters.StringEnumConverter());
+
+            HttpContent content = new StringContent(json, Encoding.UTF8, "application/json");
+            responseStr = await content.ReadAsStringAsync();
+
+            try
+            {
+                var Response = client.PostAsync(url, content);
+                var response = await Response;
+                string responsehutt = await response.Content.ReadAsStringAsync();
+                responseStr = responsehutt;
+
+                if ((int)response.StatusCode == 200)
+                {
+
+                    watch1 = new Stopwatch();
+                    totalListSortTime = 0;
+                    watch1.Start();
+
+                    AuthenticatedMessageResponse authenticatedMessageResponse = await Task.Factory.StartNew(() =>
+                    {
+                        var res = JsonConvert.DeserializeObject<AuthenticatedMessageResponse>(responseStr);
+                        watch1.Stop();
+                        totalListSortTime += watch1.ElapsedMilliseconds;
+
+                        return res;
+                    }).ContinueWith((t) =>
+                    {
+                        return t.Result;
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
+
+
+
+                    return authenticatedMessageResponse;
+                }
+                else if ((int)response.StatusCode == 408)
+                {
+                    Console.WriteLine("Timeout Exception");
+
+                    Settings.ReviewCounterErrors += 1;
+
+                    return new AuthenticatedMessageResponse(ok: false, message: Localization.TimeoutMessage, messageType: MessageType.APP_ERROR_RESPONSE);
+
+                }
+                else if ((int)response.StatusCode == 503)
+                {
+                    Console.WriteLine("Service Unavailable");
+
+                    Settings.ReviewCounterErrors += 1;
+
+                    return new AuthenticatedMessageResponse(ok: false, message: "Något är fel i systemet. Försök igen senare.", messageType: MessageType.APP_ERROR_RESPONSE);
+                }
+
+                Console.WriteLine("Something happened");
+
+                Settings.ReviewCounterErrors += 1;
+
+                return new AuthenticatedMessageResponse(ok: false, message: "Något gick fel. Försök igen senare.", messageType: MessageType.APP_ERROR_RESPONSE);
+            }
+            catch (HttpRequestException httpEx)
+            {
+                // Kunde inte kontakta server
+                Console.WriteLine("Error communicating with the server: " + httpEx.Message);
+
+                return new AuthenticatedMessageResponse(false, "Kontrollera din internetanslutning och försök igen", MessageType.CONNECT_FAILURE);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Error communicating with the server: " + ex.Message);
+                return new AuthenticatedMessageResponse(false, "Kontrollera din internetanslutning och försök igen", MessageType.CONNECT_FAILURE);
+            }
+        }
+    }
+}

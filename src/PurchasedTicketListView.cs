@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace DorneNor.Shared
+{
+    public class PurchasedTicketListView : ListView
+    {
+
+        private List<PurchasedTicket> purchasedTickets;
+
+        public PurchasedTicketListView(List<PurchasedTicket> purchasedTickets)
+        {
+            this.purchasedTickets = purchasedTickets;
+            ItemsSource = this.purchasedTickets;
+            BackgroundColor = Xamarin.Forms.Color.Transparent;
+            ItemTemplate = new DataTemplate(() =>
+            {
+                var billRecipient = new Label();
+
+                billRecipient.SetBinding(Label.TextProperty, "registrationNumber");
+
+                billRecipient.FontAttributes = FontAttributes.Bold;
+                billRecipient.TextColor = Color.White.ToFormsColor();
+                billRecipient.FontSize = 22;
+                
+                var purchasedDate = new Label();
+                purchasedDate.SetBinding(Label.TextProperty,
+                new Binding("validUntil", BindingMode.TwoWay, new PurchasedTicketListViewValiduntilConverter()));
+                purchasedDate.TextColor = Color.White.ToFormsColor();
+                purchasedDate.FontSize = 14;
+
+                var purchasedTicketSpec = new Label();
+               purchasedTicketSpec.SetBinding(Label.TextProperty,
+                new Binding("ticketDescription", BindingMode.TwoWay, new PurchasedTicketListViewZoneConverter()));
+                purchasedTicketSpec.TextColor = Color.White.ToFormsColor();
+                purchasedTicketSpec.FontSize = 14;
+
+                var viewCell = new ViewCell();
+     
+                var viewCellRoot = viewCell;
+
+                var horizontalStacklayout = new StackLayout();
+                horizontalStacklayout.Padding = new Thickness(5, 5);
+                horizontalStacklayout.Orientation = StackOrientation.Horizontal;
+                horizontalStacklayout.VerticalOptions = LayoutOptions.StartAndExpand;
+                var horizontalChildren = horizontalStacklayout.Children;
+
+                var verticalStacklayout = new StackLayout
+                {
+                    VerticalOptions = LayoutOptions.Center,
+                    Spacing = 0
+                }; // verticalLayout
+                verticalStacklayout.Children.Add(billRecipient);
+                verticalStacklayout.Children.Add(purchasedDate);
+                verticalStacklayout.Children.Add(purchasedTicketSpec);
+
+                horizontalChildren.Add(verticalStacklayout);
+                viewCellRoot.View = horizontalStacklayout;
+
+                return viewCell;
+            });
+        } // constructor
+    } // class PurchasedTicketListView
+    class PurchasedTicketListViewZoneConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return "Zon: " + value;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+    class PurchasedTicketListViewValiduntilConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            long validUntil = (long)value;
+            return "Giltig till: " + Utils.FromUnixTime(validUntil).ToString();
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+
+} // ns

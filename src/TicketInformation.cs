@@ -1,0 +1,7 @@
+namespace DorneNor.Shared
+{
+    public class TicketInformation
+    {
+        public string validUntil { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace VersionAndBuildNumber.DependencyServices
+{
+    public interface IAppVersionAndBuild
+    {
+        string GetVersionNumber();
+        string GetBuildNumber();
+        string GetOSVersion();
+    }
+}
