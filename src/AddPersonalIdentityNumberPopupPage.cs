@@ -1,4 +1,3 @@
-using DorneNor.Models;
 using DorneNor.Shared.Standard;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;

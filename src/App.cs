@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using Akavache;
 
 using DorneNor.Shared.Standard;
-using DorneNor.Shared.Standard.Helpers;
 using Rg.Plugins.Popup.Services;
 using System.Linq;
 using System.Globalization;

@@ -1,6 +1,5 @@
 using System;
 using Android.App;
-using DorneNor.Mobile.iOS.CustomComponents;
 using DorneNor.Shared.Standard;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;

@@ -8,7 +8,6 @@ using Plugin.XamJam.Screen;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using ScnSideMenu.Forms;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,12 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 using DorneNor.Shared.Helpers;
-using DorneNor.Shared.Services;
-using DorneNor.Shared.ViewModels;
-using DorneNor.Shared.Standard.Lang;
-using ScnSideMenu.Interfaces;
-using ScnSideMenu.Models;
-using SegmentedControl.FormsPlugin.Abstractions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;

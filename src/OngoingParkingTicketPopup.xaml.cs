@@ -1,5 +1,4 @@
 using System.Linq;
-using DorneNor.Mobile.iOS.CustomComponents;
 using DorneNor.Shared.Standard;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;

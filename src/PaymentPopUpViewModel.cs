@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using DorneNor.Shared.NetworkConnection.Models;
 
 namespace DorneNor.Shared
 {

@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using DorneNor.Shared.Standard;
 using XLabs.Forms.Extensions;
 using XLabs.Forms.Controls;
-using DorneNor.Shared.Services;
 
 
 namespace DorneNor.Shared

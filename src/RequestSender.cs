@@ -1,5 +1,4 @@
 using DorneNor.Shared.Standard;
-using DorneNor.Shared.XamarinForms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;

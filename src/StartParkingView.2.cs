@@ -4,7 +4,6 @@ using System.Timers;
 using Xamarin.Forms;
 using DorneNor.Shared.Standard;
 using DorneNor.Shared.Helpers;
-using Plugin.Badge.Abstractions;
 using Plugin.LocalNotification;
 
 

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using ScnSideMenu.Forms;
 using Plugin.Settings;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using DorneNor.Shared.Helpers;
 using XLabs.Forms.Controls;
-using DorneNor.Forms.Droid;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;
 using DorneNor.Shared.Standard;
@@ -70,12 +68,12 @@ namespace DorneNor.Shared
 
             Init(Helpers.PanelSetEnum.psLeft);
 
-            var settingsSL = ScnSideMenu.MenuDrawer.GetSettingsSL();
-            var paymentSL = ScnSideMenu.MenuDrawer.GetPaymentCardSL();
-            var historySL = ScnSideMenu.MenuDrawer.GetHistorySL();
-            var supportSL = ScnSideMenu.MenuDrawer.GetSupportSL();
-            var customerServiceSL = ScnSideMenu.MenuDrawer.GetCustomerServiceSL();
-            var faqSL = ScnSideMenu.MenuDrawer.GetFaqSL();
+            var settingsSL = MenuDrawer.GetSettingsSL();
+            var paymentSL = MenuDrawer.GetPaymentCardSL();
+            var historySL = MenuDrawer.GetHistorySL();
+            var supportSL = MenuDrawer.GetSupportSL();
+            var customerServiceSL = MenuDrawer.GetCustomerServiceSL();
+            var faqSL = MenuDrawer.GetFaqSL();
             var termsSL = MenuDrawer.GetTermsSL();
 
             var clickHisoryRec = new TapGestureRecognizer
@@ -148,12 +146,12 @@ namespace DorneNor.Shared
                 Padding = new Xamarin.Forms.Thickness(0, 5, 0, 0),
                 Children =
                             {   faqSL
-                               ,ScnSideMenu.MenuDrawer.GetItemSeparator()
+                               ,MenuDrawer.GetItemSeparator()
                                ,customerServiceSL
-                               ,ScnSideMenu.MenuDrawer.GetItemSeparator() 
+                               ,MenuDrawer.GetItemSeparator() 
 
                                ,termsSL
-                               ,ScnSideMenu.MenuDrawer.GetItemSeparator()
+                               ,MenuDrawer.GetItemSeparator()
                             }
             };
 
@@ -189,13 +187,13 @@ namespace DorneNor.Shared
                 Children =
                 {
                     historySL
-                    , ScnSideMenu.MenuDrawer.GetItemSeparator(),
+                    , MenuDrawer.GetItemSeparator(),
                     paymentSL
-                    , ScnSideMenu.MenuDrawer.GetItemSeparator(),
+                    , MenuDrawer.GetItemSeparator(),
                     settingsSL
-                    , ScnSideMenu.MenuDrawer.GetItemSeparator(),
+                    , MenuDrawer.GetItemSeparator(),
                     supportSL
-                    , ScnSideMenu.MenuDrawer.GetItemSeparator(),
+                    , MenuDrawer.GetItemSeparator(),
                     supportItemsSL,
                     btnLogOutBottomSL
 

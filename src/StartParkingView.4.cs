@@ -10,7 +10,6 @@ using System.Timers;
 using Akavache;
 using DorneNor.Shared.Standard;
 using Rg.Plugins.Popup.Extensions;
-using DorneNor.Shared.Standard.InjectionAbstraction;
 
 namespace DorneNor.Shared
 {

@@ -3,8 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 #if __ANDROID__
 using Android.Support.V4.View;
-using JellyfishDroid;
-using DorneNor.Shared.Droid;
 using Plugin.LocalNotification;
 #endif
 using DorneNor.Shared.Helpers;

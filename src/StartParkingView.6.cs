@@ -14,7 +14,6 @@ using System.Net.Http;
 using System.Reactive;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Plugin.Badge.Abstractions;
 using Plugin.Settings;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
@@ -25,12 +24,7 @@ using Plugin.LocalNotifications;
 using Xamarin.Forms.Platform.Android;
 using DorneNor.Shared.Helpers;
 using DorneNor.Shared.Standard;
-using Messier16.Forms.Controls;
 using Android.Graphics.Pdf;
-using DorneNor.Shared.Helpers.InstaBank;
-using DorneNor.NativeBridge;
-using SegmentedControl.FormsPlugin.Abstractions;
-using ScnSideMenu;
 
 namespace DorneNor.Shared
 {

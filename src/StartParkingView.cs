@@ -1,7 +1,6 @@
 using System.Reactive.Linq;
 using Akavache;
 using Newtonsoft.Json;
-using Plugin.Badge.Abstractions;
 using Plugin.CurrentActivity;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
@@ -10,8 +9,6 @@ using Plugin.StoreReview;
 using Plugin.XamJam.Screen;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
-using ScnSideMenu;
-using SegmentedControl.FormsPlugin.Abstractions;
 using XLabs.Ioc;
 using XamJam.Screen;
 using XLabs.Platform.Device;
