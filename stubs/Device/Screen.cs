@@ -1,0 +1,378 @@
+// The phone stand-in's screen: the top alert, popup, modal page or current tab page as one numbered
+// line per visible element with its text, and the actions the user takes on those lines.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace DorneNor.Device
+{
+    public partial class Phone
+    {
+        string Render()
+        {
+            targets.Clear();
+            elements.Clear();
+            rows.Clear();
+            lines.Clear();
+            var header = new List<string>();
+            if (alerts.Count > 0)
+            {
+                RenderAlert(alerts[0], header);
+            }
+            else
+            {
+                var page = TopPage();
+                header.Add("== " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? "" : ": " + page.Title));
+                Xamarin.Forms.Platform.Android.FormsPlatform.Enable(page);
+                var tabs = Application.Current.MainPage as TabbedPage;
+                if (tabs != null && page == Current(Application.Current.MainPage))
+                {
+                    foreach (var tab in tabs.Children)
+                    {
+                        Add((tab == tabs.CurrentPage ? "[flik*] " : "[flik] ") + tab.Title, tab, () => tabs.CurrentPage = tab);
+                    }
+                }
+                foreach (var item in page.ToolbarItems)
+                {
+                    Add("[" + item.Text + "]", item, () => ((IMenuItemController)item).Activate());
+                }
+                Walk(page);
+            }
+            return string.Join("\n", header.Concat(lines.Select((l, i) => (i + 1).ToString().PadLeft(3) + ". " + l)));
+        }
+
+        void RenderAlert(object alert, List<string> header)
+        {
+            if (alert is AlertArguments a)
+            {
+                header.Add("== Alert: " + a.Title);
+                if (!string.IsNullOrEmpty(a.Message))
+                {
+                    header.Add(a.Message);
+                }
+                if (a.Accept != null)
+                {
+                    AddAnswer(a.Accept, () => a.SetResult(true));
+                }
+                AddAnswer(a.Cancel, () => a.SetResult(false));
+            }
+            else
+            {
+                var s = (ActionSheetArguments)alert;
+                header.Add("== Val: " + s.Title);
+                foreach (var button in (s.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { s.Destruction, s.Cancel }).Where(b => b != null))
+                {
+                    AddAnswer(button, () => s.SetResult(button));
+                }
+            }
+        }
+
+        void AddAnswer(string text, Action answer)
+        {
+            lines.Add("[" + text + "]");
+            targets.Add(() =>
+            {
+                alerts.RemoveAt(0);
+                answer();
+            });
+        }
+
+        static Page TopPage()
+        {
+            var popups = PopupNavigation.Instance.PopupStack;
+            if (popups.Count > 0)
+            {
+                return popups.Last();
+            }
+            var main = Application.Current.MainPage;
+            var modals = main.Navigation.ModalStack;
+            return Current(modals.Count > 0 ? modals.Last() : main);
+        }
+
+        static Page Current(Page page)
+        {
+            if (page is TabbedPage tabs && tabs.CurrentPage != null)
+            {
+                return Current(tabs.CurrentPage);
+            }
+            if (page is NavigationPage navigation && navigation.CurrentPage != null)
+            {
+                return Current(navigation.CurrentPage);
+            }
+            return page;
+        }
+
+        void Add(string text, Element element, Action action = null)
+        {
+            lines.Add(text);
+            elements.Add(element);
+            targets.Add(action ?? (() => TapAncestor(element)));
+        }
+
+        void Walk(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+            {
+                return;
+            }
+            var before = lines.Count;
+            switch (element)
+            {
+                case Label label:
+                    var text = label.FormattedText?.ToString() ?? label.Text;
+                    if (!string.IsNullOrWhiteSpace(text))
+                    {
+                        Add(text.Trim(), label);
+                    }
+                    return;
+                case Button button:
+                    Add("[" + button.Text + "]", button, () => Click(button));
+                    return;
+                case ImageButton imageButton:
+                    Add("[bild]", imageButton, () => ((IButtonController)imageButton).SendClicked());
+                    return;
+                case Entry entry:
+                    Add("<" + (entry.IsPassword ? "***" : entry.Text) + "> " + entry.Placeholder, entry);
+                    return;
+                case Editor editor:
+                    Add("<" + editor.Text + "> " + editor.Placeholder, editor);
+                    return;
+                case SearchBar search:
+                    Add("<" + search.Text + "> " + search.Placeholder, search);
+                    return;
+                case Switch toggle:
+                    Add(toggle.IsToggled ? "(på)" : "(av)", toggle, () => toggle.IsToggled = !toggle.IsToggled);
+                    return;
+                case CheckBox check:
+                    Add(check.IsChecked ? "[x]" : "[ ]", check, () => check.IsChecked = !check.IsChecked);
+                    return;
+                case Slider slider:
+                    Add("reglage " + slider.Value + " (" + slider.Minimum + "-" + slider.Maximum + ")", slider);
+                    return;
+                case Picker picker:
+                    var items = picker.Items.Count > 0 ? picker.Items.Cast<object>() : (picker.ItemsSource ?? new object[0]).Cast<object>().Select(i => picker.ItemDisplayBinding == null ? i : DisplayOf(picker, i));
+                    Add("väljare " + (picker.SelectedIndex >= 0 ? items.ElementAt(picker.SelectedIndex) : picker.Title) + ": " + string.Join(" | ", items.Select((i, n) => n + "=" + i)), picker);
+                    return;
+                case WebView web:
+                    Add("webb " + (web.Source as UrlWebViewSource)?.Url, web);
+                    return;
+                case ListView list:
+                    WalkList(list);
+                    return;
+            }
+            if (IsMap(element))
+            {
+                RenderMap(element);
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+            {
+                Walk(child);
+            }
+            if (lines.Count == before && element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+            {
+                Add("[" + (view.AutomationId ?? view.GetType().Name) + "]", view);
+            }
+        }
+
+        static object DisplayOf(Picker picker, object item)
+        {
+            var holder = new Label { BindingContext = item };
+            holder.SetBinding(Label.TextProperty, picker.ItemDisplayBinding);
+            return holder.Text;
+        }
+
+        void WalkList(ListView list)
+        {
+            if (list.Header is Element header)
+            {
+                Walk(header);
+            }
+            var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            if (list.IsGroupingEnabled)
+            {
+                for (var g = 0; g < items.Count; g++)
+                {
+                    var group = items.GetGroup(g);
+                    if (group.HeaderContent != null)
+                    {
+                        WalkCell(list, group.HeaderContent, null);
+                    }
+                    for (var i = 0; i < group.Count; i++)
+                    {
+                        var row = i;
+                        var groupIndex = g;
+                        WalkCell(list, group[i], () => list.NotifyRowTapped(groupIndex, row, group[row]));
+                    }
+                }
+            }
+            else
+            {
+                for (var i = 0; i < items.Count; i++)
+                {
+                    var row = i;
+                    WalkCell(list, items[i], () => list.NotifyRowTapped(row, items[row]));
+                }
+            }
+            if (list.Footer is Element footer)
+            {
+                Walk(footer);
+            }
+        }
+
+        void WalkCell(ListView list, Cell cell, Action tap)
+        {
+            if (tap != null)
+            {
+                rows[cell] = tap;
+            }
+            switch (cell)
+            {
+                case TextCell text:
+                    Add("• " + text.Text + (string.IsNullOrEmpty(text.Detail) ? "" : " - " + text.Detail), cell);
+                    break;
+                case SwitchCell toggle:
+                    Add("• " + toggle.Text + (toggle.On ? " (på)" : " (av)"), cell, () => toggle.On = !toggle.On);
+                    break;
+                case ViewCell view when view.View != null:
+                    var before = lines.Count;
+                    Walk(view.View);
+                    if (lines.Count == before)
+                    {
+                        Add("• rad", cell);
+                    }
+                    else
+                    {
+                        lines[before] = "• " + lines[before];
+                    }
+                    break;
+            }
+        }
+
+        static void Click(Button button)
+        {
+            var controller = (IButtonController)button;
+            controller.SendPressed();
+            controller.SendReleased();
+            controller.SendClicked();
+        }
+
+        // A line that is no control itself taps the row or the tappable view it stands in.
+        void TapAncestor(Element element)
+        {
+            for (var e = element; e != null; e = e.Parent)
+            {
+                if (e is View view)
+                {
+                    var taps = view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                    if (taps.Count > 0)
+                    {
+                        taps.ForEach(t => t.SendTapped(view));
+                        return;
+                    }
+                }
+                if (e is Cell cell && rows.ContainsKey(cell))
+                {
+                    rows[cell]();
+                    return;
+                }
+            }
+            Console.WriteLine("phone: nothing happens on that line");
+        }
+
+        void Tap(int n)
+        {
+            targets[n - 1]();
+        }
+
+        void Answer(int n)
+        {
+            if (alerts.Count == 0)
+            {
+                throw new ArgumentException("no alert on the screen");
+            }
+            targets[n - 1]();
+        }
+
+        void Type(int n, string text)
+        {
+            switch (elements[n - 1])
+            {
+                case Entry entry: entry.Text = text; entry.SendCompleted(); break;
+                case InputView input: input.Text = text; break;
+                case SearchBar search: search.Text = text; ((ISearchBarController)search).OnSearchButtonPressed(); break;
+                default: throw new ArgumentException("line " + n + " takes no text");
+            }
+        }
+
+        void Pick(int n, int index)
+        {
+            if (elements[n - 1] is Picker picker)
+            {
+                picker.SelectedIndex = index;
+                return;
+            }
+            throw new ArgumentException("line " + n + " is no picker");
+        }
+
+        void Slide(int n, double value)
+        {
+            if (elements[n - 1] is Slider slider)
+            {
+                var controller = (ISliderController)slider;
+                controller.SendDragStarted();
+                slider.Value = value;
+                controller.SendDragCompleted();
+                return;
+            }
+            throw new ArgumentException("line " + n + " is no slider");
+        }
+
+        void Toggle(int n)
+        {
+            switch (elements[n - 1])
+            {
+                case Switch toggle: toggle.IsToggled = !toggle.IsToggled; break;
+                case CheckBox check: check.IsChecked = !check.IsChecked; break;
+                case SwitchCell cell: cell.On = !cell.On; break;
+                default: throw new ArgumentException("line " + n + " is no switch");
+            }
+        }
+
+        void Back()
+        {
+            var popups = PopupNavigation.Instance.PopupStack;
+            if (popups.Count > 0)
+            {
+                if (!popups.Last().SendBackButtonPressed())
+                {
+                    PopupNavigation.Instance.PopAsync();
+                }
+                return;
+            }
+            var main = Application.Current.MainPage;
+            var modals = main.Navigation.ModalStack;
+            if (modals.Count > 0)
+            {
+                if (!modals.Last().SendBackButtonPressed())
+                {
+                    main.Navigation.PopModalAsync();
+                }
+                return;
+            }
+            if (!main.SendBackButtonPressed())
+            {
+                Android.Util.Log.Info("Activity", "app closed by back");
+            }
+        }
+
+        void Push(string text)
+        {
+            var parts = text.Split('|');
+            new FCMClient.MyFirebaseMessagingService().OnMessageReceived(new Firebase.Messaging.RemoteMessage(parts[0].Trim(), parts.Length > 1 ? parts[1].Trim() : ""));
+        }
+    }
+}

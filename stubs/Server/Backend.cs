@@ -1,0 +1,181 @@
+// Replacement backend: stands in for the parking API server that cannot be had here. It answers
+// the app's AuthenticatedMessageRequest envelopes on loopback (POST /mspRequest), keeps its state
+// in memory, seeded from seed.json, and computes every answer from the request and that state.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace DorneNor.Server
+{
+    public partial class Backend : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        readonly string secret;
+        readonly Dictionary<string, Func<JObject, Answer>> handlers = new Dictionary<string, Func<JObject, Answer>>();
+        readonly Dictionary<string, Action<HttpListenerContext>> pages = new Dictionary<string, Action<HttpListenerContext>>();
+        readonly object stateLock = new object();
+
+        public JObject Seed { get; }
+        public string BaseUrl { get; }
+        public string Url { get { return BaseUrl + "/mspRequest"; } }
+
+        // An SMS the backend sends: (msisdn, text). The phone stand-in receives it when it runs in-process.
+        public event Action<string, string> SmsSent;
+
+        public Backend(string secret, string seedFile = null)
+        {
+            this.secret = secret;
+            Seed = JObject.Parse(File.ReadAllText(seedFile ?? Path.Combine(AppContext.BaseDirectory, "seed.json")));
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            BaseUrl = "http://127.0.0.1:" + port;
+            listener.Prefixes.Add(BaseUrl + "/");
+            RegisterAccountHandlers();
+        }
+
+        public void Start()
+        {
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = await listener.GetContextAsync(); }
+                    catch (Exception) { return; }
+                    _ = Task.Run(() => Serve(context));
+                }
+            });
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+        }
+
+        void Serve(HttpListenerContext context)
+        {
+            var response = context.Response;
+            try
+            {
+                var path = context.Request.Url.AbsolutePath;
+                if (context.Request.HttpMethod == "POST" && path == "/mspRequest")
+                {
+                    string body;
+                    using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                    {
+                        body = reader.ReadToEnd();
+                    }
+                    var envelope = JObject.Parse(body);
+                    if ((string)envelope["hash"] != Hash((string)envelope["clientId"], (string)envelope["message"]))
+                    {
+                        Log("refused " + envelope["messageType"] + ": wrong hash");
+                        Write(response, 401, "{\"error\":\"UNAUTHORIZED\"}");
+                        return;
+                    }
+                    var answer = Dispatch((string)envelope["messageType"], JObject.Parse((string)envelope["message"]));
+                    Write(response, 200, JsonConvert.SerializeObject(new
+                    {
+                        ok = answer.Ok,
+                        message = answer.Message is string text ? text : JsonConvert.SerializeObject(answer.Message),
+                        messageType = answer.MessageType
+                    }));
+                    return;
+                }
+                Action<HttpListenerContext> page;
+                if (pages.TryGetValue(path, out page))
+                {
+                    page(context);
+                    return;
+                }
+                Write(response, 404, "");
+            }
+            catch (Exception e)
+            {
+                Log("error: " + e);
+                Write(response, 500, "");
+            }
+        }
+
+        Answer Dispatch(string messageType, JObject message)
+        {
+            Log("<- " + messageType);
+            Func<JObject, Answer> handler;
+            if (!handlers.TryGetValue(messageType, out handler))
+            {
+                return Error("UNSUPPORTED_MESSAGE_TYPE", message);
+            }
+            try
+            {
+                lock (stateLock)
+                {
+                    var answer = handler(message);
+                    Log("-> " + answer.MessageType);
+                    return answer;
+                }
+            }
+            catch (Exception e)
+            {
+                Log("error in " + messageType + ": " + e.Message);
+                return Error("INTERNAL_SERVER_ERROR", message);
+            }
+        }
+
+        public string Hash(string clientId, string message)
+        {
+            var text = "clientId:" + clientId + "!message:" + message + "!" + secret;
+            using (var sha1 = SHA1.Create())
+            {
+                return Convert.ToBase64String(sha1.ComputeHash(Encoding.UTF8.GetBytes(text)));
+            }
+        }
+
+        static void Write(HttpListenerResponse response, int status, string text, string contentType = "application/json")
+        {
+            var bytes = Encoding.UTF8.GetBytes(text);
+            response.StatusCode = status;
+            response.ContentType = contentType + "; charset=utf-8";
+            response.ContentLength64 = bytes.Length;
+            response.OutputStream.Write(bytes, 0, bytes.Length);
+            response.Close();
+        }
+
+        static Answer Ok(string messageType, object message)
+        {
+            return new Answer { Ok = true, MessageType = messageType, Message = message };
+        }
+
+        // The envelope was handled (ok), its message is the error: the app reads the type and text.
+        static Answer Error(string error, JObject request, string infoText = null)
+        {
+            return new Answer
+            {
+                Ok = true,
+                MessageType = "APP_ERROR_RESPONSE",
+                Message = new { error, requestId = (string)request["requestId"], messageType = error, infoText = infoText ?? error }
+            };
+        }
+
+        public static void Log(string line)
+        {
+            Console.WriteLine("server: " + line);
+        }
+
+        public class Answer
+        {
+            public bool Ok;
+            public string MessageType;
+            public object Message;
+        }
+    }
+}
