@@ -3,6 +3,7 @@ using System;
 using Newtonsoft.Json.Converters;
 using System.Threading.Tasks;
 using System.Net.Http;
+using DorneNor.Shared.Standard;
 
 namespace DorneNor.Shared
 {

@@ -10,7 +10,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using DorneNor.Shared.Util;
 using Newtonsoft.Json;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using DorneNor.Shared.Standard;
-using DorneNor.Shared.XamarinForms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
@@ -179,7 +178,7 @@ namespace DorneNor.Shared
 
         }
 
-        public async Task<AppOfferingsResponse> sendOfferingsRequest(string productType, string zoneCode)
+        public async Task<AppOfferingsResponse> sendOfferingsRequest(string productType, string zoneCode = null)
         {
 
            

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using DorneNor.Shared.Standard;
 using DorneNor.Shared.Helpers;
 using Plugin.Badge.Abstractions;
-using Plugin.LocalNotification;
 
 
 using Plugin.CurrentActivity;
