@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Android.Runtime;
 using System.Collections.Generic;
 
 namespace DorneNor.Shared

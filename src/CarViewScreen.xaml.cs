@@ -1,5 +1,4 @@
 using System;
-using Android.App;
 using DorneNor.Mobile.iOS.CustomComponents;
 using DorneNor.Shared.Standard;
 using Rg.Plugins.Popup.Extensions;

@@ -1,6 +1,5 @@
 using System;
 using DorneNor.Shared.Standard;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace DorneNor.Shared

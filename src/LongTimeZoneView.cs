@@ -19,7 +19,6 @@ using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using XLabs.Forms;
 using Xamarin.Forms.Maps;
-using Plugin.Geolocator;
 using Plugin.Permissions.Abstractions;
 using Plugin.Permissions;
 using DorneNor.Shared.Standard;

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Plugin.Geolocator;
-using Plugin.Geolocator.Abstractions;
 using XLabs.Forms.Services;
 using System.Drawing;
 using DorneNor.Shared.Helpers.QuadTreeLib;

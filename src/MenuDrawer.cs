@@ -1,9 +1,7 @@
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
-using Xamarin.Essentials;
 using Newtonsoft.Json;
 using System.Net.Http;
-using Plugin.LocalNotification;
 using System.Drawing;
 using DorneNor.Shared.Helpers;
 using DorneNor.Shared.Standard;

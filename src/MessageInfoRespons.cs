@@ -1,6 +1,5 @@
 using DorneNor.Shared.Standard;
 using Rg.Plugins.Popup.Extensions;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace DorneNor.Shared

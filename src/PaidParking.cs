@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using DorneNor.Shared.Standard;
 using Newtonsoft.Json;
-using Plugin.CurrentActivity;
 using Xamarin.Forms;
 
 namespace DorneNor.Shared

@@ -5,10 +5,8 @@ using Xamarin.Forms;
 using DorneNor.Shared.Standard;
 using DorneNor.Shared.Helpers;
 using Plugin.Badge.Abstractions;
-using Plugin.LocalNotification;
 
 
-using Plugin.CurrentActivity;
 using Plugin.XamJam.Screen;
 using Plugin.XamJam.Screen.Abstractions;
 using Xamarin.Essentials;

@@ -2,17 +2,14 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 #if __ANDROID__
-using Android.Support.V4.View;
 using JellyfishDroid;
 using DorneNor.Shared.Droid;
-using Plugin.LocalNotification;
 #endif
 using DorneNor.Shared.Helpers;
 using DorneNor.Shared.Standard;
 using Newtonsoft.Json;
 using Plugin.LocalNotifications;
 using Rg.Plugins.Popup.Extensions;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace DorneNor.Shared

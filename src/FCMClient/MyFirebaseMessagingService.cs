@@ -2,7 +2,6 @@ using System;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
-using Android.Media;
 using Android.OS;
 using Firebase.Messaging;
 using DorneNor.Droid;

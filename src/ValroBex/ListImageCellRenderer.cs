@@ -6,7 +6,6 @@ using Android.Widget;
 using AWidget = Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using ARelativeLayout = Android.Widget.RelativeLayout;
 using Color = Xamarin.Forms.Color;
 
 using Xamarin.Forms.Internals;
