@@ -1,6 +1,5 @@
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
-using Xamarin.Essentials;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Drawing;
