@@ -4,7 +4,6 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System;
 using Xamarin.Forms;
-using XLabs.Ioc;
 using System.Text.RegularExpressions;
 
 namespace DorneNor.Shared

@@ -10,7 +10,6 @@ using DorneNor.Shared.Standard;
 using SmartParking.NetworkManagement;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Extensions;
-using XLabs.Forms.Behaviors;
 
 namespace DorneNor.Shared
 {

@@ -17,7 +17,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
-using XLabs.Forms;
 using Xamarin.Forms.Maps;
 using Plugin.Geolocator;
 using Plugin.Permissions.Abstractions;

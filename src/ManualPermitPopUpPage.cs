@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using DorneNor.Shared.Standard;
-using XLabs.Forms.Extensions;
 using XLabs.Forms.Controls;
 
 namespace DorneNor.Shared

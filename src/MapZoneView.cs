@@ -13,7 +13,6 @@ using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
-using XLabs.Forms.Services;
 using System.Drawing;
 using DorneNor.Shared.Helpers.QuadTreeLib;
 using DorneNor.Shared.Standard;

@@ -1,6 +1,5 @@
 using System;
 using Plugin.Settings;
-using Rg.Plugins.Popup.Events;
 using Xamarin.Forms;
 using DorneNor.Shared.Standard;
 

@@ -6,7 +6,6 @@ using Plugin.Settings;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using DorneNor.Shared.Helpers;
-using XLabs.Forms.Controls;
 using DorneNor.Forms.Droid;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;

@@ -12,15 +12,10 @@ using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using ScnSideMenu;
 using SegmentedControl.FormsPlugin.Abstractions;
-using XLabs.Ioc;
 using XamJam.Screen;
-using XLabs.Platform.Device;
-using XLabs.Platform.Services.Geolocation;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using DorneNor.Shared.Helpers;
-using Dependency = XLabs.Ioc.Dependency;
-using IContainer = XLabs.Ioc.IContainer;
 using Position = Xamarin.Forms.Maps.Position;
 
 namespace DorneNor.Shared
