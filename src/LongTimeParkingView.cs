@@ -7,7 +7,6 @@ using System.Linq;
 using DorneNor.Shared.Standard;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Extensions;
-using XLabs.Forms.Behaviors;
 
 namespace DorneNor.Shared
 {

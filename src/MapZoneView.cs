@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Plugin.Geolocator;
-using XLabs.Forms.Services;
 using System.Drawing;
 using DorneNor.Shared.Helpers.QuadTreeLib;
 using DorneNor.Shared.Standard;

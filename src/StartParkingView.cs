@@ -1,23 +1,11 @@
 using System.Reactive.Linq;
 using Akavache;
 using Newtonsoft.Json;
-<<<<<<< HEAD
-using Plugin.CurrentActivity;
-using Plugin.Geolocator;
-using Plugin.Geolocator.Abstractions;
-=======
-using Plugin.Badge.Abstractions;
->>>>>>> 757d1531a69643b1b2be81cb5bc1816647031ed2
 using Plugin.Settings;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
-using XLabs.Ioc;
-using XLabs.Platform.Device;
-using XLabs.Platform.Services.Geolocation;
 using Xamarin.Forms;
 using DorneNor.Shared.Helpers;
-using Dependency = XLabs.Ioc.Dependency;
-using IContainer = XLabs.Ioc.IContainer;
 using Position = Xamarin.Forms.Maps.Position;
 
 namespace DorneNor.Shared
