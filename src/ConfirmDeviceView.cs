@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 
-using Color = DorneNor.Shared.Standard.Color;
+using Color = DorneNor.Shared.Color;
 using System.Text.RegularExpressions;
 using DorneNor.Shared.Standard;
 using Newtonsoft.Json;

@@ -6,6 +6,10 @@ namespace DorneNor.Shared
     {
         public float Size { get; set; }
 
+        public FixedSizeLabel()
+        {
+        }
+
         public FixedSizeLabel(float size)
         {
             Size = size;

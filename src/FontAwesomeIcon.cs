@@ -18,6 +18,12 @@ namespace DorneNor.Shared
             this.Text = fontAwesomeIcon;
         }
 
+        /// <summary>
+        /// The icon as an image, for controls that take an image file. No glyph is drawn to a file
+        /// here, so File stays empty unless a caller sets it.
+        /// </summary>
+        public FileImageSource Image { get; set; } = new FileImageSource();
+
         public static class Icon
         {
             public static readonly string Gear = "\uf013";
@@ -36,6 +42,7 @@ namespace DorneNor.Shared
             public static readonly string BanIcon = "\uf05E";
             public static readonly string ExternalUrl = "\uf08B";
             public static readonly string checkmarkIcon = "\uf00C";
+            public static readonly string ArrowCircleLeft = "\uf0a8";
         }
     }
 }

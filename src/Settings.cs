@@ -10,6 +10,9 @@
 using Plugin.Settings.Abstractions;
 using Plugin.Settings;
 using System;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using Akavache;
 
 namespace DorneNor.Shared
 {
@@ -1055,7 +1058,41 @@ namespace DorneNor.Shared
       set => AppSettings.AddOrUpdateValue(isWorkRelatedParkingKey, value);
     }
 
+    private const string zonesUpdatedValueKey = "zones_updated_value_key";
+    private static readonly long zonesUpdatedValueDefault = 0;
+    /// <summary>
+    /// The server's timestamp of its last zone update, as last seen by the app. Zero until the
+    /// first one is written. A different timestamp means the cached zone information is stale.
+    /// </summary>
+    public static long zonesUpdatedValue
+    {
+      get => AppSettings.GetValueOrDefault(zonesUpdatedValueKey, zonesUpdatedValueDefault);
+      set => AppSettings.AddOrUpdateValue(zonesUpdatedValueKey, value);
+    }
+
     #endregion
+
+    /// <summary>
+    /// The zone information kept in the cache between runs (parking and charging offerings and
+    /// their polygons), cleared when zonesUpdatedValue changes so that it is fetched anew.
+    /// </summary>
+    public static readonly ZonesCache zonesInformationUpdated = new ZonesCache();
+
+    public class ZonesCache
+    {
+      private static readonly string[] keys = { "ticketOfferings", "eticketOfferings", "featureList", "eFeatureList" };
+
+      /// <summary>
+      /// Drops the cached zone entries. T is the type of their keys (string).
+      /// </summary>
+      public async Task ClearCache<T>()
+      {
+        foreach (var key in keys)
+        {
+          await BlobCache.UserAccount.Invalidate(key);
+        }
+      }
+    }
 
     /// <summary>
     /// Every getter and setter above goes through this property. It fetches CrossSettings.Current
