@@ -4,10 +4,6 @@ using System.Timers;
 using Xamarin.Forms;
 using DorneNor.Shared.Standard;
 using DorneNor.Shared.Helpers;
-<<<<<<< HEAD
-=======
-using Plugin.Badge.Abstractions;
->>>>>>> 757d1531a69643b1b2be81cb5bc1816647031ed2
 
 
 using Plugin.XamJam.Screen;

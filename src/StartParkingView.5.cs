@@ -2,13 +2,10 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 #if __ANDROID__
-<<<<<<< HEAD
 using Android.Support.V4.View;
-using Plugin.LocalNotification;
-=======
 using JellyfishDroid;
 using DorneNor.Shared.Droid;
->>>>>>> 757d1531a69643b1b2be81cb5bc1816647031ed2
+using Plugin.LocalNotification;
 #endif
 using DorneNor.Shared.Helpers;
 using DorneNor.Shared.Standard;

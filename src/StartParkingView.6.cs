@@ -22,15 +22,6 @@ using Xamarin.Forms;
 using Localization = DorneNor.Shared.Standard.Localization;
 using DorneNor.Shared.Helpers;
 using DorneNor.Shared.Standard;
-<<<<<<< HEAD
-using Android.Graphics.Pdf;
-=======
-using Messier16.Forms.Controls;
-using DorneNor.Shared.Helpers.InstaBank;
-using DorneNor.NativeBridge;
-using SegmentedControl.FormsPlugin.Abstractions;
-using ScnSideMenu;
->>>>>>> 757d1531a69643b1b2be81cb5bc1816647031ed2
 
 namespace DorneNor.Shared
 {

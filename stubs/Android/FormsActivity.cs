@@ -30,6 +30,7 @@ namespace Xamarin.Forms.Platform.Android
         protected void LoadApplication(XApplication application)
         {
             App = application;
+            FormsPlatform.Attach(application);
         }
     }
 

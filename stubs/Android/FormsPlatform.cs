@@ -25,8 +25,13 @@ namespace Xamarin.Forms.Platform.Android
             Device.PlatformServices = new PlatformServices();
             Device.Info = new PhoneDeviceInfo();
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
-            Application.DescendantAdded -= EnablePlatform;
-            Application.DescendantAdded += EnablePlatform;
+        }
+
+        // Walks the app's tree once, then enables each element that is added to it.
+        public static void Attach(Application application)
+        {
+            Enable(application);
+            application.DescendantAdded += EnablePlatform;
         }
 
         // Page.DisplayAlert and DisplayActionSheet only send their message when the page is enabled.
