@@ -23,6 +23,16 @@ namespace Android.App
         {
             OnCreate(savedInstanceState);
         }
+
+        protected virtual void OnNewIntent(Intent intent)
+        {
+        }
+
+        /// <summary>What the system does when an intent (an app link) reaches the running activity.</summary>
+        public void PerformNewIntent(Intent intent)
+        {
+            OnNewIntent(intent);
+        }
     }
 
     public class Service : Context

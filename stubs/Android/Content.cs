@@ -9,6 +9,8 @@ namespace Android.Content
 {
     public class Context
     {
+        static readonly System.Collections.Generic.List<(BroadcastReceiver, IntentFilter)> receivers = new System.Collections.Generic.List<(BroadcastReceiver, IntentFilter)>();
+
         public const string NotificationService = "notification";
 
         public virtual string PackageName => "dornenor.droid";
@@ -19,6 +21,38 @@ namespace Android.Content
         {
             return name == NotificationService ? NotificationManager.FromContext(this) : null;
         }
+
+        public void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            receivers.Add((receiver, filter));
+        }
+
+        /// <summary>Hands the intent to each receiver registered for its action.</summary>
+        public void SendBroadcast(Intent intent)
+        {
+            foreach (var (receiver, filter) in receivers.ToArray())
+            {
+                if (filter.Action == intent.Action)
+                {
+                    receiver.OnReceive(this, intent);
+                }
+            }
+        }
+    }
+
+    public abstract class BroadcastReceiver
+    {
+        public abstract void OnReceive(Context context, Intent intent);
+    }
+
+    public class IntentFilter
+    {
+        public IntentFilter(string action)
+        {
+            Action = action;
+        }
+
+        public string Action { get; }
     }
 
     [Flags]
@@ -32,6 +66,29 @@ namespace Android.Content
         public Intent(Context packageContext, Type type)
         {
             Type = type;
+        }
+
+        public Intent(string action, string dataString = null)
+        {
+            Action = action;
+            DataString = dataString;
+        }
+
+        public string Action { get; }
+
+        public string DataString { get; }
+
+        readonly System.Collections.Generic.Dictionary<string, string> extras = new System.Collections.Generic.Dictionary<string, string>();
+
+        public Intent PutExtra(string name, string value)
+        {
+            extras[name] = value;
+            return this;
+        }
+
+        public string GetStringExtra(string name)
+        {
+            return extras.TryGetValue(name, out var value) ? value : null;
         }
 
         /// <summary>The activity class the intent starts.</summary>

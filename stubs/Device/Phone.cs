@@ -83,7 +83,7 @@ namespace DorneNor.Device
         {
             LastSms = text;
             Android.Util.Log.Info("SMS", text);
-            looper.Post(_ => Activity.ReceiveSms(text), null);
+            looper.Post(_ => Android.App.Application.Context.SendBroadcast(new Android.Content.Intent(Droid.SmsRetriever_Android.SmsRetrievedAction).PutExtra(Droid.SmsRetriever_Android.ExtraSmsMessage, text)), null);
         }
 
         // Runs one command of the phone and returns the screen after it.
@@ -105,7 +105,7 @@ namespace DorneNor.Device
                     case "back": Back(); break;
                     case "answer": Answer(Number(words)); break;
                     case "map": TapMap(double.Parse(words[1], CultureInfo.InvariantCulture), double.Parse(words[2], CultureInfo.InvariantCulture)); break;
-                    case "link": Activity.ReceiveLink(words[1]); wait = 2500; break;
+                    case "link": Activity.PerformNewIntent(new Android.Content.Intent("android.intent.action.VIEW", words[1])); wait = 2500; break;
                     case "push": Push(command.Trim().Substring(4)); break;
                     default: throw new ArgumentException("unknown command: " + verb);
                 }

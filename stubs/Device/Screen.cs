@@ -7,6 +7,7 @@ using System.Linq;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Maps;
 
 namespace DorneNor.Device
 {
@@ -163,10 +164,14 @@ namespace DorneNor.Device
                 case ListView list:
                     WalkList(list);
                     return;
-            }
-            if (IsMap(element))
-            {
-                RenderMap(element);
+                case Map map:
+                    var region = map.VisibleRegion?.Center;
+                    Add("karta " + map.MapType + (region == null ? "" : " kring " + region.Value.Latitude.ToString("0.0000") + "," + region.Value.Longitude.ToString("0.0000")) + ", " + map.Pins.Count + " nålar", map);
+                    foreach (var pin in map.Pins.ToList())
+                    {
+                        Add("• nål " + pin.Label + (string.IsNullOrEmpty(pin.Address) ? "" : " - " + pin.Address), map, pin.SendMarkerClick);
+                    }
+                    break;
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
             {
@@ -367,6 +372,12 @@ namespace DorneNor.Device
             {
                 Android.Util.Log.Info("Activity", "app closed by back");
             }
+        }
+
+        void TapMap(double latitude, double longitude)
+        {
+            var map = elements.OfType<Map>().FirstOrDefault() ?? throw new ArgumentException("no map on the screen");
+            map.SendMapClicked(new Position(latitude, longitude));
         }
 
         void Push(string text)
