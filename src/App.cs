@@ -354,7 +354,7 @@ namespace DorneNor.Shared
             Settings.firstTimeRegisterFunctinality = false;
             //if nu användare finns skapa en och lägg in den i Settings, spara ner anviändare med post id (uur appen), om inte registeringsview
             AppRequest request = new AppRequest();
-            AppUserIdResponse response = await new DorneNor.Shared.Standard.Services.RestServiceBase().getUserId(request);
+            AppUserIdResponse response = await new RestServiceBase().getUserId(request);
 
             if (response.status.Equals(UserIdResponseStatus.OK))
             {

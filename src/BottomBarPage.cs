@@ -5,7 +5,7 @@ using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
 namespace DorneNor.Shared
 {
-    public class BottomBarPage : TabbedPage
+    public class BottomBarPage : Xamarin.Forms.TabbedPage
     {
         static Xamarin.Forms.Color barTextColor = Color.Black.ToFormsColor();
         static Xamarin.Forms.Color barBackgroundColor = Color.White.ToFormsColor();

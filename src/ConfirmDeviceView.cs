@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 
-using Color = DorneNor.Shared.Standard.Color;
 using System.Text.RegularExpressions;
 using DorneNor.Shared.Standard;
 using Newtonsoft.Json;
@@ -43,7 +42,7 @@ namespace DorneNor.Shared
                     Text = Localization.TermsAndCondition,
                     TextColor = Color.Black.ToFormsColor(),
                     FontSize = 15,
-                    FontAttributes = FontAttributes.Underline,
+                    TextDecorations = TextDecorations.Underline,
                     LineBreakMode = LineBreakMode.WordWrap,
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Center,
@@ -164,7 +163,7 @@ namespace DorneNor.Shared
                                                         Text = Localization.AcceptTerms,
                                                         TextColor = Color.Black.ToFormsColor(),
                                                         FontSize = 15,
-                                                        FontAttributes = FontAttributes.Underline,
+                                                        TextDecorations = TextDecorations.Underline,
                                                         LineBreakMode = LineBreakMode.WordWrap,
                                                         HorizontalOptions = LayoutOptions.Center,
                                                         VerticalOptions = LayoutOptions.Center,

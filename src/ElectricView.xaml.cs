@@ -609,7 +609,7 @@ namespace DorneNor.Shared
             onAppearingCalled = false;
             if (App.shoulImplementAndroidWhiteScreenWorkaround == true)
             {
-                new Helpers.AndroidWhiteScreenWorkaround(electricViewMainStack);
+                new AndroidWhiteScreenWorkaround(electricViewMainStack);
             }
             lockButtons = false;
         }

@@ -6,7 +6,7 @@ namespace DorneNor.Shared
     {
         public float Size { get; set; }
 
-        public FixedSizeLabel(float size)
+        public FixedSizeLabel(float size = 0)
         {
             Size = size;
         }

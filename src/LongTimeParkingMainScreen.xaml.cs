@@ -141,7 +141,7 @@ namespace DorneNor.Shared
                     var popup = new ManualPermitPopup(vm, Model);
                     await Navigation.PushPopupAsync(popup);
                 }
-                else if (vm.Status == STATUS.PENDING_REQUEST)
+                else if (vm.Status == STATUS.ACTIVE_SUBSCRIPTION)
                 {
                     bool answer = await DisplayAlert(Localization.cancelSubscriptionButton, Localization.cancelSubMessage + vm.RegistrationNumber, Localization.yes, Localization.no);
                     if (answer)

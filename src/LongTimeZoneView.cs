@@ -880,7 +880,7 @@ namespace DorneNor.Shared
                     {
                         lockedClick = true;
 
-                        mapZoneView = new MapZoneView(ticketOfferingsList, gpsPoint);
+                        mapZoneView = new MapZoneView(ticketOfferingsList, gpsPoint, null, null, null);
 
                         await Navigation.PushAsync(mapZoneView);
 
@@ -894,7 +894,7 @@ namespace DorneNor.Shared
                     {
                         lockedClick = true;
 
-                        mapZoneView = new MapZoneView(ticketOfferingsList, gpsPoint);
+                        mapZoneView = new MapZoneView(ticketOfferingsList, gpsPoint, null, null, null);
 
                         await Navigation.PushAsync(mapZoneView);
 
@@ -910,7 +910,7 @@ namespace DorneNor.Shared
                 {
                     lockedClick = true;
 
-                    mapZoneView = new MapZoneView(ticketOfferingsList, gpsPoint);
+                    mapZoneView = new MapZoneView(ticketOfferingsList, gpsPoint, null, null, null);
                     navigationPushAsync();
 
                     lockedClick = false;

@@ -178,7 +178,7 @@ namespace DorneNor.Shared
 
         }
 
-        public async Task<AppOfferingsResponse> sendOfferingsRequest(string productType, string zoneCode)
+        public async Task<AppOfferingsResponse> sendOfferingsRequest(string productType, string zoneCode = null)
         {
 
            

@@ -262,7 +262,7 @@ namespace DorneNor.Shared
             else
             {
                 activateActivityIndicator();
-                List<AppOffering> offerings = await getOfferingsAsync();
+                List<AppOffering> offerings = await updateOfferings();
                 stopActivityIndicator();
 
                 if (offerings == null || offerings.Count == 0)
@@ -331,7 +331,7 @@ namespace DorneNor.Shared
 
                         zoneInfoButton.IsVisible = true;
                     });
-                    List<AppOffering> offerings = await getOfferingsAsync();
+                    List<AppOffering> offerings = await updateOfferings();
                     if (offerings == null || offerings.Count == 0)
                     {
                         await DisplayAlert(Localization.errorTitle, Localization.errorSelectionZone, "Ok");
@@ -570,7 +570,7 @@ namespace DorneNor.Shared
                     }
                 }
 
-                SetLocalNotificationReminders();
+                cancelNotifications();
                 CheckIfUserIsLoggedIn();
                 CheckForReview();
 

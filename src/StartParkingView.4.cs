@@ -543,7 +543,7 @@ namespace DorneNor.Shared
                             appTicketResponse.ticketCode = ongoingSessionInfoResponse.ticketCode;
                             appTicketResponse.ticketDescription = ongoingSessionInfoResponse.ticketDescription;
 
-                            showReceiptPopup(appTicketResponse);
+                            showReceiptPopup(appTicketResponse, null);
                         } else
                         {
                             GoogleAnalyticsServiceConnect.TrackAppEvent(GoogleAnalyticsEventCategory.Error, "Stop parking error. No ongoing session found.");
@@ -587,14 +587,10 @@ namespace DorneNor.Shared
                                        Localization.In + Localization.ServiceFee + ")";
         }
 
-        async void shouldClearCache(long zonesUpdatedDate)
+        void shouldClearCache(long zonesUpdatedDate)
         {
             //When the server updates the zones a new timestamp is generated, this is checked and if its a new timestamp then cache is cleared so that the client will fetch new data about the zones
-            if(zonesUpdatedDate != Settings.zonesUpdatedValue)
-            {
-                Settings.zonesUpdatedValue = zonesUpdatedDate;
-                await Settings.zonesInformationUpdated.ClearCache<string>();
-            }
+            retrieveZones(zonesUpdatedDate);
         }
 
         public async void sendChangeParkingTime(bool isRegisterRequest = false)

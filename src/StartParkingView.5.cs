@@ -65,7 +65,7 @@ namespace DorneNor.Shared
                     Settings.PreliminaryValidFrom = res.ticket.validFrom;
                     Settings.PreliminaryValidUntil = res.ticket.validUntil;
                     Settings.PreliminaryMcodeNumber = res.ticket.mCodeNumber;
-                    Settings.ticketIdSettings = (long)res.ticket.mCodeNumber;
+                    Settings.ticketIdSettings = res.ticket.mCodeNumber;
                     Settings.AllowUpdateStopTime = res.ticket.allowUpdateStopTime;
                     Settings.ValueForNoteOnPurchase = ticketData.valueForNoteOnPurchase;
 
@@ -431,7 +431,7 @@ namespace DorneNor.Shared
                 case ScreenState.NoOngoingSessions:
                     setNoSessionScreenState();
                     break;
-                case ScreenState.OngoingSesion:
+                case ScreenState.HasOngoingSession:
                     setOngoingSessionScreenState();
                     break;
                 default:

@@ -19,7 +19,7 @@ namespace DorneNor.Shared
         {
             //iOS safeArea instead of hacks
             On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
 
             tabBarStack = new StackLayout {  VerticalOptions = LayoutOptions.Start, Orientation = StackOrientation.Horizontal };
             tabBarStack.BackgroundColor = Color.White.ToFormsColor();
