@@ -878,7 +878,7 @@ namespace DorneNor.Shared
                     {
                         lockedClick = true;
 
-                        mapZoneView = new MapZoneView(ticketOfferingsList, gpsPoint);
+                        mapZoneView = new MapZoneView(ticketOfferingsList, gpsPoint, null, null, null);
 
                         await Navigation.PushAsync(mapZoneView);
 
@@ -892,7 +892,7 @@ namespace DorneNor.Shared
                     {
                         lockedClick = true;
 
-                        mapZoneView = new MapZoneView(ticketOfferingsList, gpsPoint);
+                        mapZoneView = new MapZoneView(ticketOfferingsList, gpsPoint, null, null, null);
 
                         await Navigation.PushAsync(mapZoneView);
 
@@ -908,7 +908,7 @@ namespace DorneNor.Shared
                 {
                     lockedClick = true;
 
-                    mapZoneView = new MapZoneView(ticketOfferingsList, gpsPoint);
+                    mapZoneView = new MapZoneView(ticketOfferingsList, gpsPoint, null, null, null);
                     navigationPushAsync();
 
                     lockedClick = false;

@@ -261,7 +261,7 @@ namespace DorneNor.Shared
             else
             {
                 activateActivityIndicator();
-                List<AppOffering> offerings = await getOfferingsAsync();
+                List<AppOffering> offerings = await updateOfferings();
                 stopActivityIndicator();
 
                 if (offerings == null || offerings.Count == 0)
@@ -330,7 +330,7 @@ namespace DorneNor.Shared
 
                         zoneInfoButton.IsVisible = true;
                     });
-                    List<AppOffering> offerings = await getOfferingsAsync();
+                    List<AppOffering> offerings = await updateOfferings();
                     if (offerings == null || offerings.Count == 0)
                     {
                         await DisplayAlert(Localization.errorTitle, Localization.errorSelectionZone, "Ok");
@@ -569,7 +569,7 @@ namespace DorneNor.Shared
                     }
                 }
 
-                SetLocalNotificationReminders();
+                cancelNotifications();
                 CheckIfUserIsLoggedIn();
                 CheckForReview();
 
