@@ -1,0 +1,31 @@
+namespace DorneNor.Shared
+{
+    /// <summary>
+    /// One row of the long-term duration chooser: a time unit (DAYS, WEEKS, THIRTY_DAYS,
+    /// FOUR_MONTHS or YEAR) with its label, its length in minutes and how many of it are chosen.
+    /// LongTimeAddNewViewModel changes the count and the button states and then refreshes the
+    /// list, so the row itself raises no change notifications.
+    /// </summary>
+    public class TimerModel
+    {
+        /// <summary>Name of the unit shown on the row, for example "Veckor".</summary>
+        public string UnitLabelText { get; set; } = "";
+
+        /// <summary>The unit's key as the offering names it, for example "WEEKS".</summary>
+        public string TimeUnit { get; set; } = "";
+
+        /// <summary>Length of one unit in minutes.</summary>
+        public long UnitTime { get; set; }
+
+        /// <summary>Minutes chosen in total when the row was built.</summary>
+        public long TotalAddedMinutes { get; set; }
+
+        /// <summary>Number of units chosen on this row.</summary>
+        public int SelectedUnit { get; set; }
+
+        /// <summary>Nothing is chosen at first, so only the plus button starts enabled.</summary>
+        public bool PlusBtnEnable { get; set; } = true;
+
+        public bool MinusBtnEnable { get; set; } = false;
+    }
+}
