@@ -15,6 +15,26 @@ namespace Xamarin.Forms.Maps
         public double Latitude { get; }
 
         public double Longitude { get; }
+
+        public static bool operator ==(Position left, Position right)
+        {
+            return left.Latitude == right.Latitude && left.Longitude == right.Longitude;
+        }
+
+        public static bool operator !=(Position left, Position right)
+        {
+            return !(left == right);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Position other && this == other;
+        }
+
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(Latitude, Longitude);
+        }
     }
 
     public struct Distance
