@@ -15,7 +15,7 @@ namespace DorneNor.Shared
         public static readonly string COMPANY_CODE = "MP";
         public static readonly string CLIENT_ID = "YOUR_CLIENT_ID";
         public static readonly string SECRET = "YOUR_ENCRYPTED_SECRET";
-        public static readonly string URL = "https://prod2.parkingapi.example/mspRequest";
+        public static readonly string URL = Environment.GetEnvironmentVariable("PARKING_API_URL") ?? "https://prod2.parkingapi.example/mspRequest";
         public static readonly string PASS = "YOUR_PASSPHRASE";
 
     public static Task<AuthenticatedMessageResponse> PostAsJson(string url, AuthenticatedMessageRequest request)

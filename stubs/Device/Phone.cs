@@ -38,9 +38,10 @@ namespace DorneNor.Device
             Environment.SetEnvironmentVariable("PHONE_DATA_DIR", dataDir);
             if (server == null && Environment.GetEnvironmentVariable("PARKING_API_URL") == null)
             {
-                server = new Backend(Shared.Standard.Encryption.Decrypt(RequestSender.SECRET, RequestSender.PASS));
-                server.Start();
+                server = new Backend();
                 Environment.SetEnvironmentVariable("PARKING_API_URL", server.Url);
+                server.Secret = Shared.Standard.Encryption.Decrypt(RequestSender.SECRET, RequestSender.PASS);
+                server.Start();
             }
             if (server != null)
             {
@@ -83,7 +84,8 @@ namespace DorneNor.Device
         {
             LastSms = text;
             Android.Util.Log.Info("SMS", text);
-            looper.Post(_ => Android.App.Application.Context.SendBroadcast(new Android.Content.Intent(Droid.SmsRetriever_Android.SmsRetrievedAction).PutExtra(Droid.SmsRetriever_Android.ExtraSmsMessage, text)), null);
+            // An SMS takes a moment to reach the phone.
+            System.Threading.Tasks.Task.Delay(1000).ContinueWith(_ => looper.Post(_ => Android.App.Application.Context.SendBroadcast(new Android.Content.Intent(Droid.SmsRetriever_Android.SmsRetrievedAction).PutExtra(Droid.SmsRetriever_Android.ExtraSmsMessage, text)), null));
         }
 
         // Runs one command of the phone and returns the screen after it.

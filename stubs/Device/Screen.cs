@@ -124,14 +124,14 @@ namespace DorneNor.Device
             switch (element)
             {
                 case Label label:
-                    var text = label.FormattedText?.ToString() ?? label.Text;
+                    var text = Icons(label.FormattedText?.ToString() ?? label.Text);
                     if (!string.IsNullOrWhiteSpace(text))
                     {
                         Add(text.Trim(), label);
                     }
                     return;
                 case Button button:
-                    Add("[" + button.Text + "]", button, () => Click(button));
+                    Add("[" + (string.IsNullOrEmpty(button.Text) ? (button.ImageSource as FileImageSource)?.File : Icons(button.Text)) + "]", button, () => Click(button));
                     return;
                 case ImageButton imageButton:
                     Add("[bild]", imageButton, () => ((IButtonController)imageButton).SendClicked());
@@ -156,7 +156,7 @@ namespace DorneNor.Device
                     return;
                 case Picker picker:
                     var items = picker.Items.Count > 0 ? picker.Items.Cast<object>() : (picker.ItemsSource ?? new object[0]).Cast<object>().Select(i => picker.ItemDisplayBinding == null ? i : DisplayOf(picker, i));
-                    Add("väljare " + (picker.SelectedIndex >= 0 ? items.ElementAt(picker.SelectedIndex) : picker.Title) + ": " + string.Join(" | ", items.Select((i, n) => n + "=" + i)), picker);
+                    Add("väljare " + (picker.SelectedIndex >= 0 ? items.ElementAt(picker.SelectedIndex) : picker.Title) + ": " + string.Join(" | ", items.Take(12).Select((i, n) => n + "=" + i)) + (items.Count() > 12 ? " | ... (" + items.Count() + " val)" : ""), picker);
                     return;
                 case WebView web:
                     Add("webb " + (web.Source as UrlWebViewSource)?.Url, web);
@@ -179,8 +179,17 @@ namespace DorneNor.Device
             }
             if (lines.Count == before && element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
             {
-                Add("[" + (view.AutomationId ?? view.GetType().Name) + "]", view);
+                Add("[" + (((view as Image)?.Source as FileImageSource)?.File ?? view.GetType().Name) + "]", view);
             }
+        }
+
+        // Icon glyphs shown by their names in the app's icon font.
+        static readonly Dictionary<string, string> iconNames = typeof(DorneNor.Shared.FontAwesomeIcon.Icon).GetFields()
+            .GroupBy(f => (string)f.GetValue(null)).ToDictionary(g => g.Key, g => "(" + g.First().Name + ")");
+
+        static string Icons(string text)
+        {
+            return text == null ? null : string.Concat(text.Select(c => iconNames.TryGetValue(c.ToString(), out var name) ? name : c.ToString()));
         }
 
         static object DisplayOf(Picker picker, object item)
@@ -307,8 +316,8 @@ namespace DorneNor.Device
             switch (elements[n - 1])
             {
                 case Entry entry: entry.Text = text; entry.SendCompleted(); break;
-                case InputView input: input.Text = text; break;
                 case SearchBar search: search.Text = text; ((ISearchBarController)search).OnSearchButtonPressed(); break;
+                case InputView input: input.Text = text; break;
                 default: throw new ArgumentException("line " + n + " takes no text");
             }
         }

@@ -18,10 +18,12 @@ namespace DorneNor.Server
     public partial class Backend : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
-        readonly string secret;
         readonly Dictionary<string, Func<JObject, Answer>> handlers = new Dictionary<string, Func<JObject, Answer>>();
         readonly Dictionary<string, Action<HttpListenerContext>> pages = new Dictionary<string, Action<HttpListenerContext>>();
         readonly object stateLock = new object();
+
+        // The signing secret the app hands to createHash.
+        public string Secret { get; set; }
 
         public JObject Seed { get; }
         public string BaseUrl { get; }
@@ -30,9 +32,8 @@ namespace DorneNor.Server
         // An SMS the backend sends: (msisdn, text). The phone stand-in receives it when it runs in-process.
         public event Action<string, string> SmsSent;
 
-        public Backend(string secret, string seedFile = null)
+        public Backend(string seedFile = null)
         {
-            this.secret = secret;
             Seed = JObject.Parse(File.ReadAllText(seedFile ?? Path.Combine(AppContext.BaseDirectory, "seed.json")));
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -87,7 +88,7 @@ namespace DorneNor.Server
                     Write(response, 200, JsonConvert.SerializeObject(new
                     {
                         ok = answer.Ok,
-                        message = answer.Message is string text ? text : JsonConvert.SerializeObject(answer.Message),
+                        message = answer.Message is string text ? text : WithoutNulls(JToken.FromObject(answer.Message)).ToString(Formatting.None),
                         messageType = answer.MessageType
                     }));
                     return;
@@ -131,9 +132,19 @@ namespace DorneNor.Server
             }
         }
 
+        // Fields the backend has no value for are left out, as the app's classes expect.
+        static JToken WithoutNulls(JToken token)
+        {
+            foreach (var property in token.SelectTokens("$..*").OfType<JValue>().Where(v => v.Type == JTokenType.Null && v.Parent is JProperty).Select(v => v.Parent).ToList())
+            {
+                property.Remove();
+            }
+            return token;
+        }
+
         public string Hash(string clientId, string message)
         {
-            var text = "clientId:" + clientId + "!message:" + message + "!" + secret;
+            var text = "clientId:" + clientId + "!message:" + message + "!" + Secret;
             using (var sha1 = SHA1.Create())
             {
                 return Convert.ToBase64String(sha1.ComputeHash(Encoding.UTF8.GetBytes(text)));
