@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using DorneNor.Device;
+
+namespace DorneNor.Tests
+{
+    // Starts the app on the phone stand-in against the in-process replacement backend, each phone
+    // with a data folder of its own, and walks it through the screens the tests share.
+    public static class Phones
+    {
+        public static Phone New()
+        {
+            return new Phone(Path.Combine(Path.GetTempPath(), "dornenor-tests", Guid.NewGuid().ToString("N")));
+        }
+
+        // A phone whose user has registered the number and activated it with the code from the SMS.
+        public static Phone Registered(string number = "701234567")
+        {
+            var phone = New();
+            SendNumber(phone, number);
+            phone.Do("toggle " + phone.Line("(av)"));
+            phone.Do("tap " + phone.Line("[Aktivera]"));
+            phone.WaitFor("[flik*]");
+            return phone;
+        }
+
+        // Types the number, sends it and waits until the SMS has filled in the code.
+        public static void SendNumber(Phone phone, string number)
+        {
+            phone.Do("type " + phone.Line("Mobilnummer") + " " + number);
+            phone.Do("tap " + phone.Line("[Skicka]"));
+            phone.WaitFor("<" + Code(phone) + ">");
+        }
+
+        public static string Code(Phone phone)
+        {
+            return Regex.Match(phone.LastSms ?? "", @"\d{4}").Value;
+        }
+
+        public static string Tap(this Phone phone, string text)
+        {
+            return phone.Do("tap " + phone.Line(text));
+        }
+    }
+}
