@@ -19,6 +19,8 @@ namespace DorneNor.Server
     {
         readonly HttpListener listener = new HttpListener();
         readonly Dictionary<string, Func<JObject, Answer>> handlers = new Dictionary<string, Func<JObject, Answer>>();
+        // The offerings of each product type (REGULAR, LONG_TERM, CHARGING), registered by their areas.
+        readonly Dictionary<string, Func<JObject, IEnumerable<JObject>>> offerings = new Dictionary<string, Func<JObject, IEnumerable<JObject>>>();
         readonly Dictionary<string, Action<HttpListenerContext>> pages = new Dictionary<string, Action<HttpListenerContext>>();
         readonly object stateLock = new object();
 
@@ -42,7 +44,17 @@ namespace DorneNor.Server
             BaseUrl = "http://127.0.0.1:" + port;
             listener.Prefixes.Add(BaseUrl + "/");
             RegisterAccountHandlers();
+            RegisterParkingHandlers();
+            RegisterLongTermHandlers();
+            RegisterChargingHandlers();
+            RegisterPaymentHandlers();
         }
+
+        // Each area's handlers, in Backend.<Area>.cs.
+        partial void RegisterParkingHandlers();
+        partial void RegisterLongTermHandlers();
+        partial void RegisterChargingHandlers();
+        partial void RegisterPaymentHandlers();
 
         public void Start()
         {
