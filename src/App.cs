@@ -204,6 +204,8 @@ namespace DorneNor.Shared
         public async void removeAllCache()
         {
             settingsView = null;
+            paymentView = null;
+            historyView = null;
 
             Settings.ConfirmationCode = String.Empty;
             Settings.UserId = String.Empty;

@@ -13,6 +13,12 @@ namespace DorneNor.Shared
     {
         public PostHTTP() { }
 
+        // An error of our own in the shape of the server's APP_ERROR_RESPONSE, which the callers parse.
+        private static string ErrorText(string text)
+        {
+            return JsonConvert.SerializeObject(new ErrorResult { messageType = MessageType.APP_ERROR_RESPONSE.ToString(), error = "Fel", infoText = text });
+        }
+
         public async Task<AuthenticatedMessageResponse> PostAsync(string url, AuthenticatedMessageRequest authenticatedMessageRequest)
         {
 
@@ -67,7 +73,7 @@ namespace DorneNor.Shared
 
                     Settings.ReviewCounterErrors += 1;
 
-                    return new AuthenticatedMessageResponse(ok: false, message: Localization.TimeoutMessage, messageType: MessageType.APP_ERROR_RESPONSE);
+                    return new AuthenticatedMessageResponse(ok: false, message: ErrorText(Localization.TimeoutMessage), messageType: MessageType.APP_ERROR_RESPONSE);
 
                 }
                 else if ((int)response.StatusCode == 503)
@@ -76,14 +82,14 @@ namespace DorneNor.Shared
 
                     Settings.ReviewCounterErrors += 1;
 
-                    return new AuthenticatedMessageResponse(ok: false, message: "Något är fel i systemet. Försök igen senare.", messageType: MessageType.APP_ERROR_RESPONSE);
+                    return new AuthenticatedMessageResponse(ok: false, message: ErrorText("Något är fel i systemet. Försök igen senare."), messageType: MessageType.APP_ERROR_RESPONSE);
                 }
 
                 Console.WriteLine("Something happened");
 
                 Settings.ReviewCounterErrors += 1;
 
-                return new AuthenticatedMessageResponse(ok: false, message: "Något gick fel. Försök igen senare.", messageType: MessageType.APP_ERROR_RESPONSE);
+                return new AuthenticatedMessageResponse(ok: false, message: ErrorText("Något gick fel. Försök igen senare."), messageType: MessageType.APP_ERROR_RESPONSE);
             }
             catch (HttpRequestException httpEx)
             {

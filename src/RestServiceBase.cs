@@ -179,11 +179,13 @@ namespace DorneNor.Shared
                 var errorResult = JsonConvert.DeserializeObject<ErrorResult>(response.message);
                 return new AppUserIdResponse()
                 {
+                    status = UserIdResponseStatus.LOG_OUT,
                     internalResultCode = new InternalResultCode(errorResult.error, response.message)
                 };
             }
             return new AppUserIdResponse()
             {
+                status = UserIdResponseStatus.LOG_OUT,
                 internalResultCode = new InternalResultCode("Fel", response.message)
             };
         }

@@ -24,6 +24,7 @@ namespace DorneNor.Device
         readonly List<Element> elements = new List<Element>();
         readonly Dictionary<Cell, Action> rows = new Dictionary<Cell, Action>();
         readonly List<string> lines = new List<string>();
+        Page shownPage;
 
         public static Backend Server { get { return server; } }
         public Droid.MainActivity Activity { get; private set; }
@@ -61,6 +62,7 @@ namespace DorneNor.Device
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => alerts.Add(args));
                 Activity = new Droid.MainActivity();
                 Activity.PerformCreate(null);
+                Application.Current.PropertyChanging += DropModalPages;
             }, null);
             Settle();
         }
@@ -153,6 +155,35 @@ namespace DorneNor.Device
             return Screen;
         }
 
+        // As the platform does, a new main page comes without the modal pages of the one it replaces.
+        static void DropModalPages(object sender, PropertyChangingEventArgs e)
+        {
+            var navigation = Application.Current.MainPage?.Navigation;
+            if (e.PropertyName == nameof(Application.MainPage) && navigation != null)
+            {
+                while (navigation.ModalStack.Count > 0)
+                {
+                    navigation.PopModalAsync(false);
+                }
+            }
+        }
+
+        // As the platform does: the page on top (the main page or the top modal page) appears, the one
+        // it covers or replaces disappears. Returns whether the top page changed.
+        bool ShowTopPage()
+        {
+            var main = Application.Current.MainPage;
+            var top = main.Navigation.ModalStack.LastOrDefault() ?? main;
+            if (top == shownPage)
+            {
+                return false;
+            }
+            shownPage?.SendDisappearing();
+            shownPage = top;
+            top.SendAppearing();
+            return true;
+        }
+
         // Waits until the app has done what the last action started: the UI thread is idle and no
         // request is under way, for a while; then renders the screen.
         public void Settle()
@@ -168,7 +199,11 @@ namespace DorneNor.Device
                 }
                 else if ((DateTime.Now - quietSince).TotalMilliseconds > 300)
                 {
-                    break;
+                    if (!looper.Run(ShowTopPage))
+                    {
+                        break;
+                    }
+                    quietSince = DateTime.Now;
                 }
             }
             Screen = looper.Run(Render);

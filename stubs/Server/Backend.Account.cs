@@ -17,7 +17,7 @@ namespace DorneNor.Server
             handlers["REGISTER_DEVICE_REQUEST"] = RegisterDevice;
             handlers["APP_ACTIVATE_AND_LOGIN_REQUEST"] = ActivateAndLogin;
             handlers["GET_USER_ID_REQUEST"] = GetUserId;
-            handlers["APP_CUSTOMER_DETAILS_REQUEST"] = m => Ok("APP_CUSTOMER_DETAILS_RESPONSE", CustomerDetails(Customer(m)));
+            handlers["APP_CUSTOMER_DETAILS_REQUEST"] = m => Customer(m) == null ? Error("UNAUTHORIZED", m) : Ok("APP_CUSTOMER_DETAILS_RESPONSE", CustomerDetails(Customer(m)));
         }
 
         JArray Customers { get { return (JArray)Seed["customers"]; } }

@@ -27,6 +27,9 @@ namespace DorneNor.Server
         // The signing secret the app hands to createHash.
         public string Secret { get; set; }
 
+        // While set, the backend answers every message 503 Service Unavailable, as in an outage.
+        public bool Unavailable { get; set; }
+
         public JObject Seed { get; }
         public string BaseUrl { get; }
         public string Url { get { return BaseUrl + "/mspRequest"; } }
@@ -84,6 +87,11 @@ namespace DorneNor.Server
                 var path = context.Request.Url.AbsolutePath;
                 if (context.Request.HttpMethod == "POST" && path == "/mspRequest")
                 {
+                    if (Unavailable)
+                    {
+                        Write(response, 503, "");
+                        return;
+                    }
                     string body;
                     using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                     {

@@ -17,13 +17,93 @@ namespace DorneNor.Tests
                 Phones.SendNumber(phone, "701112233");
                 Assert.Contains("== ConfirmDeviceView", phone.Screen);
                 phone.Do("toggle " + phone.Line("(av)"));
-                Assert.Contains("[flik*] Parkera", phone.Tap("[Aktivera]"));
+                Assert.Contains("== PaymentPopUpView", phone.Tap("[Aktivera]"));
+                Assert.Contains("[flik*] Parkera", phone.Tap("[Stäng]"));
                 folder = Environment.GetEnvironmentVariable("PHONE_DATA_DIR");
                 Assert.Equal("46701112233", Settings.Msisdn);
             }
             using (var phone = new Phone(folder))
             {
                 Assert.Contains("[flik*] Parkera", phone.Screen);
+                Assert.Empty(phone.Crashes);
+            }
+        }
+
+        [Fact]
+        public void RegisterRefusesAShortNumberAndAFourthCodeWithinTwoMinutes()
+        {
+            using (var phone = Phones.New())
+            {
+                phone.Do("type " + phone.Line("Mobilnummer") + " 70111");
+                Assert.Contains("Ogiltigt mobilnummer.", phone.Tap("[Skicka]"));
+                phone.Do("answer 1");
+                for (var i = 0; i < 3; i++)
+                {
+                    Phones.SendNumber(phone, "701112244");
+                    phone.Tap("Skicka en ny kod");
+                }
+                phone.Do("type " + phone.Line("Mobilnummer") + " 701112244");
+                Assert.Contains("För många koder har skickats.", phone.Tap("[Skicka]"));
+            }
+        }
+
+        [Fact]
+        public void ActivationNeedsTheFourDigitsOfTheSms()
+        {
+            using (var phone = Phones.New())
+            {
+                Phones.SendNumber(phone, "701112255");
+                var code = Phones.Code(phone);
+                phone.Do("toggle " + phone.Line("(av)"));
+                phone.Do("type " + phone.Line("Aktiveringskod") + " 123");
+                Assert.Contains("Aktiveringskoden måste vara fyra siffror.", phone.Tap("[Aktivera]"));
+                phone.Do("answer 1");
+                phone.Do("type " + phone.Line("Aktiveringskod") + " " + (code == "0000" ? "1111" : "0000"));
+                Assert.Contains("Fel kod. Försök igen.", phone.Tap("[Aktivera]"));
+                phone.Do("answer 1");
+                phone.Do("type " + phone.Line("Aktiveringskod") + " " + code);
+                Assert.Contains("== PaymentPopUpView", phone.Tap("[Aktivera]"));
+                Assert.Empty(phone.Crashes);
+            }
+        }
+
+        [Fact]
+        public void LogOutFromSettingsReturnsToRegisterAndClearsTheAccount()
+        {
+            using (var phone = Phones.Registered("701112266"))
+            {
+                phone.Tap("[slideout_black.png]");
+                phone.Tap("Inställningar");
+                phone.Tap("[Logga ut]");
+                Assert.Contains("== RegisterView", phone.Do("answer 1"));
+                Assert.Equal("", Settings.UserId);
+                Assert.False(Settings.RegisterStatus);
+            }
+        }
+
+        [Fact]
+        public void AnOutageDuringTheUserIdCheckSendsTheUserToRegisterWithoutACrash()
+        {
+            string folder;
+            using (var phone = Phones.Registered("701112277"))
+            {
+                folder = Environment.GetEnvironmentVariable("PHONE_DATA_DIR");
+                Settings.UserId = "";
+            }
+            Phone.Server.Unavailable = true;
+            try
+            {
+                using (var phone = new Phone(folder))
+                {
+                    // The register view goes on to the code of the number used last.
+                    Assert.Contains("== ConfirmDeviceView", phone.WaitFor("== ConfirmDeviceView"));
+                    Assert.Empty(phone.Crashes);
+                    Assert.Equal("", Settings.UserId);
+                }
+            }
+            finally
+            {
+                Phone.Server.Unavailable = false;
             }
         }
     }
