@@ -29,7 +29,7 @@ namespace DorneNor.Droid
             LoadApplication(new App());
         }
 
-        // App links (https://zalrero.se/?screen=...) reach the running app here.
+        // App links reach the running app here.
         protected override void OnNewIntent(Intent intent)
         {
             base.OnNewIntent(intent);
