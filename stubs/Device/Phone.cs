@@ -162,7 +162,7 @@ namespace DorneNor.Device
             while ((DateTime.Now - start).TotalSeconds < 20)
             {
                 Thread.Sleep(20);
-                if (!looper.Idle || Xamarin.Android.Net.AndroidClientHandler.Pending > 0)
+                if (!looper.Idle || Xamarin.Android.Net.AndroidClientHandler.Pending > 0 || loading > 0 || looper.Run(Show))
                 {
                     quietSince = DateTime.Now;
                 }

@@ -4,6 +4,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -44,6 +47,92 @@ namespace DorneNor.Device
                 Walk(page);
             }
             return string.Join("\n", header.Concat(lines.Select((l, i) => (i + 1).ToString().PadLeft(3) + ". " + l)));
+        }
+
+        Page shown;
+        int loading;
+        readonly Dictionary<WebView, string> loaded = new Dictionary<WebView, string>();
+
+        // As the platform does: the page that comes to the front gets Appearing, the one it covers
+        // Disappearing, and a WebView on the screen loads its URL when it appears or its Source
+        // changes. True when something was started.
+        bool Show()
+        {
+            var main = Application.Current?.MainPage;
+            if (main == null)
+            {
+                return false;
+            }
+            var page = Current(main.Navigation.ModalStack.Count > 0 ? main.Navigation.ModalStack.Last() : main);
+            var changed = page != shown;
+            if (changed)
+            {
+                shown?.SendDisappearing();
+                shown = page;
+                page.SendAppearing();
+            }
+            foreach (var web in WebViews(TopPage()))
+            {
+                var url = (web.Source as UrlWebViewSource)?.Url;
+                string last;
+                if (!string.IsNullOrEmpty(url) && !(loaded.TryGetValue(web, out last) && last == url))
+                {
+                    loaded[web] = url;
+                    Interlocked.Increment(ref loading);
+                    Task.Run(() => Load(web, url));
+                    changed = true;
+                }
+            }
+            return changed;
+        }
+
+        static IEnumerable<WebView> WebViews(Element element)
+        {
+            return element is WebView web ? new[] { web } : ((IElementController)element).LogicalChildren.SelectMany(WebViews);
+        }
+
+        // Fetches the URL without following redirects by itself: Navigating for the URL and each
+        // redirect (a handler may cancel), Navigated at the end. The phone reaches this machine only.
+        async Task Load(WebView web, string url)
+        {
+            var result = WebNavigationResult.Success;
+            try
+            {
+                using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+                {
+                    for (var hops = 0; hops < 10; hops++)
+                    {
+                        var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url);
+                        looper.Send(_ => web.SendNavigating(args), null);
+                        if (args.Cancel)
+                        {
+                            return;
+                        }
+                        var uri = new Uri(url);
+                        if (!uri.IsLoopback)
+                        {
+                            result = WebNavigationResult.Failure;
+                            break;
+                        }
+                        var response = await client.GetAsync(uri);
+                        if (response.Headers.Location == null)
+                        {
+                            result = response.IsSuccessStatusCode ? WebNavigationResult.Success : WebNavigationResult.Failure;
+                            break;
+                        }
+                        url = new Uri(uri, response.Headers.Location).ToString();
+                    }
+                }
+                looper.Send(_ => web.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, url, result)), null);
+            }
+            catch (Exception e) when (e is HttpRequestException || e is UriFormatException)
+            {
+                looper.Send(_ => web.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, url, WebNavigationResult.Failure)), null);
+            }
+            finally
+            {
+                Interlocked.Decrement(ref loading);
+            }
         }
 
         void RenderAlert(object alert, List<string> header)

@@ -21,6 +21,11 @@ namespace DorneNor.Tests
             SendNumber(phone, number);
             phone.Do("toggle " + phone.Line("(av)"));
             phone.Do("tap " + phone.Line("[Aktivera]"));
+            // A customer without a payment method is first offered invoice: closed here.
+            if (phone.Screen.Contains("== PaymentPopUpView"))
+            {
+                phone.Tap("[Stäng]");
+            }
             phone.WaitFor("[flik*]");
             return phone;
         }

@@ -1,0 +1,160 @@
+// Replacement backend: the payment messages (payment method and invoice delivery, add and remove a
+// card), and, when no other area answers them, the personal number and e-mail
+// (APP_UPDATE_CUSTOMER_DETAILS_REQUEST) and the history; also the payment provider stand-in's card
+// page: loading it adds the card and redirects to Success.html, a refused card to Failure.html.
+// A customer's past tickets are customer["tickets"]: objects with the fields PaidParking reads
+// (registrationNumber, zoneCode, zoneDescription, mCodeNumber, paymentId, purchaseType PARKING or
+// CHARGING, kWhConsumed, price as text, validFrom and validUntil in Unix milliseconds).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Net;
+using Newtonsoft.Json.Linq;
+
+namespace DorneNor.Server
+{
+    public partial class Backend
+    {
+        // The card the provider's test environment declines.
+        const string DeclinedCard = "4000000000000002";
+        readonly Dictionary<string, JObject> cardSessions = new Dictionary<string, JObject>();
+
+        partial void RegisterPaymentHandlers()
+        {
+            handlers["APP_UPDATE_PAYMENT_DETAILS_REQUEST"] = UpdatePaymentDetails;
+            if (!handlers.ContainsKey("APP_UPDATE_CUSTOMER_DETAILS_REQUEST"))
+            {
+                handlers["APP_UPDATE_CUSTOMER_DETAILS_REQUEST"] = UpdateCustomerDetails;
+            }
+            if (!handlers.ContainsKey("APP_GET_HISTORICAL_SUMMARY_FOR_USER_REQUEST"))
+            {
+                handlers["APP_GET_HISTORICAL_SUMMARY_FOR_USER_REQUEST"] = History;
+            }
+            pages["/card"] = CardPage;
+            pages["/Success.html"] = context => Write(context.Response, 200, "<html><body>Kortet är registrerat.</body></html>", "text/html");
+            pages["/Failure.html"] = context => Write(context.Response, 200, "<html><body>Kortet kunde inte registreras.</body></html>", "text/html");
+        }
+
+        Answer UpdatePaymentDetails(JObject m)
+        {
+            var c = Customer(m);
+            if (c == null)
+            {
+                return Error("UNAUTHORIZED", m);
+            }
+            var info = (JObject)CustomerDetails(c)["paymentInfo"];
+            switch ((string)m["action"])
+            {
+                case "ADD_CARD":
+                    var session = Guid.NewGuid().ToString("N");
+                    cardSessions[session] = c;
+                    info["url"] = BaseUrl + "/card?session=" + session;
+                    return Ok("APP_UPDATE_PAYMENT_DETAILS_RESPONSE", info);
+                case "REMOVE_CARD":
+                    info["cardRemoved"] = c.Remove("maskedCardNumber");
+                    info.Remove("maskedCardNumber");
+                    return Ok("APP_UPDATE_PAYMENT_DETAILS_RESPONSE", info);
+                case "PREFER_CARD":
+                    c["preferredPaymentMethod"] = "Card";
+                    break;
+                case "PREFER_INVOICE":
+                    c["preferredPaymentMethod"] = "Invoice";
+                    c["invoiceDeliveryType"] = (string)m["invoiceDeliveryType"] ?? "PAPER";
+                    break;
+                default:
+                    return Error("INVALID_REQUEST", m);
+            }
+            return Ok("APP_UPDATE_CUSTOMER_DETAILS_RESPONSE", CustomerDetails(c));
+        }
+
+        // The provider's card page for an ADD_CARD session: the card the customer enters (here the
+        // customer's providerCard, else the provider's accepted test card) is added unless refused.
+        void CardPage(HttpListenerContext context)
+        {
+            var session = context.Request.QueryString["session"] ?? "";
+            var added = false;
+            lock (stateLock)
+            {
+                JObject c;
+                if (cardSessions.TryGetValue(session, out c))
+                {
+                    cardSessions.Remove(session);
+                    var number = (string)c["providerCard"] ?? "4242424242424242";
+                    added = number != DeclinedCard && Luhn(number);
+                    if (added)
+                    {
+                        c["maskedCardNumber"] = "**** **** **** " + number.Substring(number.Length - 4);
+                    }
+                }
+            }
+            Log("card page: " + (added ? "card added" : "card refused"));
+            context.Response.Redirect(BaseUrl + (added ? "/Success.html" : "/Failure.html"));
+            context.Response.Close();
+        }
+
+        // A Swedish personal number: twelve digits (ten get the century 19), a date, and the Luhn
+        // check digit over the last ten.
+        Answer UpdateCustomerDetails(JObject m)
+        {
+            var c = Customer(m);
+            if (c == null)
+            {
+                return Error("UNAUTHORIZED", m);
+            }
+            var number = ((string)m["personalIdentityNumber"] ?? "").Replace("-", "");
+            if (number != "")
+            {
+                number = number.Length == 10 ? "19" + number : number;
+                DateTime birth;
+                if (number.Length != 12 || !Luhn(number.Substring(2)) || !DateTime.TryParseExact(number.Substring(0, 8), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out birth))
+                {
+                    return Error("INCORRECT_PERSONAL_IDENTITY_NUMBER", m, "Felaktigt personnummer");
+                }
+                c["personalIdentityNumber"] = number;
+            }
+            if (!string.IsNullOrEmpty((string)m["emailAddress"]))
+            {
+                c["emailAddress"] = m["emailAddress"];
+            }
+            return Ok("APP_UPDATE_CUSTOMER_DETAILS_RESPONSE", CustomerDetails(c));
+        }
+
+        // The customer's ended parkings (and charges, with allProductTypes), newest first.
+        Answer History(JObject m)
+        {
+            var c = Customer(m);
+            if (c == null)
+            {
+                return Error("UNAUTHORIZED", m);
+            }
+            var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            var all = (bool?)m["allProductTypes"] ?? false;
+            var tickets = ((JArray)c["tickets"] ?? new JArray()).OfType<JObject>()
+                .Where(t => (long?)t["validUntil"] <= now && (all || (string)t["purchaseType"] == "PARKING"))
+                .OrderByDescending(t => (long?)t["validFrom"] ?? 0);
+            return Ok("APP_GET_HISTORICAL_SUMMARY_FOR_USER_RESPONSE", new JObject
+            {
+                ["userId"] = c["userId"],
+                ["companyDivisionGroupCode"] = m["companyDivisionGroupCode"],
+                ["purchasedTickets"] = new JArray(tickets.Select(t => t.DeepClone()))
+            });
+        }
+
+        static bool Luhn(string digits)
+        {
+            var sum = 0;
+            for (var i = 0; i < digits.Length; i++)
+            {
+                var d = digits[digits.Length - 1 - i] - '0';
+                if (d < 0 || d > 9)
+                {
+                    return false;
+                }
+                d = i % 2 == 1 ? (d * 2 > 9 ? d * 2 - 9 : d * 2) : d;
+                sum += d;
+            }
+            return digits.Length > 0 && sum % 10 == 0;
+        }
+    }
+}
