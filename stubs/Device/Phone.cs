@@ -172,8 +172,8 @@ namespace DorneNor.Device
         // it covers or replaces disappears. Returns whether the top page changed.
         bool ShowTopPage()
         {
-            var main = Application.Current.MainPage;
-            var top = main.Navigation.ModalStack.LastOrDefault() ?? main;
+            var main = Application.Current?.MainPage;
+            var top = main?.Navigation.ModalStack.LastOrDefault() ?? main;
             if (top == shownPage)
             {
                 return false;
@@ -193,17 +193,13 @@ namespace DorneNor.Device
             while ((DateTime.Now - start).TotalSeconds < 20)
             {
                 Thread.Sleep(20);
-                if (!looper.Idle || Xamarin.Android.Net.AndroidClientHandler.Pending > 0)
+                if (!looper.Idle || Xamarin.Android.Net.AndroidClientHandler.Pending > 0 || loading > 0 || looper.Run(Show))
                 {
                     quietSince = DateTime.Now;
                 }
                 else if ((DateTime.Now - quietSince).TotalMilliseconds > 300)
                 {
-                    if (!looper.Run(ShowTopPage))
-                    {
-                        break;
-                    }
-                    quietSince = DateTime.Now;
+                    break;
                 }
             }
             Screen = looper.Run(Render);
