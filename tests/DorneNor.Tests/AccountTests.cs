@@ -68,16 +68,27 @@ namespace DorneNor.Tests
         }
 
         [Fact]
-        public void LogOutFromSettingsReturnsToRegisterAndClearsTheAccount()
+        public void LogOutFromSettingsReturnsToRegisterAndForgetsTheAccount()
         {
-            using (var phone = Phones.Registered("701112266"))
+            using (var phone = Phones.Registered("701234567"))
             {
+                phone.Tap("[slideout_black.png]");
+                Assert.Contains("**** **** **** 4242", phone.Tap("Betalning"));
+                phone.Do("back");
                 phone.Tap("[slideout_black.png]");
                 phone.Tap("Inställningar");
                 phone.Tap("[Logga ut]");
                 Assert.Contains("== RegisterView", phone.Do("answer 1"));
                 Assert.Equal("", Settings.UserId);
                 Assert.False(Settings.RegisterStatus);
+
+                // The next user of the phone sees their own payment screen, not the cached one.
+                Phones.SendNumber(phone, "701112266");
+                phone.Do("toggle " + phone.Line("(av)"));
+                phone.Tap("[Aktivera]");
+                phone.Tap("[Stäng]");
+                phone.Tap("[slideout_black.png]");
+                Assert.DoesNotContain("4242", phone.Tap("Betalning"));
             }
         }
 
