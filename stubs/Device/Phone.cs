@@ -178,9 +178,18 @@ namespace DorneNor.Device
             {
                 return false;
             }
-            shownPage?.SendDisappearing();
+            var covered = shownPage;
             shownPage = top;
-            top.SendAppearing();
+            try
+            {
+                covered?.SendDisappearing();
+                top.SendAppearing();
+            }
+            catch (Exception e)
+            {
+                Crashes.Add(e);
+                Console.WriteLine("app crashed: " + e);
+            }
             return true;
         }
 
