@@ -24,6 +24,7 @@ namespace DorneNor.Device
         readonly List<Element> elements = new List<Element>();
         readonly Dictionary<Cell, Action> rows = new Dictionary<Cell, Action>();
         readonly List<string> lines = new List<string>();
+        List<Page> shown = new List<Page>();
 
         public static Backend Server { get { return server; } }
         public Droid.MainActivity Activity { get; private set; }
@@ -162,7 +163,11 @@ namespace DorneNor.Device
             while ((DateTime.Now - start).TotalSeconds < 20)
             {
                 Thread.Sleep(20);
-                if (!looper.Idle || Xamarin.Android.Net.AndroidClientHandler.Pending > 0)
+                if (looper.Run(ShowPages))
+                {
+                    quietSince = DateTime.Now;
+                }
+                else if (!looper.Idle || Xamarin.Android.Net.AndroidClientHandler.Pending > 0)
                 {
                     quietSince = DateTime.Now;
                 }
@@ -172,6 +177,40 @@ namespace DorneNor.Device
                 }
             }
             Screen = looper.Run(Render);
+        }
+
+        // Like Android's renderers, tells the pages that came on the screen and those that left it:
+        // the main page or the top modal page, and the current page of each tab or navigation page
+        // in it. Returns whether any changed.
+        bool ShowPages()
+        {
+            var now = new List<Page>();
+            var main = Application.Current?.MainPage;
+            if (main != null)
+            {
+                var modals = main.Navigation.ModalStack;
+                for (var page = modals.Count > 0 ? modals.Last() : main; page != null; page = (page as IPageContainer<Page>)?.CurrentPage)
+                {
+                    now.Add(page);
+                }
+            }
+            if (now.SequenceEqual(shown))
+            {
+                return false;
+            }
+            var left = shown.Except(now).ToList();
+            shown = now;
+            try
+            {
+                left.ForEach(page => page.SendDisappearing());
+                now.ForEach(page => page.SendAppearing());
+            }
+            catch (Exception e)
+            {
+                Crashes.Add(e);
+                Console.WriteLine("app crashed: " + e);
+            }
+            return true;
         }
     }
 }

@@ -14,13 +14,19 @@ namespace DorneNor.Tests
             return new Phone(Path.Combine(Path.GetTempPath(), "dornenor-tests", Guid.NewGuid().ToString("N")));
         }
 
-        // A phone whose user has registered the number and activated it with the code from the SMS.
+        // A phone whose user has registered the number and activated it with the code from the SMS,
+        // on the start tab.
         public static Phone Registered(string number = "701234567")
         {
             var phone = New();
             SendNumber(phone, number);
             phone.Do("toggle " + phone.Line("(av)"));
             phone.Do("tap " + phone.Line("[Aktivera]"));
+            // A customer without a payment method is offered invoice payment; the tests close it.
+            if (phone.Screen.Contains("== PaymentPopUpView"))
+            {
+                phone.Tap("[Stäng]");
+            }
             phone.WaitFor("[flik*]");
             return phone;
         }
