@@ -28,8 +28,9 @@ namespace DorneNor.Shared {
             btnStartParking.Clicked += (s, e ) => {
                 theParentView.ticketData.valueForNoteOnPurchase = editor.Text;
 
-                checkNoteRequirement(companyAccount);
-                PopupNavigation.Instance.PopAsync();
+                if (checkNoteRequirement(companyAccount)) {
+                    PopupNavigation.Instance.PopAsync();
+                }
             };
 
             var stackMainScroll = new ScrollView() {
@@ -53,7 +54,7 @@ namespace DorneNor.Shared {
             this.Content = mainContainer;
         }
 
-        void checkNoteRequirement (CompanyAccount companyAccount) {
+        bool checkNoteRequirement (CompanyAccount companyAccount) {
             if (companyAccount.noteOnPurchase == "OPTIONAL") {
 
                 if (theParentView.ticketData.valueForNoteOnPurchase != null) {
@@ -87,14 +88,16 @@ namespace DorneNor.Shared {
                         }
                     } else {
                         editor.Placeholder = "Note Required";
-                        return;
+                        return false;
                     }
                 } else
 
                 {
                     editor.Placeholder = "Note Required";
+                    return false;
                 }
             }
+            return true;
         }
         protected override void OnAppearing(){
             base.OnAppearing();

@@ -534,6 +534,11 @@ namespace DorneNor.Shared
             if (!onAppearingCalled)
             {
                 onAppearingCalled = true;
+                var location = await Geolocation.GetLocationAsync();
+                if (location != null)
+                {
+                    gpsPosition = new Xamarin.Forms.Maps.Position(location.Latitude, location.Longitude);
+                }
 
                 if (Settings.comesFromRegister && !Settings.customerHasValidPaymentMethod)
                 {
