@@ -24,7 +24,7 @@ namespace DorneNor.Device
         readonly List<Element> elements = new List<Element>();
         readonly Dictionary<Cell, Action> rows = new Dictionary<Cell, Action>();
         readonly List<string> lines = new List<string>();
-        Page shownPage;
+        List<Page> shown = new List<Page>();
 
         public static Backend Server { get { return server; } }
         public Droid.MainActivity Activity { get; private set; }
@@ -168,31 +168,6 @@ namespace DorneNor.Device
             }
         }
 
-        // As the platform does: the page on top (the main page or the top modal page) appears, the one
-        // it covers or replaces disappears. Returns whether the top page changed.
-        bool ShowTopPage()
-        {
-            var main = Application.Current?.MainPage;
-            var top = main?.Navigation.ModalStack.LastOrDefault() ?? main;
-            if (top == shownPage)
-            {
-                return false;
-            }
-            var covered = shownPage;
-            shownPage = top;
-            try
-            {
-                covered?.SendDisappearing();
-                top.SendAppearing();
-            }
-            catch (Exception e)
-            {
-                Crashes.Add(e);
-                Console.WriteLine("app crashed: " + e);
-            }
-            return true;
-        }
-
         // Waits until the app has done what the last action started: the UI thread is idle and no
         // request is under way, for a while; then renders the screen.
         public void Settle()
@@ -212,6 +187,40 @@ namespace DorneNor.Device
                 }
             }
             Screen = looper.Run(Render);
+        }
+
+        // Like Android's renderers, tells the pages that came on the screen and those that left it:
+        // the main page or the top modal page, and the current page of each tab or navigation page
+        // in it. Returns whether any changed.
+        bool ShowPages()
+        {
+            var now = new List<Page>();
+            var main = Application.Current?.MainPage;
+            if (main != null)
+            {
+                var modals = main.Navigation.ModalStack;
+                for (var page = modals.Count > 0 ? modals.Last() : main; page != null; page = (page as IPageContainer<Page>)?.CurrentPage)
+                {
+                    now.Add(page);
+                }
+            }
+            if (now.SequenceEqual(shown))
+            {
+                return false;
+            }
+            var left = shown.Except(now).ToList();
+            shown = now;
+            try
+            {
+                left.ForEach(page => page.SendDisappearing());
+                now.ForEach(page => page.SendAppearing());
+            }
+            catch (Exception e)
+            {
+                Crashes.Add(e);
+                Console.WriteLine("app crashed: " + e);
+            }
+            return true;
         }
     }
 }

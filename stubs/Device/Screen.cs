@@ -52,11 +52,11 @@ namespace DorneNor.Device
         int loading;
         readonly Dictionary<WebView, string> loaded = new Dictionary<WebView, string>();
 
-        // The top page appears (ShowTopPage), and a WebView on the screen loads its URL when it
+        // The pages on the screen appear (ShowPages), and a WebView on the screen loads its URL when it
         // appears or its Source changes. True when something was started.
         bool Show()
         {
-            var changed = ShowTopPage();
+            var changed = ShowPages();
             foreach (var web in WebViews(TopPage()))
             {
                 var url = (web.Source as UrlWebViewSource)?.Url;
