@@ -24,6 +24,7 @@ namespace DorneNor.Device
         readonly List<Element> elements = new List<Element>();
         readonly Dictionary<Cell, Action> rows = new Dictionary<Cell, Action>();
         readonly List<string> lines = new List<string>();
+        Page shown;
 
         public static Backend Server { get { return server; } }
         public Droid.MainActivity Activity { get; private set; }
@@ -162,7 +163,7 @@ namespace DorneNor.Device
             while ((DateTime.Now - start).TotalSeconds < 20)
             {
                 Thread.Sleep(20);
-                if (!looper.Idle || Xamarin.Android.Net.AndroidClientHandler.Pending > 0)
+                if (!looper.Idle || Xamarin.Android.Net.AndroidClientHandler.Pending > 0 || looper.Run(Appear))
                 {
                     quietSince = DateTime.Now;
                 }
@@ -172,6 +173,27 @@ namespace DorneNor.Device
                 }
             }
             Screen = looper.Run(Render);
+        }
+
+        // As Android does, the page that comes to the front (under any popups) gets Appearing and
+        // the one it covers Disappearing.
+        bool Appear()
+        {
+            var main = Application.Current?.MainPage;
+            if (main == null)
+            {
+                return false;
+            }
+            var modals = main.Navigation.ModalStack;
+            var page = Current(modals.Count > 0 ? modals.Last() : main);
+            if (page == shown)
+            {
+                return false;
+            }
+            shown?.SendDisappearing();
+            shown = page;
+            page.SendAppearing();
+            return true;
         }
     }
 }
