@@ -96,7 +96,7 @@ namespace DorneNor.Shared
 
         public void RemoveCar(string lpNumber)
         {
-            Settings.Cars = Settings.Cars.Replace(lpNumber + ",", "");
+            Settings.Cars = ("," + Settings.Cars).Replace("," + lpNumber + ",", ",").Substring(1);
             CarList.Remove(CarList.First(p => p.regNbr == lpNumber));
             UpdateSetting();
             if (SelectedCar != null && SelectedCar.regNbr == lpNumber)

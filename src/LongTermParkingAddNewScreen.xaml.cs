@@ -207,6 +207,7 @@ namespace DorneNor.Shared
                 else if (string.IsNullOrEmpty(Settings.UserId))
                 {
                     await DisplayAlert(Standard.Localization.errorTitle, "Something went wrong. Please log out and log back in", "OK");
+                    lockButtons = false;
                 }
                 else
                 {

@@ -290,6 +290,10 @@ namespace DorneNor.Shared
             if (MessageType.APP_ERROR_RESPONSE.Equals(response.messageType))
             {
                 Settings.ReviewCounterErrors++;
+                if (response.message.Contains(Convert.ToString(MessageType.PERMIT_AGE_LIMIT_ERROR)))
+                {
+                    throw new Exception("Åldergränsen för att ansöka om tillstånd är 18 år.");
+                }
                 throw new Exception("Du har redan ett giltigt tillstånd eller en pågående ansökan. Det är endast tillåtet att ha ett giltigt tillstånd per person.");
             }
 

@@ -14,7 +14,7 @@ namespace DorneNor.Shared
     {
         public void NotifyItemUpdated(object item)
         {
-            OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset, item));
+            OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
         }
     }
 
@@ -225,7 +225,7 @@ namespace DorneNor.Shared
                     {
                         if (ltMainModel.LongTermParkingList[i].PaidPark.TicketCode == item.ticketCode)
                         {
-                            TimeSpan t = DateTime.Now - new DateTime(1970, 1, 1);
+                            TimeSpan t = DateTime.UtcNow - new DateTime(1970, 1, 1);
 
                             long validUntil = ltMainModel.LongTermParkingList[i].PaidPark.ValidUntil - (long)t.TotalMilliseconds;
                             int min = (int)((validUntil / 1000) / 60);
@@ -512,7 +512,7 @@ namespace DorneNor.Shared
                 {
                     throw new Exception(response.infoText);
                 }
-                else if (response.messageType.Equals(MessageType.APP_TICKET_RESPONSE))
+                else if (response.messageType.Equals(MessageType.APP_TICKET_RESPONSE.ToString()))
                 {
                     throw new Exception(response.infoText);
                 }

@@ -214,8 +214,8 @@ namespace DorneNor.Shared
         {
             get
             {
-                // Reads the same condition as IsPermitPaid: status APPROVED and no end date.
-                return Status.Equals("APPROVED") && ValidUntil == null;
+                // An approved renewal of a permit whose end date has already passed.
+                return Status.Equals("APPROVED") && ValidUntil != null && dateStillValid(ValidUntil);
             }
             set
             {
