@@ -23,14 +23,6 @@ namespace DorneNor.Server
         partial void RegisterPaymentHandlers()
         {
             handlers["APP_UPDATE_PAYMENT_DETAILS_REQUEST"] = UpdatePaymentDetails;
-            if (!handlers.ContainsKey("APP_UPDATE_CUSTOMER_DETAILS_REQUEST"))
-            {
-                handlers["APP_UPDATE_CUSTOMER_DETAILS_REQUEST"] = UpdateCustomerDetails;
-            }
-            if (!handlers.ContainsKey("APP_GET_HISTORICAL_SUMMARY_FOR_USER_REQUEST"))
-            {
-                handlers["APP_GET_HISTORICAL_SUMMARY_FOR_USER_REQUEST"] = History;
-            }
             pages["/card"] = CardPage;
             pages["/Success.html"] = context => Write(context.Response, 200, "<html><body>Kortet är registrerat.</body></html>", "text/html");
             pages["/Failure.html"] = context => Write(context.Response, 200, "<html><body>Kortet kunde inte registreras.</body></html>", "text/html");
@@ -93,54 +85,7 @@ namespace DorneNor.Server
             context.Response.Close();
         }
 
-        // A Swedish personal number: twelve digits (ten get the century 19), a date, and the Luhn
-        // check digit over the last ten.
-        Answer UpdateCustomerDetails(JObject m)
-        {
-            var c = Customer(m);
-            if (c == null)
-            {
-                return Error("UNAUTHORIZED", m);
-            }
-            var number = ((string)m["personalIdentityNumber"] ?? "").Replace("-", "");
-            if (number != "")
-            {
-                number = number.Length == 10 ? "19" + number : number;
-                DateTime birth;
-                if (number.Length != 12 || !Luhn(number.Substring(2)) || !DateTime.TryParseExact(number.Substring(0, 8), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out birth))
-                {
-                    return Error("INCORRECT_PERSONAL_IDENTITY_NUMBER", m, "Felaktigt personnummer");
-                }
-                c["personalIdentityNumber"] = number;
-            }
-            if (!string.IsNullOrEmpty((string)m["emailAddress"]))
-            {
-                c["emailAddress"] = m["emailAddress"];
-            }
-            return Ok("APP_UPDATE_CUSTOMER_DETAILS_RESPONSE", CustomerDetails(c));
-        }
-
-        // The customer's ended parkings (and charges, with allProductTypes), newest first.
-        Answer History(JObject m)
-        {
-            var c = Customer(m);
-            if (c == null)
-            {
-                return Error("UNAUTHORIZED", m);
-            }
-            var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-            var all = (bool?)m["allProductTypes"] ?? false;
-            var tickets = ((JArray)c["tickets"] ?? new JArray()).OfType<JObject>()
-                .Where(t => (long?)t["validUntil"] <= now && (all || (string)t["purchaseType"] == "PARKING"))
-                .OrderByDescending(t => (long?)t["validFrom"] ?? 0);
-            return Ok("APP_GET_HISTORICAL_SUMMARY_FOR_USER_RESPONSE", new JObject
-            {
-                ["userId"] = c["userId"],
-                ["companyDivisionGroupCode"] = m["companyDivisionGroupCode"],
-                ["purchasedTickets"] = new JArray(tickets.Select(t => t.DeepClone()))
-            });
-        }
-
+        // The check digit of a card or personal number (Luhn).
         static bool Luhn(string digits)
         {
             var sum = 0;
