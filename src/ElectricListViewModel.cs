@@ -68,6 +68,7 @@ namespace DorneNor.Shared
         {
 
             ChargingDetailList.Clear();
+            current.Clear();
             try
             {
                 string siteId = appOffering.zones[0].externalSiteId;

@@ -778,7 +778,7 @@ namespace DorneNor.Shared
         {
             if (Model.IsChargingStarted || Model.IsChargingPending)
             {
-                if (Settings.ESessionId != string.Empty || Settings.ESessionId != null)
+                if (!string.IsNullOrEmpty(Settings.ESessionId))
                 {
                     currentChargeSessionId = Settings.ESessionId;
                     await StopCharging(currentChargeSessionId);
@@ -1028,7 +1028,12 @@ namespace DorneNor.Shared
                     {
                         isStarted = true;
                         Settings.ESessionStarted = true;
-                        Settings.SessionStartedTime = (long)MillisecondsTimeStamp(Utils.FromUnixTime(response.appTicketResponse.validFrom));
+                        Settings.ESessionStartedTime = (long)MillisecondsTimeStamp(Utils.FromUnixTime(response.appTicketResponse.validFrom));
+                        Model.IsChargingStarted = true;
+                        Model.SessionStatusValue = SessionStatus.ONGOING;
+                        shouldPullContinuously = true;
+                        StartSessionUpdateTimer();
+                        UpdateTimer();
                     }
                     else if (response.resultCode.resultCode == InternalResultCode.REGISTRATION_REQUIRED)
                     {
@@ -1174,6 +1179,7 @@ namespace DorneNor.Shared
                 timer.Cancel();
                 timer = null;
             }
+            UpdateTimer();
         }
         void SetTimer()
         {
@@ -1571,7 +1577,7 @@ namespace DorneNor.Shared
             }
             if (ongoingSessionInfo != null)
             {
-                if (ongoingSessionInfo.chargeSessionId != string.Empty || ongoingSessionInfo.chargeSessionId != null)
+                if (!string.IsNullOrEmpty(ongoingSessionInfo.chargeSessionId))
                 {
                     currentChargeSessionId = ongoingSessionInfo.chargeSessionId;
                     Settings.ESessionId = currentChargeSessionId;

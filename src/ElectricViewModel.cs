@@ -145,6 +145,10 @@ namespace DorneNor.Shared
 				{
 					Settings.EZonePriceDescription = appOffering.priceDescription;
 				}
+				if (detail.shortPriceDescription != null && detail.shortPriceDescription != "")
+				{
+					Settings.EZoneShortPriceDescription = detail.shortPriceDescription;
+				}
 
 				Settings.EZoneCompanyCode = appOffering.companyDivisionCode;
 				Settings.EZoneCompanyDescription = appOffering.companyDivisionDescription;

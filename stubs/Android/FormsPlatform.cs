@@ -1,6 +1,7 @@
 // Plain stand-in for the Android Forms platform (part of the Xamarin.Forms.Platform.Android stand-in):
 // what Forms.Init installs so that Xamarin.Forms runs without a renderer on the phone stand-in.
-// The UI thread is the thread that calls Forms.Init; it must have a SynchronizationContext.
+// The UI thread is the thread that calls Forms.Init; it must have a SynchronizationContext. As the
+// renderers do, it tells pages when they appear and disappear (main page, tabs, pushes, modals).
 using System;
 using System.IO;
 using System.Net.Http;
@@ -16,12 +17,17 @@ namespace Xamarin.Forms.Platform.Android
     public static class FormsPlatform
     {
         static SynchronizationContext mainThread;
+        // The UI thread of the phone whose work this is: what a phone's UI thread starts (its timers
+        // too) goes back to that phone, and is dropped once that phone is switched off.
+        static readonly AsyncLocal<SynchronizationContext> ownThread = new AsyncLocal<SynchronizationContext>();
+        static SynchronizationContext MainThread { get { return ownThread.Value ?? mainThread; } }
         // Running timers, kept referenced so that the collector leaves them alone.
         static readonly System.Collections.Generic.HashSet<Timer> timers = new System.Collections.Generic.HashSet<Timer>();
 
         public static void Install()
         {
             mainThread = SynchronizationContext.Current ?? throw new InvalidOperationException("Forms.Init must run on a UI thread with a SynchronizationContext");
+            ownThread.Value = mainThread;
             Device.PlatformServices = new PlatformServices();
             Device.Info = new PhoneDeviceInfo();
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
@@ -32,6 +38,30 @@ namespace Xamarin.Forms.Platform.Android
         {
             Enable(application);
             application.DescendantAdded += EnablePlatform;
+            // The page the activity shows appears, and the one it replaces disappears.
+            Show(application.MainPage);
+            application.PropertyChanging += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage))
+                {
+                    application.MainPage?.SendDisappearing();
+                }
+            };
+            application.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage))
+                {
+                    Show(application.MainPage);
+                }
+            };
+            // A modal page covers the page under it, which appears again when the modal is popped.
+            application.ModalPushing += (s, e) => Top(application).SendDisappearing();
+            application.ModalPushed += (s, e) => e.Modal.SendAppearing();
+            application.ModalPopped += (s, e) =>
+            {
+                e.Modal.SendDisappearing();
+                Top(application).SendAppearing();
+            };
         }
 
         // Page.DisplayAlert and DisplayActionSheet only send their message when the page is enabled.
@@ -40,11 +70,56 @@ namespace Xamarin.Forms.Platform.Android
             Enable(e.Element);
         }
 
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<NavigationPage, object> navigations = new System.Runtime.CompilerServices.ConditionalWeakTable<NavigationPage, object>();
+
+        // A navigation page on the screen tells the page it leaves and the page it shows, as the
+        // Android renderer does.
+        static void Turn(NavigationPage navigation, Page from, Page to)
+        {
+            if (navigation.Parent is TabbedPage tabs && tabs.CurrentPage != navigation)
+            {
+                return;
+            }
+            from.SendDisappearing();
+            to.SendAppearing();
+        }
+
+        static Page Top(Application application)
+        {
+            var modals = application.MainPage.Navigation.ModalStack;
+            return modals.Count > 0 ? modals[modals.Count - 1] : application.MainPage;
+        }
+
+        // A shown page appears; on a tab page each tab chosen appears and the one left disappears.
+        static void Show(Page page)
+        {
+            if (page is TabbedPage tabs)
+            {
+                tabs.PropertyChanging += (s, e) =>
+                {
+                    if (e.PropertyName == nameof(TabbedPage.CurrentPage))
+                    {
+                        tabs.CurrentPage?.SendDisappearing();
+                    }
+                };
+                tabs.CurrentPageChanged += (s, e) => tabs.CurrentPage?.SendAppearing();
+            }
+            page?.SendAppearing();
+        }
+
         public static void Enable(Element element)
         {
             if (element is VisualElement visual)
             {
                 visual.IsPlatformEnabled = true;
+            }
+            // The renderer is not walked into from the app: a page on the screen hooks its navigation page.
+            if (element is Page && element.Parent is NavigationPage navigation && !navigations.TryGetValue(navigation, out _))
+            {
+                navigations.Add(navigation, null);
+                navigation.Pushed += (s, e) => Turn(navigation, navigation.Navigation.NavigationStack[navigation.Navigation.NavigationStack.Count - 2], e.Page);
+                navigation.Popped += (s, e) => Turn(navigation, e.Page, navigation.CurrentPage);
+                navigation.PoppedToRoot += (s, e) => ((PoppedToRootEventArgs)e).PoppedPages.ForEach(p => Turn(navigation, p, navigation.CurrentPage));
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
@@ -54,13 +129,13 @@ namespace Xamarin.Forms.Platform.Android
 
         class PlatformServices : IPlatformServices
         {
-            public bool IsInvokeRequired { get { return SynchronizationContext.Current != mainThread; } }
+            public bool IsInvokeRequired { get { return SynchronizationContext.Current != MainThread; } }
             public OSAppTheme RequestedTheme { get { return OSAppTheme.Light; } }
             public string RuntimePlatform { get { return Device.Android; } }
 
             public void BeginInvokeOnMainThread(Action action)
             {
-                mainThread.Post(_ => action(), null);
+                MainThread.Post(_ => action(), null);
             }
 
             public Ticker CreateTicker()
@@ -119,7 +194,7 @@ namespace Xamarin.Forms.Platform.Android
             public void StartTimer(TimeSpan interval, Func<bool> callback)
             {
                 Timer timer = null;
-                timer = new Timer(_ => mainThread.Post(__ =>
+                timer = new Timer(_ => MainThread.Post(__ =>
                 {
                     if (!callback())
                     {
@@ -154,7 +229,7 @@ namespace Xamarin.Forms.Platform.Android
 
             protected override void EnableTimer()
             {
-                timer = new Timer(_ => mainThread.Post(__ => SendSignals(), null), null, 16, 16);
+                timer = new Timer(_ => MainThread.Post(__ => SendSignals(), null), null, 16, 16);
             }
 
             protected override void DisableTimer()

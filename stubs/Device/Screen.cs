@@ -13,6 +13,8 @@ namespace DorneNor.Device
 {
     public partial class Phone
     {
+        Pin infoWindow;
+
         string Render()
         {
             targets.Clear();
@@ -169,7 +171,16 @@ namespace DorneNor.Device
                     Add("karta " + map.MapType + (region == null ? "" : " kring " + region.Value.Latitude.ToString("0.0000") + "," + region.Value.Longitude.ToString("0.0000")) + ", " + map.Pins.Count + " nålar", map);
                     foreach (var pin in map.Pins.ToList())
                     {
-                        Add("• nål " + pin.Label + (string.IsNullOrEmpty(pin.Address) ? "" : " - " + pin.Address), map, pin.SendMarkerClick);
+                        Add("• nål " + pin.Label + (string.IsNullOrEmpty(pin.Address) ? "" : " - " + pin.Address), map, () =>
+                        {
+                            infoWindow = pin;
+                            pin.SendMarkerClick();
+                        });
+                        // A tapped pin shows its info window, which is tapped in its turn.
+                        if (pin == infoWindow)
+                        {
+                            Add("[" + pin.Label + (string.IsNullOrEmpty(pin.Address) ? "" : " - " + pin.Address) + "]", map, pin.SendInfoWindowClick);
+                        }
                     }
                     break;
             }

@@ -17,7 +17,8 @@ namespace DorneNor.Tests
                 Phones.SendNumber(phone, "701112233");
                 Assert.Contains("== ConfirmDeviceView", phone.Screen);
                 phone.Do("toggle " + phone.Line("(av)"));
-                Assert.Contains("[flik*] Parkera", phone.Tap("[Aktivera]"));
+                Assert.Contains("== PaymentPopUpView", phone.Tap("[Aktivera]"));
+                Assert.Contains("[flik*] Parkera", phone.Tap("[Stäng]"));
                 folder = Environment.GetEnvironmentVariable("PHONE_DATA_DIR");
                 Assert.Equal("46701112233", Settings.Msisdn);
             }

@@ -17,10 +17,25 @@ namespace DorneNor.Tests
         // A phone whose user has registered the number and activated it with the code from the SMS.
         public static Phone Registered(string number = "701234567")
         {
-            var phone = New();
+            return Register(New(), number);
+        }
+
+        // Registers and activates the number on the phone. A customer without a payment method is
+        // first offered to open an account (the start tab's popup), which is closed.
+        public static Phone Register(Phone phone, string number)
+        {
             SendNumber(phone, number);
             phone.Do("toggle " + phone.Line("(av)"));
             phone.Do("tap " + phone.Line("[Aktivera]"));
+            var until = DateTime.Now.AddSeconds(10);
+            while (!phone.Screen.Contains("[flik*]") && !phone.Screen.Contains("== PaymentPopUpView") && DateTime.Now < until)
+            {
+                phone.Do("");
+            }
+            if (phone.Screen.Contains("== PaymentPopUpView"))
+            {
+                phone.Tap("[Stäng]");
+            }
             phone.WaitFor("[flik*]");
             return phone;
         }
