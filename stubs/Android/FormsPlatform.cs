@@ -16,12 +16,17 @@ namespace Xamarin.Forms.Platform.Android
     public static class FormsPlatform
     {
         static SynchronizationContext mainThread;
+        // The UI thread of the phone whose work this is: what a phone's UI thread starts (its timers
+        // too) goes back to that phone, and is dropped once that phone is switched off.
+        static readonly AsyncLocal<SynchronizationContext> ownThread = new AsyncLocal<SynchronizationContext>();
+        static SynchronizationContext MainThread { get { return ownThread.Value ?? mainThread; } }
         // Running timers, kept referenced so that the collector leaves them alone.
         static readonly System.Collections.Generic.HashSet<Timer> timers = new System.Collections.Generic.HashSet<Timer>();
 
         public static void Install()
         {
             mainThread = SynchronizationContext.Current ?? throw new InvalidOperationException("Forms.Init must run on a UI thread with a SynchronizationContext");
+            ownThread.Value = mainThread;
             Device.PlatformServices = new PlatformServices();
             Device.Info = new PhoneDeviceInfo();
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
@@ -54,13 +59,13 @@ namespace Xamarin.Forms.Platform.Android
 
         class PlatformServices : IPlatformServices
         {
-            public bool IsInvokeRequired { get { return SynchronizationContext.Current != mainThread; } }
+            public bool IsInvokeRequired { get { return SynchronizationContext.Current != MainThread; } }
             public OSAppTheme RequestedTheme { get { return OSAppTheme.Light; } }
             public string RuntimePlatform { get { return Device.Android; } }
 
             public void BeginInvokeOnMainThread(Action action)
             {
-                mainThread.Post(_ => action(), null);
+                MainThread.Post(_ => action(), null);
             }
 
             public Ticker CreateTicker()
@@ -119,7 +124,7 @@ namespace Xamarin.Forms.Platform.Android
             public void StartTimer(TimeSpan interval, Func<bool> callback)
             {
                 Timer timer = null;
-                timer = new Timer(_ => mainThread.Post(__ =>
+                timer = new Timer(_ => MainThread.Post(__ =>
                 {
                     if (!callback())
                     {
@@ -154,7 +159,7 @@ namespace Xamarin.Forms.Platform.Android
 
             protected override void EnableTimer()
             {
-                timer = new Timer(_ => mainThread.Post(__ => SendSignals(), null), null, 16, 16);
+                timer = new Timer(_ => MainThread.Post(__ => SendSignals(), null), null, 16, 16);
             }
 
             protected override void DisableTimer()

@@ -43,13 +43,8 @@ namespace DorneNor.Server
         {
             var offering = (JObject)o.DeepClone();
             offering.Remove("permitRules");
-            offering["occupancy"] = Customers.OfType<JObject>().SelectMany(LongTermTickets).Count(t => (string)t["ticketCode"] == (string)o["ticketCode"] && (long)t["validUntil"] > NowMs());
+            offering["occupancy"] = Customers.OfType<JObject>().SelectMany(LongTermTickets).Count(t => (string)t["ticketCode"] == (string)o["ticketCode"] && (long)t["validUntil"] > Now());
             return offering;
-        }
-
-        static long NowMs()
-        {
-            return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
         }
 
         // Permit times as the app parses them: local time text.
@@ -85,7 +80,7 @@ namespace DorneNor.Server
 
         JObject RunningTicket(JObject customer, string plate, string ticketCode)
         {
-            return LongTermTickets(customer).FirstOrDefault(t => (string)t["registrationNumber"] == plate && (string)t["ticketCode"] == ticketCode && (long)t["validUntil"] > NowMs());
+            return LongTermTickets(customer).FirstOrDefault(t => (string)t["registrationNumber"] == plate && (string)t["ticketCode"] == ticketCode && (long)t["validUntil"] > Now());
         }
 
         // APP_GET_HISTORICAL_SUMMARY_FOR_USER_REQUEST: the customer's purchases and permits.
@@ -105,14 +100,14 @@ namespace DorneNor.Server
                 return Error("UNAUTHORIZED", m);
             }
             var all = (bool?)m["allProductTypes"] ?? false;
-            var tickets = Items(customer, "tickets").Where(t => all || (string)t["productType"] == "LONG_TERM" && (long)t["validUntil"] > NowMs()).Select(t =>
+            var tickets = Items(customer, "tickets").Where(t => all || (string)t["productType"] == "LONG_TERM" && (long)t["validUntil"] > Now()).Select(t =>
             {
                 var ticket = (JObject)t.DeepClone();
                 var offering = LongTermOffering(t["companyDivisionCode"], t["ticketCode"]);
                 var maxFuture = (long?)offering?["maxFutureSessionMinutes"] ?? 0;
                 if ((string)t["productType"] == "LONG_TERM")
                 {
-                    ticket["extendable"] = (string)t["restriction"] == "NONE" && (maxFuture == 0 || (long)t["validUntil"] + (long)offering["validityTimeInMinutes"] * 60000 <= NowMs() + maxFuture * 60000);
+                    ticket["extendable"] = (string)t["restriction"] == "NONE" && (maxFuture == 0 || (long)t["validUntil"] + (long)offering["validityTimeInMinutes"] * 60000 <= Now() + maxFuture * 60000);
                 }
                 return ticket;
             });
@@ -127,7 +122,7 @@ namespace DorneNor.Server
 
         JObject PermitInformation(JObject customer, JObject permit)
         {
-            var tickets = LongTermTickets(customer).Where(t => (string)t["permitId"] == (string)permit["permitId"] && (string)t["restriction"] == "REQUIRES_PERMIT" && (long)t["validUntil"] > NowMs());
+            var tickets = LongTermTickets(customer).Where(t => (string)t["permitId"] == (string)permit["permitId"] && (string)t["restriction"] == "REQUIRES_PERMIT" && (long)t["validUntil"] > Now());
             var information = new JObject { ["permitId"] = new JObject { ["uuid"] = permit["permitId"] } };
             foreach (var field in new[] { "registrationNumber", "companyDivisionCode", "companyDescription", "zoneDescription", "orderCode", "status", "subscriptionId" })
             {
@@ -171,7 +166,7 @@ namespace DorneNor.Server
             }
             var permits = List(customer, "permits");
             var own = permits.OfType<JObject>().FirstOrDefault(p => (string)p["registrationNumber"] == plate && (string)p["companyDivisionCode"] == division);
-            if (own != null && (string)own["status"] == "PAID" && (long)own["validUntil"] < NowMs() + 30L * 24 * 3600000)
+            if (own != null && (string)own["status"] == "PAID" && (long)own["validUntil"] < Now() + 30L * 24 * 3600000)
             {
                 own["status"] = "APPROVED";
                 return Ok("APP_RESIDENTIAL_PARKING_APPLICATION_RESPONSE", new JObject { ["status"] = own["status"], ["orderCode"] = own["orderCode"] });
@@ -267,7 +262,7 @@ namespace DorneNor.Server
             {
                 return Error("RESERVE_FAILED_CARD_DENIED", m, "Lägg till ett betalsätt för att köpa biljetten.");
             }
-            var now = NowMs();
+            var now = Now();
             var minutes = Minutes((string)m["parkingTime"]) ?? (long)offering["validityTimeInMinutes"];
             JObject permit = null;
             var from = now;
@@ -398,7 +393,7 @@ namespace DorneNor.Server
                 return Error("UNAUTHORIZED", m);
             }
             var plate = Plate(m["newRegistrationNumber"]);
-            var ticket = LongTermTickets(customer).FirstOrDefault(t => (string)t["mCodeNumber"] == (string)m["mCodeNumber"] && (string)t["registrationNumber"] == Plate(m["oldRegistrationNumber"]) && (long)t["validUntil"] > NowMs());
+            var ticket = LongTermTickets(customer).FirstOrDefault(t => (string)t["mCodeNumber"] == (string)m["mCodeNumber"] && (string)t["registrationNumber"] == Plate(m["oldRegistrationNumber"]) && (long)t["validUntil"] > Now());
             string refusal = null;
             if (ticket == null || plate == "")
             {

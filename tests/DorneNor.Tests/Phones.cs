@@ -14,11 +14,16 @@ namespace DorneNor.Tests
             return new Phone(Path.Combine(Path.GetTempPath(), "dornenor-tests", Guid.NewGuid().ToString("N")));
         }
 
-        // A phone whose user has registered the number and activated it with the code from the SMS
-        // (and closed the invoice suggestion that a user without a payment method gets).
+        // A phone whose user has registered the number and activated it with the code from the SMS.
         public static Phone Registered(string number = "701234567")
         {
-            var phone = New();
+            return Register(New(), number);
+        }
+
+        // Registers and activates the number on the phone. A customer without a payment method is
+        // first offered to open an account (the start tab's popup), which is closed.
+        public static Phone Register(Phone phone, string number)
+        {
             SendNumber(phone, number);
             phone.Do("toggle " + phone.Line("(av)"));
             if (phone.Tap("[Aktivera]").Contains("== PaymentPopUpView"))
