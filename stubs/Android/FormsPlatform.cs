@@ -106,9 +106,10 @@ namespace Xamarin.Forms.Platform.Android
                 return new HttpClient().GetStreamAsync(uri, cancellationToken);
             }
 
+            // The app's own storage: a folder in the phone's data folder (UriImageSource caches there).
             public IIsolatedStorageFile GetUserStoreForApplication()
             {
-                throw new NotSupportedException();
+                return new AppStore();
             }
 
             public void OpenUriAction(Uri uri)
@@ -161,6 +162,47 @@ namespace Xamarin.Forms.Platform.Android
             {
                 timer?.Dispose();
                 timer = null;
+            }
+        }
+
+        class AppStore : IIsolatedStorageFile
+        {
+            readonly string root = Path.Combine(Environment.GetEnvironmentVariable("PHONE_DATA_DIR") ?? ".phone", "store");
+
+            string Full(string path)
+            {
+                return Path.Combine(root, path);
+            }
+
+            public Task CreateDirectoryAsync(string path)
+            {
+                Directory.CreateDirectory(Full(path));
+                return Task.CompletedTask;
+            }
+
+            public Task<bool> GetDirectoryExistsAsync(string path)
+            {
+                return Task.FromResult(Directory.Exists(Full(path)));
+            }
+
+            public Task<bool> GetFileExistsAsync(string path)
+            {
+                return Task.FromResult(File.Exists(Full(path)));
+            }
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path)
+            {
+                return Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+            }
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access)
+            {
+                return OpenFileAsync(path, mode, access, FileShare.Read);
+            }
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+            {
+                return Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
             }
         }
 

@@ -78,6 +78,9 @@ namespace DorneNor.Device
                 MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
                 MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
                 PopupNavigation.Instance.PopupStack.ToList().ForEach(p => PopupNavigation.Instance.RemovePageAsync(p, false));
+                // Switched off, the app's process ends, and with it its running timers.
+                (Application.Current as App)?.timer?.Cancel();
+                StartParkingView.estimatedTimer?.Cancel();
             }, null);
             looper.Stop();
         }

@@ -227,7 +227,7 @@ namespace DorneNor.Device
                     Add(check.IsChecked ? "[x]" : "[ ]", check, () => check.IsChecked = !check.IsChecked);
                     return;
                 case Slider slider:
-                    Add("reglage " + slider.Value + " (" + slider.Minimum + "-" + slider.Maximum + ")", slider);
+                    Add("reglage " + slider.Value + " (" + slider.Minimum + "-" + slider.Maximum + ")" + (slider.IsEnabled ? "" : " låst"), slider);
                     return;
                 case Picker picker:
                     var items = picker.Items.Count > 0 ? picker.Items.Cast<object>() : (picker.ItemsSource ?? new object[0]).Cast<object>().Select(i => picker.ItemDisplayBinding == null ? i : DisplayOf(picker, i));
@@ -411,6 +411,11 @@ namespace DorneNor.Device
         {
             if (elements[n - 1] is Slider slider)
             {
+                if (!slider.IsEnabled)
+                {
+                    Console.WriteLine("phone: the slider does not move");
+                    return;
+                }
                 var controller = (ISliderController)slider;
                 controller.SendDragStarted();
                 slider.Value = value;
