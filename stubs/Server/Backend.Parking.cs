@@ -1,6 +1,8 @@
 // Replacement backend: short-term parking. The zone offerings of every product type, the zone
 // polygons as GeoJSON, price estimates from the zones' tariffs, parking tickets (session START and
-// STOP), their delivery reports and the customer's running parkings.
+// STOP, a free stop within a zone's first minutes), their delivery reports, changes of the stop
+// time, the customer's running parkings and the state of one plate's parking. The sessions are kept
+// in Seed["parkingSessions"]; each parking is also one of its customer's "tickets" (the history).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,11 +15,12 @@ namespace DorneNor.Server
     public partial class Backend
     {
         List<JObject> parkingZones;
-        readonly List<JObject> parkingSessions = new List<JObject>();
+        JArray parkingSessions;
 
         partial void RegisterParkingHandlers()
         {
             parkingZones = ParkingZones().ToList();
+            Seed["parkingSessions"] = parkingSessions = new JArray();
             offerings["REGULAR"] = m => parkingZones.Where(z => string.IsNullOrEmpty((string)m["zoneCode"]) || (string)z["ticketCode"] == (string)m["zoneCode"]).Select(Offering);
             handlers["APP_TICKET_OFFERINGS_REQUEST"] = m =>
             {
@@ -27,15 +30,11 @@ namespace DorneNor.Server
             };
             handlers["APP_PRICE_INFO_REQUEST"] = PriceInfo;
             handlers["APP_TICKET_REQUEST"] = Ticket;
+            handlers["UPDATE_STOP_TIME_REQUEST"] = UpdateStopTime;
             handlers["APP_DELIVERY_REPORT"] = m =>
             {
-                var session = parkingSessions.FirstOrDefault(s => (string)s["deliveryReportId"] == (string)m["deliveryReportId"]);
-                if (session == null)
-                {
-                    return Error("UNKNOWN_DELIVERY_REPORT", m);
-                }
-                session["delivered"] = (bool)m["ticketReceived"];
-                return Ok("APP_DELIVERY_REPORT_RESPONSE", new { success = true });
+                var session = DeliveredParking(m);
+                return session == null ? Error("UNKNOWN_DELIVERY_REPORT", m) : Ok("APP_DELIVERY_REPORT_RESPONSE", new { success = true });
             };
             handlers["APP_ONGOING_SESSIONS_REQUEST"] = m => Ok("APP_ONGOING_SESSIONS_RESPONSE", new JObject
             {
@@ -52,19 +51,7 @@ namespace DorneNor.Server
                     ["merchantCode"] = s["companyDivisionCode"]
                 }))
             });
-            handlers["APP_ONGOING_SESSION_INFO_REQUEST"] = m =>
-            {
-                var running = Running(Customer(m), Plate((string)m["registrationNumber"])).ToList();
-                if (running.Count != 1)
-                {
-                    return Ok("APP_ONGOING_SESSION_INFO_RESPONSE", new { status = running.Count == 0 ? "NO_ONGOING_SESSION" : "MORE_THAN_ONE_ONGOING_SESSION" });
-                }
-                var info = TicketAnswer(running[0]);
-                info["status"] = "ONGOING_SESSION";
-                info["registrationNumber"] = running[0]["registrationNumber"];
-                info["startDate"] = running[0]["validFrom"];
-                return Ok("APP_ONGOING_SESSION_INFO_RESPONSE", info);
-            };
+            handlers["APP_ONGOING_SESSION_INFO_REQUEST"] = m => Customer(m) == null ? Error("UNAUTHORIZED", m) : Ok("APP_ONGOING_SESSION_INFO_RESPONSE", ParkingSessionInfo(m));
             pages["/zones.geojson"] = context => Write(context.Response, 200, new JObject
             {
                 ["type"] = "FeatureCollection",
@@ -75,6 +62,39 @@ namespace DorneNor.Server
                     ["properties"] = new JObject { ["ticketCode"] = z["ticketCode"], ["stroke"] = "#FF1565C0", ["fill"] = "#441565C0" }
                 }))
             }.ToString(Newtonsoft.Json.Formatting.None), "application/geo+json");
+        }
+
+        // The parking whose delivery report this is, marked as received (or not) by the phone.
+        JObject DeliveredParking(JObject m)
+        {
+            var session = parkingSessions.Children<JObject>().FirstOrDefault(s => (string)s["deliveryReportId"] == (string)m["deliveryReportId"]);
+            if (session != null)
+            {
+                session["delivered"] = (bool)m["ticketReceived"];
+            }
+            return session;
+        }
+
+        // The parking of the plate (or of the customer's only one): ONGOING_SESSION with the ticket,
+        // MORE_THAN_ONE_ONGOING_SESSION, or NO_ONGOING_SESSION with the plate's last ended ticket.
+        JObject ParkingSessionInfo(JObject m)
+        {
+            var customer = Customer(m);
+            var plate = Plate((string)m["registrationNumber"]);
+            var running = Running(customer, plate).ToList();
+            if (running.Count > 1)
+            {
+                return new JObject { ["status"] = "MORE_THAN_ONE_ONGOING_SESSION" };
+            }
+            var session = running.FirstOrDefault() ?? parkingSessions.Children<JObject>()
+                .Where(s => (string)s["userId"] == (string)customer["userId"] && (bool)s["delivered"] && s["cancelled"] == null
+                    && (string.IsNullOrEmpty(plate) || (string)s["registrationNumber"] == plate) && (long)s["validUntil"] <= Now())
+                .OrderByDescending(s => (long)s["validUntil"]).FirstOrDefault();
+            var info = session == null ? new JObject() : TicketAnswer(session);
+            info["status"] = running.Count == 1 ? "ONGOING_SESSION" : "NO_ONGOING_SESSION";
+            info["registrationNumber"] = session?["registrationNumber"];
+            info["startDate"] = session?["validFrom"];
+            return info;
         }
 
         // The seed's zones; a "series" entry stands for that many zones on a ring around "around",
@@ -192,7 +212,7 @@ namespace DorneNor.Server
         // The customer's running parkings (delivered, not stopped, not run out), of one plate or all.
         IEnumerable<JObject> Running(JObject customer, string plate)
         {
-            return parkingSessions.Where(s => customer != null && (string)s["userId"] == (string)customer["userId"] && IsRunning(s)
+            return parkingSessions.Children<JObject>().Where(s => customer != null && (string)s["userId"] == (string)customer["userId"] && IsRunning(s)
                 && (string.IsNullOrEmpty(plate) || (string)s["registrationNumber"] == plate));
         }
 
@@ -259,7 +279,7 @@ namespace DorneNor.Server
             {
                 return refusal;
             }
-            if (parkingSessions.Any(s => (string)s["registrationNumber"] == plate && IsRunning(s)))
+            if (parkingSessions.Children<JObject>().Any(s => (string)s["registrationNumber"] == plate && IsRunning(s)))
             {
                 return Info("SESSION_ALREADY_EXISTS", "Det finns redan en pågående parkering för " + plate + ".");
             }
@@ -309,11 +329,13 @@ namespace DorneNor.Server
             };
             Charge(session, z, minutes);
             parkingSessions.Add(session);
+            Record(session);
             Log("ticket " + session["mCodeNumber"] + " for " + plate + " in " + z["ticketCode"] + ", sent from " + Text((double)m["latitude"]) + "," + Text((double)m["longitude"]));
             return Ok("APP_TICKET_RESPONSE", TicketAnswer(session));
         }
 
-        // Ends the plate's running parking now: the price of the minutes begun, and a new delivery report.
+        // Ends the plate's running parking now: the price of the minutes begun, and a new delivery
+        // report; within the zone's free minutes the parking is cancelled and costs nothing.
         Answer StopTicket(JObject m, JObject customer, string plate)
         {
             var session = Running(customer, plate).FirstOrDefault();
@@ -322,10 +344,47 @@ namespace DorneNor.Server
                 return Info("NO_ONGOING_SESSION", "Det finns ingen pågående parkering för " + plate + ".");
             }
             var now = Now();
+            var z = Zone(session);
+            var minutes = (long)Math.Ceiling((now - (long)session["validFrom"]) / 60000.0);
             session["stoppedAt"] = now;
             session["validUntil"] = now;
-            Charge(session, Zone(session), (long)Math.Ceiling((now - (long)session["validFrom"]) / 60000.0));
+            Charge(session, z, minutes);
+            var free = (long?)z["tariff"]["freeStopMinutes"];
+            if (minutes <= (free ?? -1))
+            {
+                session["cancelled"] = true;
+                Record(session);
+                return Ok("APP_SESSION_CANCELLED_RESPONSE", new { infoText = "Parkeringen avslutades inom " + free + " min och är avgiftsfri." });
+            }
+            Record(session);
             return Ok("APP_TICKET_RESPONSE", TicketAnswer(session));
+        }
+
+        // Moves the end of the customer's running ticket (orderId, else the plate's parking) to
+        // reserveMinutes after its start, at the price of that time; a refused change keeps the
+        // ticket and answers without validUntil.
+        Answer UpdateStopTime(JObject m)
+        {
+            var customer = Customer(m);
+            if (customer == null)
+            {
+                return Error("UNAUTHORIZED", m);
+            }
+            var session = Running(customer, null).FirstOrDefault(s => (string)s["mCodeNumber"] == (string)m["orderId"])
+                ?? Running(customer, Plate((string)m["registrationNumber"])).FirstOrDefault();
+            var minutes = (long?)m["reserveMinutes"] ?? 0;
+            var z = session == null ? null : Zone(session);
+            var until = session == null ? 0 : (long)session["validFrom"] + minutes * 60000;
+            if (session == null || (bool?)z["allowUpdateStopTime"] == false || until <= Now() || Refusal(z, minutes, null) != null)
+            {
+                return Ok("UPDATE_STOP_TIME_RESPONSE", new { status = "FAILED" });
+            }
+            session["validUntil"] = until;
+            Charge(session, z, minutes);
+            Record(session);
+            var answer = TicketAnswer(session);
+            answer["status"] = "OK";
+            return Ok("UPDATE_STOP_TIME_RESPONSE", answer);
         }
 
         // Sets the session's price for the minutes, its VAT (25 % included) and service fee in
@@ -338,6 +397,30 @@ namespace DorneNor.Server
             session["taxInCents"] = (long)Math.Round(cents * 0.2m);
             session["serviceFeeInCents"] = fee;
             session["deliveryReportId"] = Guid.NewGuid().ToString("N");
+        }
+
+        // The parking as one of its customer's tickets, which the history lists once it has ended;
+        // a cancelled parking is taken out.
+        void Record(JObject s)
+        {
+            var customer = Customers.Children<JObject>().First(c => (string)c["userId"] == (string)s["userId"]);
+            var tickets = (JArray)customer["tickets"] ?? (JArray)(customer["tickets"] = new JArray());
+            tickets.Children<JObject>().FirstOrDefault(t => (string)t["mCodeNumber"] == (string)s["mCodeNumber"])?.Remove();
+            if (s["cancelled"] == null)
+            {
+                tickets.Add(new JObject
+                {
+                    ["purchaseType"] = "PARKING",
+                    ["registrationNumber"] = s["registrationNumber"],
+                    ["zoneCode"] = s["ticketCode"],
+                    ["zoneDescription"] = Zone(s)["description"],
+                    ["mCodeNumber"] = s["mCodeNumber"],
+                    ["paymentId"] = s["paymentId"],
+                    ["price"] = ((long)s["priceInCents"] / 100m).ToString("0.00", CultureInfo.InvariantCulture),
+                    ["validFrom"] = s["validFrom"],
+                    ["validUntil"] = s["validUntil"]
+                });
+            }
         }
 
         JObject TicketAnswer(JObject s)
@@ -354,7 +437,7 @@ namespace DorneNor.Server
                 ["taxInCents"] = s["taxInCents"],
                 ["showServiceFee"] = (long)s["serviceFeeInCents"] > 0,
                 ["serviceFeeAmount"] = s["serviceFeeInCents"],
-                ["serviceFeeVatAmount"] = Math.Round((long)s["serviceFeeInCents"] * 0.2m),
+                ["serviceFeeVatAmount"] = (long)Math.Round((long)s["serviceFeeInCents"] * 0.2m),
                 ["ticketCode"] = z["ticketCode"],
                 ["ticketDescription"] = z["description"],
                 ["allowUpdateStopTime"] = (bool?)z["allowUpdateStopTime"] ?? true,
