@@ -110,7 +110,7 @@ namespace DorneNor.Shared
             addRow(Localization.whichVAT, formatCents(taxInCents));
             if (ticket != null && ticket.showServiceFee)
             {
-                addRow(Localization.whichServiceFee, ticket.serviceFeeAmount.ToString("0.00") + " SEK");
+                addRow(Localization.whichServiceFee, formatCents((long)ticket.serviceFeeAmount));
             }
             addRow(Localization.TicketId, ticketId);
         }

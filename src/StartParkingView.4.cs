@@ -506,6 +506,9 @@ namespace DorneNor.Shared
                     // Use server as truth
                     Settings.PreliminaryValidFrom = ongoingSessionInfoResponse.validFrom;
                     Settings.PreliminaryValidUntil = ongoingSessionInfoResponse.validUntil;
+                    Settings.PreliminaryPriceInCents = ongoingSessionInfoResponse.priceInCents;
+                    Settings.PreliminaryTaxInCents = ongoingSessionInfoResponse.taxInCents;
+                    Settings.PreliminaryMcodeNumber = Settings.ticketIdSettings = ongoingSessionInfoResponse.mCodeNumber;
 
                     Settings.SessionStarted = true;
                     Settings.SessionStartedTime = (long)MillisecondsTimeStamp(Utils.FromUnixTime(ongoingSessionInfoResponse.startDate));
@@ -601,17 +604,17 @@ namespace DorneNor.Shared
 
             UpdateStopTimeResponse updatedTicket = await requestSender.sendChangeTicketRequest(ticketData, isRegisterRequest);
 
-            if(updatedTicket != null)
+            if(updatedTicket != null && updatedTicket.validUntil == 0)
             {
-                if(updatedTicket.validUntil == 0)
-                {
-                    await this.DisplayAlert(Localization.errorTitle, Localization.errorTryAgain, "OK");
-                }
-
+                await this.DisplayAlert(Localization.errorTitle, Localization.errorTryAgain, "OK");
+            }
+            else if(updatedTicket != null)
+            {
                 Settings.PreliminaryPriceInCents = updatedTicket.priceInCents;
                 Settings.PreliminaryTaxInCents = updatedTicket.taxInCents;
                 Settings.PreliminaryValidUntil = updatedTicket.validUntil;
                 Settings.ZoneSelectedMinutes = Settings.ZoneSelectedMinutesTemp;
+                createNotification();
 
                 long validUntil = Convert.ToInt64(Settings.PreliminaryValidUntil);
                 DateTime stop = Utils.FromUnixTime(validUntil);

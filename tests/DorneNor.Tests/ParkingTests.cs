@@ -236,7 +236,8 @@ namespace DorneNor.Tests
                 Assert.Contains("Det finns redan en pågående parkering för HKT601.", phone.Tap("[Starta parkering]"));
                 Assert.Contains("[Stoppa parkering]", phone.Do("answer 1"));
 
-                Assert.Contains("== ReceiptView", phone.Tap("[Stoppa parkering]"));
+                // Stopped within zone 1304's first 10 minutes, the parking is free.
+                Assert.Contains("== Alert: Parkeringen avbröts", phone.Tap("[Stoppa parkering]"));
                 Assert.Empty(phone.Crashes);
             }
         }
@@ -318,24 +319,24 @@ namespace DorneNor.Tests
 
         // The plate and zone buttons follow the menu button and the header's empty button, which
         // gives way to the activity indicator while a request is under way.
-        static int PlateButton(Phone phone)
+        internal static int PlateButton(Phone phone)
         {
             var menu = phone.Line("[slideout_black.png]");
             return phone.Screen.Contains("\n" + (menu + 1).ToString().PadLeft(3) + ". []\n") ? menu + 2 : menu + 1;
         }
 
-        static int ZoneButton(Phone phone)
+        internal static int ZoneButton(Phone phone)
         {
             return PlateButton(phone) + 1;
         }
 
-        static string SavePlate(Phone phone, string plate)
+        internal static string SavePlate(Phone phone, string plate)
         {
             phone.Do("type " + (phone.Line("Registreringsnummer") + 1) + " " + plate);
             return phone.Tap("[Spara]");
         }
 
-        static void AddPlate(Phone phone, string plate)
+        internal static void AddPlate(Phone phone, string plate)
         {
             phone.Do("tap " + PlateButton(phone));
             if (!phone.Screen.Contains("== NewCarPopupPage"))
@@ -346,7 +347,7 @@ namespace DorneNor.Tests
         }
 
         // Picks the zone from the list, found by its code.
-        static void PickZone(Phone phone, string code)
+        internal static void PickZone(Phone phone, string code)
         {
             phone.Do("tap " + ZoneButton(phone));
             phone.WaitFor("Närmaste zoner");
@@ -354,13 +355,13 @@ namespace DorneNor.Tests
             phone.Tap("• " + code);
         }
 
-        static string EndTime(string screen)
+        internal static string EndTime(string screen)
         {
             return Regex.Match(screen, @"Sluttid: (\d\d:\d\d)").Groups[1].Value;
         }
 
         // What the in-process server logged while the action ran.
-        static string ServerLog(Action action)
+        internal static string ServerLog(Action action)
         {
             var console = Console.Out;
             var log = new StringWriter();
