@@ -48,6 +48,14 @@ namespace DorneNor.Tests
             return phone.WaitFor("Uttag 1");
         }
 
+        // Taps start and confirms it in the popup; returns the screen after the confirmation.
+        static string Start(Phone phone)
+        {
+            phone.Tap("[Starta laddning]");
+            phone.WaitFor("== StartParkingInfoPopup");
+            return phone.Tap("[Starta laddning]");
+        }
+
         static JObject Charge(string number)
         {
             return (JObject)Phone.Server.Seed["customers"].First(c => (string)c["msisdn"] == "46" + number)["charges"].Last();
@@ -71,23 +79,26 @@ namespace DorneNor.Tests
                 Assert.Contains("• 1001-1", list);
                 Assert.DoesNotContain("2001-1", list);
 
-                list = phone.Do("type " + phone.Line("Sök") + " 2001");
+                phone.Do("type " + phone.Line("Sök") + " 2001");
+                list = phone.WaitFor("• 2001-1");
                 Assert.Contains("• 2001-1", list);
                 Assert.DoesNotContain("1001-1", list);
 
                 phone.Tap("[Karta]");
-                phone.WaitFor("nål E300");
-                phone.Tap("nål E300");
-                list = phone.Tap("[E300, Solna centrum");
-                Assert.Contains("• 3001-1", list);
+                phone.WaitFor("nål E100");
+                phone.Tap("nål E100");
+                phone.Tap("[E100, Sergels torg");
+                list = phone.WaitFor("• 1001-1");
+                Assert.DoesNotContain("2001-1", list);
 
-                var tab = phone.Tap("• 3001-1");
+                phone.Tap("• 1002-2");
+                var tab = phone.WaitFor("Uttag 3");
                 Assert.Contains("== ElectricView", tab);
                 Assert.Contains("Elnord", tab);
-                Assert.Contains("[E300, Solna centrum]", tab);
-                Assert.Contains("Pris 3,50 kr/kWh", tab);
+                Assert.Contains("[E100, Sergels torg]", tab);
+                Assert.Contains("1002-2", tab);
+                Assert.Contains("Pris 4,50 kr/kWh", tab);
                 Assert.Contains("Uttag 1", tab);
-                Assert.Contains("Uttag 2", tab);
                 Assert.Empty(phone.Crashes);
             }
         }
@@ -98,7 +109,8 @@ namespace DorneNor.Tests
             using (var phone = OnChargingTab("709000002"))
             {
                 ChooseOutlet(phone, "1001-1");
-                var popup = phone.Tap("[Starta laddning]");
+                phone.Tap("[Starta laddning]");
+                var popup = phone.WaitFor("== StartParkingInfoPopup");
                 Assert.Contains("== StartParkingInfoPopup", popup);
                 Assert.Contains("1001-1", popup);
 
@@ -117,11 +129,11 @@ namespace DorneNor.Tests
             using (var phone = OnChargingTab("709000003"))
             {
                 ChooseOutlet(phone, "1001-2");
-                phone.Tap("[Starta laddning]");
-                phone.Tap("[Starta laddning]");
+                Start(phone);
                 phone.WaitFor(". 00:00:01");
 
-                Assert.Contains("Laddningen stoppas", phone.Tap("[Stoppa laddning]"));
+                phone.Tap("[Stoppa laddning]");
+                Assert.Contains("Laddningen stoppas", phone.WaitFor("Laddningen stoppas"));
                 var receipt = phone.WaitFor("== ReceiptView", 15000);
                 var ticket = (JObject)Phone.Server.Seed["customers"].First(c => (string)c["msisdn"] == "46709000003")["tickets"].Single();
                 Assert.Contains("Energi", receipt);
@@ -142,8 +154,7 @@ namespace DorneNor.Tests
             using (var phone = OnChargingTab("709000004"))
             {
                 ChooseOutlet(phone, "1001-3");
-                phone.Tap("[Starta laddning]");
-                phone.Tap("[Starta laddning]");
+                Start(phone);
                 phone.WaitFor("[Stoppa laddning]");
                 folder = Environment.GetEnvironmentVariable("PHONE_DATA_DIR");
             }
@@ -191,8 +202,8 @@ namespace DorneNor.Tests
                 Assert.Contains("== ElectricViewRelatedParking", popup);
                 Assert.Contains("Zonkod: P100", popup);
 
-                var start = phone.Tap("[Fortsätt]");
-                start = phone.WaitFor("[P100]", 3000);
+                phone.Tap("[Fortsätt]");
+                var start = phone.WaitFor("[P100]", 3000);
                 Assert.Contains("[flik*] Parkera", start);
                 Assert.Contains("[P100]", start);
                 Assert.Equal("P100", Settings.Zone);
@@ -205,12 +216,14 @@ namespace DorneNor.Tests
         {
             using (var phone = OnChargingTab("709000007"))
             {
-                var tab = phone.Do("link https://zalrero.se/?screen=charge&outletId=C3001&providerCode=ELN");
+                phone.Do("link https://zalrero.se/?screen=charge&outletId=C3001&providerCode=ELN");
+                var tab = phone.WaitFor("Uttag 2");
                 Assert.Contains("[flik*] Ladda", tab);
                 Assert.Contains("[E300, Solna centrum]", tab);
                 Assert.Contains("Uttag 2", tab);
 
-                tab = phone.Do("link https://zalrero.se/?screen=charge&outletId=LDK-77002&providerCode=LDK");
+                phone.Do("link https://zalrero.se/?screen=charge&outletId=LDK-77002&providerCode=LDK");
+                tab = phone.WaitFor("2001-2");
                 Assert.Contains("[E200, Medborgarplatsen]", tab);
                 Assert.Contains("2001-2", tab);
                 Assert.Contains("Pris 60,00 kr/tim", tab);
@@ -229,9 +242,8 @@ namespace DorneNor.Tests
                 phone.WaitFor("• 2001-1");
                 phone.Tap("• 2001-1");
                 phone.WaitFor("Uttag 1");
-                phone.Tap("[Starta laddning]");
-
-                Assert.Contains("Laddningen startar", phone.Tap("[Starta laddning]"));
+                Start(phone);
+                Assert.Contains("Laddningen startar", phone.WaitFor("Laddningen startar"));
                 Assert.Contains("[Startar...]", phone.Screen);
                 Assert.Contains(". 00:00:0", phone.WaitFor("[Stoppa laddning]"));
                 Assert.Empty(phone.Crashes);
@@ -245,8 +257,8 @@ namespace DorneNor.Tests
             using (var phone = OnChargingTab("709000009", false, accounts))
             {
                 ChooseOutlet(phone, "1002-3");
-                phone.Tap("[Starta laddning]");
-                var popup = phone.Tap("[Starta laddning]");
+                Start(phone);
+                var popup = phone.WaitFor("[Privat]");
                 Assert.Contains("[Privat]", popup);
 
                 phone.Tap("[Test AB Service]");
@@ -262,8 +274,8 @@ namespace DorneNor.Tests
             using (var phone = OnChargingTab("709000010", false))
             {
                 ChooseOutlet(phone, "1002-2");
-                phone.Tap("[Starta laddning]");
-                var alert = phone.Tap("[Starta laddning]");
+                Start(phone);
+                var alert = phone.WaitFor("== Alert: Betalsätt");
                 Assert.Contains("== Alert: Betalsätt", alert);
 
                 Assert.Contains("[Starta laddning]", phone.Do("answer " + phone.Line("[Senare]")));
@@ -279,6 +291,7 @@ namespace DorneNor.Tests
             {
                 phone.Tap("[Meny]");
                 phone.Tap("Inställningar");
+                phone.WaitFor("== SettingsScreen");
                 phone.Do("toggle " + (phone.Line("Fråga efter registreringsnummer vid start") + 1));
                 phone.Do("back");
                 Assert.False(Settings.StartParkingConfirmation);
@@ -322,11 +335,12 @@ namespace DorneNor.Tests
                     ["requested"] = started, ["started"] = started
                 });
                 ChooseOutlet(phone, "1002-2");
-                phone.Tap("[Starta laddning]");
-                var alert = phone.Tap("[Starta laddning]");
+                Start(phone);
+                var alert = phone.WaitFor("Du behöver logga in igen");
                 Assert.Contains("Du behöver logga in igen", alert);
 
-                var tab = phone.Do("answer 1");
+                phone.Do("answer 1");
+                var tab = phone.WaitFor("[Stoppa laddning]");
                 Assert.Contains("[Stoppa laddning]", tab);
                 Assert.Equal("", Settings.ESessionId);
                 Assert.DoesNotContain("== Alert", phone.Tap("[Stoppa laddning]"));

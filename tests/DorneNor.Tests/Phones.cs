@@ -45,6 +45,11 @@ namespace DorneNor.Tests
         {
             phone.Do("type " + phone.Line("Mobilnummer") + " " + number);
             phone.Do("tap " + phone.Line("[Skicka]"));
+            var until = DateTime.Now.AddSeconds(10);
+            while (phone.LastSms == null && DateTime.Now < until)
+            {
+                phone.Do("");
+            }
             phone.WaitFor("<" + Code(phone) + ">");
         }
 
