@@ -8,7 +8,7 @@ using Xunit;
 namespace DorneNor.Tests
 {
     // The charging tab against the backend's charging sites: E100 Sergels torg (nearest, starts at
-    // once, related parking P100), E200 Medborgarplatsen (starts after a pending while, per hour),
+    // once, related parking 1101), E200 Medborgarplatsen (starts after a pending while, per hour),
     // E300 Solna centrum.
     public class ChargingTests
     {
@@ -191,7 +191,6 @@ namespace DorneNor.Tests
             }
         }
 
-        // Needs the REGULAR parking zone P100 among the start tab's offerings (parkingZones).
         [Fact]
         public void TheRelatedParkingZoneIsChosenOnTheStartTab()
         {
@@ -200,13 +199,13 @@ namespace DorneNor.Tests
                 ChooseOutlet(phone, "1002-2");
                 var popup = phone.Tap("[Starta parkering]");
                 Assert.Contains("== ElectricViewRelatedParking", popup);
-                Assert.Contains("Zonkod: P100", popup);
+                Assert.Contains("Zonkod: 1101", popup);
 
                 phone.Tap("[Fortsätt]");
-                var start = phone.WaitFor("[P100]", 3000);
+                var start = phone.WaitFor("[1101]", 3000);
                 Assert.Contains("[flik*] Parkera", start);
-                Assert.Contains("[P100]", start);
-                Assert.Equal("P100", Settings.Zone);
+                Assert.Contains("[1101]", start);
+                Assert.Equal("1101", Settings.Zone);
                 Assert.Empty(phone.Crashes);
             }
         }
