@@ -25,6 +25,7 @@ namespace DorneNor.Device
         readonly Dictionary<Cell, Action> rows = new Dictionary<Cell, Action>();
         readonly List<string> lines = new List<string>();
         List<Page> shown = new List<Page>();
+        readonly HashSet<Page> hooked = new HashSet<Page>();
 
         public static Backend Server { get { return server; } }
         public Droid.MainActivity Activity { get; private set; }
@@ -63,6 +64,13 @@ namespace DorneNor.Device
                 Activity = new Droid.MainActivity();
                 Activity.PerformCreate(null);
                 Application.Current.PropertyChanging += DropModalPages;
+                Application.Current.PropertyChanged += (sender, e) =>
+                {
+                    if (e.PropertyName == nameof(Application.MainPage))
+                    {
+                        ShowPages();
+                    }
+                };
             }, null);
             Settle();
         }
@@ -205,6 +213,19 @@ namespace DorneNor.Device
                 for (var page = modals.Count > 0 ? modals.Last() : main; page != null; page = (page as IPageContainer<Page>)?.CurrentPage)
                 {
                     now.Add(page);
+                }
+            }
+            // A tab chosen or a page pushed shows at once, as the renderers do.
+            foreach (var container in now.Where(hooked.Add))
+            {
+                if (container is TabbedPage tabs)
+                {
+                    tabs.CurrentPageChanged += (sender, e) => ShowPages();
+                }
+                if (container is NavigationPage navigation)
+                {
+                    navigation.Pushed += (sender, e) => ShowPages();
+                    navigation.Popped += (sender, e) => ShowPages();
                 }
             }
             if (now.SequenceEqual(shown))
