@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Android.Runtime;
 using System.Collections.Generic;
 
 namespace DorneNor.Shared

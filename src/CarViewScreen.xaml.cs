@@ -1,4 +1,5 @@
 using System;
+using Android.App;
 using DorneNor.Shared.Standard;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;

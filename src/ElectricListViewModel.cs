@@ -10,6 +10,7 @@ using System.Reactive.Linq;
 using DorneNor.Shared;
 using DorneNor.Shared.Standard;
 using System.Threading.Tasks;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using static DorneNor.Shared.AppGetChargerDetailsResponse;

@@ -2,6 +2,7 @@ using Akavache;
 using DorneNor.Shared;
 using DorneNor.Shared.Standard;
 using Plugin.Geolocator;
+using Plugin.Geolocator.Abstractions;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using System;

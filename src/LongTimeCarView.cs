@@ -8,6 +8,7 @@
  * plates, appends them to Settings.Cars and then takes the same select path as a tapped row.
  */
 using System;
+using Android.Content.PM;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;

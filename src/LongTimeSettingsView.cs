@@ -1,5 +1,6 @@
 using System;
 using DorneNor.Shared.Standard;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace DorneNor.Shared

@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Plugin.Geolocator;
+using Plugin.Geolocator.Abstractions;
 using System.Drawing;
 using DorneNor.Shared.Helpers.QuadTreeLib;
 using DorneNor.Shared.Standard;

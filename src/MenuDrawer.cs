@@ -1,5 +1,6 @@
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
+using Xamarin.Essentials;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Drawing;

@@ -1,5 +1,6 @@
 using DorneNor.Shared.Standard;
 using Rg.Plugins.Popup.Extensions;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace DorneNor.Shared

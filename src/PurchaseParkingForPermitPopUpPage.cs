@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using DorneNor.Shared.Standard;
+using XLabs.Forms.Controls;
 
 
 namespace DorneNor.Shared

@@ -4,6 +4,7 @@ using DorneNor.Shared.Standard;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
+using XLabs;
 
 namespace DorneNor.Shared
 {

@@ -5,6 +5,7 @@ using Plugin.Settings;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using DorneNor.Shared.Helpers;
+using XLabs.Forms.Controls;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;
 using DorneNor.Shared.Standard;

@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
+using XLabs.Forms.Controls;
 using DorneNor.Shared;
 using DorneNor.Shared.Helpers;
 using System.Timers;

@@ -12,6 +12,7 @@ using DorneNor.Shared.Standard;
 using Newtonsoft.Json;
 using Plugin.LocalNotifications;
 using Rg.Plugins.Popup.Extensions;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace DorneNor.Shared

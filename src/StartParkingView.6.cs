@@ -20,6 +20,8 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Localization = DorneNor.Shared.Standard.Localization;
+using Plugin.LocalNotifications;
+using Xamarin.Forms.Platform.Android;
 using DorneNor.Shared.Helpers;
 using DorneNor.Shared.Standard;
 

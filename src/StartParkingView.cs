@@ -1,10 +1,15 @@
 using System.Reactive.Linq;
 using Akavache;
 using Newtonsoft.Json;
+using Plugin.Geolocator;
+using Plugin.Geolocator.Abstractions;
 using Plugin.Settings;
+using Plugin.StoreReview;
+using Plugin.XamJam.Screen;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
+using Xamarin.Essentials;
 using DorneNor.Shared.Helpers;
 using Position = Xamarin.Forms.Maps.Position;
 

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DorneNor.Shared.Helpers;
+using Plugin.Geolocator;
 using Akavache;
 using Newtonsoft.Json;
 using System.Collections.Generic;

@@ -2,6 +2,7 @@ using System;
 using Xamarin.Forms;
 using System.Reactive.Subjects;
 using System.Reactive.Linq;
+using Xamarin.Essentials;
 using Plugin.XamJam.Screen;
 using System.Reactive;
 

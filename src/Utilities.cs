@@ -1,4 +1,5 @@
 using System;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace DorneNor.Shared
