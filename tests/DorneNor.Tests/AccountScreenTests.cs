@@ -4,6 +4,7 @@ using DorneNor.Device;
 using DorneNor.Shared;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static DorneNor.Tests.Phones;
 
 namespace DorneNor.Tests
 {
@@ -25,22 +26,6 @@ namespace DorneNor.Tests
         static string Type(Phone phone, string entry, string text)
         {
             return phone.Do("type " + phone.Line(entry) + " " + text);
-        }
-
-        static string[] LogSince(int start)
-        {
-            lock (Android.Util.Log.Lines)
-            {
-                return Android.Util.Log.Lines.Skip(start).ToArray();
-            }
-        }
-
-        static int LogCount()
-        {
-            lock (Android.Util.Log.Lines)
-            {
-                return Android.Util.Log.Lines.Count;
-            }
         }
 
         [Fact]

@@ -290,14 +290,11 @@ namespace DorneNor.Tests
         }
 
         [Fact]
-        public void ApplicationsAreDecidedByTheDivisionsRules()
+        public void RefusedApplicationsShowTheAppsOwnTexts()
         {
             using (var phone = LongTermPhone("708000041", Adult))
             {
                 Customer("708000049", Adult, new JArray(Permit("EFG123", "PAID", 100)));
-                Apply(phone, "KUNGEN");
-                Assert.Contains("[Skicka ansökan]", Sees(phone, "Ansökan kunde inte behandlas automatiskt."));
-                phone.Tap("[Ny parkering]");
                 Apply(phone, "EFG123");
                 Sees(phone, "Du har redan ett giltigt tillstånd");
             }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using DorneNor.Device;
 
@@ -55,6 +56,23 @@ namespace DorneNor.Tests
         public static string Tap(this Phone phone, string text)
         {
             return phone.Do("tap " + phone.Line(text));
+        }
+
+        // The phone's log lines written since the count taken before a step.
+        public static int LogCount()
+        {
+            lock (Android.Util.Log.Lines)
+            {
+                return Android.Util.Log.Lines.Count;
+            }
+        }
+
+        public static string[] LogSince(int start)
+        {
+            lock (Android.Util.Log.Lines)
+            {
+                return Android.Util.Log.Lines.Skip(start).ToArray();
+            }
         }
     }
 }

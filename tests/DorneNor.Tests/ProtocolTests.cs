@@ -11,7 +11,7 @@ namespace DorneNor.Tests
     public class ProtocolTests
     {
         [Fact]
-        public void RequestHashIsSha1OfSortedClientIdAndMessageWithSecret()
+        public void RequestHashIsSha1OfClientIdAndMessageWithSecret()
         {
             var request = new AuthenticatedMessageRequest { clientId = "C1", message = "{\"msisdn\":\"46701234567\"}" };
             var text = "clientId:C1!message:{\"msisdn\":\"46701234567\"}!s3cret";

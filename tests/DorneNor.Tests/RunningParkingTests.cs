@@ -5,6 +5,7 @@ using DorneNor.Device;
 using DorneNor.Shared;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static DorneNor.Tests.Phones;
 
 namespace DorneNor.Tests
 {
@@ -349,22 +350,6 @@ namespace DorneNor.Tests
         static string Local(JToken milliseconds, string format = "yyyy-MM-dd HH:mm")
         {
             return DateTimeOffset.FromUnixTimeMilliseconds((long)milliseconds).LocalDateTime.ToString(format);
-        }
-
-        static int LogCount()
-        {
-            lock (Android.Util.Log.Lines)
-            {
-                return Android.Util.Log.Lines.Count;
-            }
-        }
-
-        static string[] LogSince(int start)
-        {
-            lock (Android.Util.Log.Lines)
-            {
-                return Android.Util.Log.Lines.Skip(start).ToArray();
-            }
         }
     }
 }
