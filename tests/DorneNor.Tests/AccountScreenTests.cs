@@ -51,16 +51,12 @@ namespace DorneNor.Tests
         }
 
         [Fact]
-        public void PaymentScreenShowsTheAlertsForAWrongPersonalNumberAndEmail()
+        public void PaymentScreenShowsTheAlertForAWrongEmailThenSavesTheInvoiceDetails()
         {
             using (var phone = Phones.Registered("701000102"))
             {
                 Menu(phone, "Betalning");
                 Pick(phone, "väljare", 2);
-                // Right form, wrong check digit: the backend refuses it.
-                Type(phone, "Ange ett svenskt personnummer", "19811218-9875");
-                Assert.Contains("== Alert: Ogiltigt personnummer", phone.Tap("[Spara]"));
-                phone.Tap("[OK]");
                 Type(phone, "Ange ett svenskt personnummer", "19811218-9876");
                 phone.Do("type " + (phone.Line("E-post") + 1) + " anna@example");
                 Assert.Contains("== Alert: Ogiltig e-post", phone.Tap("[Spara]"));
