@@ -26,13 +26,13 @@ namespace DorneNor.Shared
         }
 
         /// <summary>
-        /// The slider step closest to the minutes, at least 0: 75 minutes gives step 2 (90
-        /// minutes), and 15 or 30 minutes give step 0.
+        /// The last slider step that does not pass the minutes, so that a zone's longest time is
+        /// never exceeded: 110 minutes give step 2 (90 minutes), 30 minutes step 0, 15 minutes
+        /// -1 (the slider keeps it at its minimum).
         /// </summary>
         public static long GetNearestStepFromMinutes(long minutes)
         {
-            long steps = (long)Math.Round(minutes / (double)StepMinutes, MidpointRounding.AwayFromZero);
-            return Math.Max(0, steps - 1);
+            return minutes / StepMinutes - 1;
         }
 
         public static string getFormatedTextFromSliderStep(long step)

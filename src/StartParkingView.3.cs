@@ -284,7 +284,11 @@ namespace DorneNor.Shared
                             Settings.Zone = zoneId;
                             Settings.ZoneText = o.description;
                             Settings.ZoneCompanyCode = o.companyDivisionCode;
+                            ZoneView.SelectListItem(o);
+                            setZoneSelectedMinutes();
+                            setAutostopValues();
                             prepareForNewSession(true, 0);
+                            UpdateEstimates();
 
                         }
                     });
@@ -432,6 +436,7 @@ namespace DorneNor.Shared
 
         void setChangeStopTimeValues()
         {
+            Settings.ZoneSelectedMinutesTemp = Settings.ZoneSelectedMinutes;
             if (Settings.ZoneMaxMinutes < Settings.zoneDefaultParkingMinutes)
             {
                 Settings.ZoneSelectedMinutesTemp = Settings.ZoneMaxMinutes;
@@ -572,6 +577,10 @@ namespace DorneNor.Shared
                     {
                         await DisplayAlert(Localization.errorTitle, e.Message, "OK");
                     }
+                }
+                else if (!Settings.SessionStarted)
+                {
+                    UpdateEstimates();
                 }
 
                 cancelNotifications();

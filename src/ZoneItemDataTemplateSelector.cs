@@ -3,8 +3,8 @@ using Xamarin.Forms;
 namespace DorneNor.Shared
 {
     /// <summary>
-    /// Chooses the zone row template for a ZoneItem with an offering, the header template for one
-    /// with a header text, and the info template otherwise.
+    /// Chooses the zone row template for a ZoneItem made from an offering (no header or info text),
+    /// the header template for one with a header text, and the info template otherwise.
     /// </summary>
     public class ZoneItemDataTemplateSelector : DataTemplateSelector
     {
@@ -15,7 +15,7 @@ namespace DorneNor.Shared
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
             ZoneItem zoneItem = item as ZoneItem;
-            if (zoneItem != null && zoneItem.AppOffering != null)
+            if (zoneItem != null && zoneItem.Header == null)
             {
                 return ZoneItemTemplate;
             }

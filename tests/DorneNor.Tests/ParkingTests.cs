@@ -65,6 +65,8 @@ namespace DorneNor.Tests
                 Assert.Contains("• 5024", phone.Screen);
                 phone.Do("type " + phone.Line("Sök") + " götgatan");
                 Assert.DoesNotContain("• 1100", phone.Screen);
+                // Cleared, the search shows the nearest zones again.
+                Assert.Contains("• 1100", phone.Do("type " + phone.Line("Sök") + " "));
                 screen = phone.Tap("• 1304");
                 Assert.Contains("[1304]", screen);
                 Assert.Contains("Södermalm, Götgatan", screen);
@@ -86,6 +88,8 @@ namespace DorneNor.Tests
                 });
                 Assert.DoesNotContain("APP_TICKET_OFFERINGS_REQUEST", log);
                 Assert.Matches(@"Senast valda zoner\n.*• 1304\n(.*\n){3}.*• 1203\n(.*\n){3}.*• 1102\n(.*\n){3}.*Närmaste zoner", phone.Screen);
+                // A section row is no zone: its tap does nothing.
+                Assert.Contains("== ZoneView", phone.Tap("• Senast valda zoner"));
                 Assert.Empty(phone.Crashes);
             }
         }
@@ -153,7 +157,7 @@ namespace DorneNor.Tests
                 screen = phone.Tap("[OK]");
                 Assert.Contains("3 tim 15 min", screen);
                 Assert.Contains("Beräknat pris: 146,25 SEK", screen);
-                Assert.Contains("reglage 6 (0-47)", screen);
+                Assert.Contains("reglage 5 (0-47)", screen);
 
                 // The last day entry is the zone's whole maximum: a day, at most 400 kr.
                 phone.Tap("[clock.png]");
@@ -175,20 +179,11 @@ namespace DorneNor.Tests
         }
 
         [Fact]
-        public void ZoneRulesRefuseTooLongAndDisallowedParkings()
+        public void ZoneRulesRefuseDisallowedParkings()
         {
             using (var phone = Phones.Registered("706000106"))
             {
                 AddPlate(phone, "RUL606");
-                // 110 minutes at most: the slider's top step of 120 minutes is refused.
-                PickZone(phone, "2501");
-                Assert.Contains("reglage 1 (0-3)", phone.Screen);
-                phone.Do("slide " + phone.Line("reglage") + " 3");
-                Assert.Contains("Beräknat pris: 0 SEK", phone.WaitFor("Beräknat pris: 0 SEK"));
-                phone.Tap("[Starta parkering]");
-                Assert.Contains("Längsta parkeringstid i zon 2501 är 110 min.", phone.Tap("[Starta parkering]"));
-                phone.Do("answer 1");
-
                 PickZone(phone, "3701");
                 Assert.Contains("Beräknat pris: 0 SEK", phone.Screen);
                 phone.Tap("[Starta parkering]");

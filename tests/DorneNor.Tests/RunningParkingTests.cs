@@ -279,6 +279,62 @@ namespace DorneNor.Tests
             }
         }
 
+        [Fact]
+        public void ZoneOfALongestTimeBetweenSliderStepsIsPricedAndStartedWithinIt()
+        {
+            using (var phone = Parker("707000110"))
+            {
+                ParkingTests.AddPlate(phone, "MAX710");
+                // 110 minutes at most: the top step is 90 minutes.
+                ParkingTests.PickZone(phone, "2501");
+                Assert.Contains("reglage 1 (0-2)", phone.Screen);
+                phone.Do("slide " + phone.Line("reglage") + " 2");
+                Assert.Contains("1 tim 30 min", phone.WaitFor("Beräknat pris: 30 SEK"));
+                Assert.Matches(@"Beräknat pris:\n.*30 SEK", phone.Tap("[Starta parkering]"));
+                Assert.Contains("[Stoppa parkering]", phone.Tap("[Starta parkering]"));
+                Assert.Empty(phone.Crashes);
+            }
+        }
+
+        [Fact]
+        public void AfterALinkOrANewParkingTheStartTabShowsTheZonesOwnTimeAndPrice()
+        {
+            using (var phone = Parker("707000111"))
+            {
+                ParkingTests.AddPlate(phone, "NEW711");
+                ParkingTests.PickZone(phone, "1100");
+                Assert.Contains("reglage 3 (0-23)", phone.WaitFor("Beräknat pris: 110 SEK"));
+                phone.Do("link https://zalrero.se/?screen=start&zoneid=1203");
+                Assert.Contains("reglage 3 (0-47)", phone.WaitFor("Beräknat pris: 72 SEK"));
+
+                phone.Tap("[...]");
+                phone.Tap("• NEW711");
+                phone.Tap("[Starta parkering]");
+                phone.Tap("[Starta parkering]");
+                phone.Tap("[bild]");
+                phone.Tap("[Ny parkering]");
+                ParkingTests.AddPlate(phone, "NEW712");
+                ParkingTests.PickZone(phone, "1102");
+                Assert.Matches(@"Beräknat pris:\n.*90 SEK", phone.Tap("[Starta parkering]"));
+                Assert.Empty(phone.Crashes);
+            }
+        }
+
+        [Fact]
+        public void SavedChangeOfStopTimeWithoutAMoveKeepsTheStopTime()
+        {
+            using (var phone = Parker("707000112"))
+            {
+                // Zone 2501 presets one hour.
+                Start(phone, "KEP712", "2501");
+                var until = Session("KEP712")["validUntil"];
+                phone.Tap("[Ändra stopptid");
+                Assert.Contains("Sluttid: " + Local(until, "HH:mm"), phone.Tap("[Spara]"));
+                Assert.Equal((long)until, (long)Session("KEP712")["validUntil"]);
+                Assert.Empty(phone.Crashes);
+            }
+        }
+
         // A registered phone whose customer pays by card.
         static Phone Parker(string number)
         {
