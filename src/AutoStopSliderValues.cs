@@ -19,10 +19,10 @@ namespace DorneNor.Shared
         /// <summary>Most days the popup offers: 86400 minutes, the longest session anywhere.</summary>
         private const int MaxDays = 60;
 
-        /// <summary>Minutes that slider step stands for; a step below 0 counts as step 0.</summary>
+        /// <summary>Minutes that slider step stands for.</summary>
         public static long getReserveMinutesFromStep(long step)
         {
-            return (Math.Max(0, step) + 1) * StepMinutes;
+            return (step + 1) * StepMinutes;
         }
 
         /// <summary>
@@ -46,7 +46,6 @@ namespace DorneNor.Shared
         /// </summary>
         public static string getFormatedTextFromMinutes(long minutes)
         {
-            minutes = Math.Max(0, minutes);
             long days = minutes / MinutesPerDay;
             long hours = minutes % MinutesPerDay / MinutesPerHour;
             long rest = minutes % MinutesPerHour;
@@ -115,7 +114,7 @@ namespace DorneNor.Shared
         /// </summary>
         public static long daysForMaxReserve(long maxMinutes)
         {
-            return Math.Min(Math.Max(0, maxMinutes) / MinutesPerDay, MaxDays);
+            return Math.Min(maxMinutes / MinutesPerDay, MaxDays);
         }
 
         /// <summary>
@@ -128,7 +127,7 @@ namespace DorneNor.Shared
             {
                 return 24;
             }
-            return Math.Max(0, maxMinutes) / MinutesPerHour + 1;
+            return maxMinutes / MinutesPerHour + 1;
         }
     }
 }

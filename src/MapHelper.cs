@@ -7,7 +7,6 @@ namespace DorneNor.Shared
     {
         private const double EarthRadiusKm = 6371.0;
         private const double KmPerMile = 1.609344;
-        private const double KmPerNauticalMile = 1.852;
 
         /// <summary>
         /// Whether the point lies inside the polygon given by its corners (the last corner joins
@@ -36,8 +35,8 @@ namespace DorneNor.Shared
         }
 
         /// <summary>
-        /// Great-circle distance between two positions in degrees, in kilometres for unit 'K',
-        /// nautical miles for 'N' and statute miles otherwise ('M').
+        /// Great-circle distance between two positions in degrees, in statute miles (unit 'M', the
+        /// one the map asks for).
         /// </summary>
         public static double CalculateDistance(double latitude1, double longitude1, double latitude2, double longitude2, char unit)
         {
@@ -45,17 +44,7 @@ namespace DorneNor.Shared
             double dLon = ToRadians(longitude2 - longitude1);
             double a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2) +
                        Math.Cos(ToRadians(latitude1)) * Math.Cos(ToRadians(latitude2)) * Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
-            double km = 2 * EarthRadiusKm * Math.Asin(Math.Min(1, Math.Sqrt(a)));
-
-            switch (char.ToUpperInvariant(unit))
-            {
-                case 'K':
-                    return km;
-                case 'N':
-                    return km / KmPerNauticalMile;
-                default:
-                    return km / KmPerMile;
-            }
+            return 2 * EarthRadiusKm * Math.Asin(Math.Min(1, Math.Sqrt(a))) / KmPerMile;
         }
 
         private static double ToRadians(double degrees)

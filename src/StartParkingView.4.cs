@@ -589,10 +589,14 @@ namespace DorneNor.Shared
                                        Localization.In + Localization.ServiceFee + ")";
         }
 
-        void shouldClearCache(long zonesUpdatedDate)
+        async void shouldClearCache(long zonesUpdatedDate)
         {
             //When the server updates the zones a new timestamp is generated, this is checked and if its a new timestamp then cache is cleared so that the client will fetch new data about the zones
-            retrieveZones(zonesUpdatedDate);
+            if(zonesUpdatedDate != Settings.zonesUpdatedValue)
+            {
+                Settings.zonesUpdatedValue = zonesUpdatedDate;
+                await Settings.zonesInformationUpdated.ClearCache<string>();
+            }
         }
 
         public async void sendChangeParkingTime(bool isRegisterRequest = false)

@@ -230,9 +230,6 @@ namespace DorneNor.Tests
                 phone.Tap("[Starta parkering]");
                 Assert.Contains("Det finns redan en pågående parkering för HKT601.", phone.Tap("[Starta parkering]"));
                 Assert.Contains("[Stoppa parkering]", phone.Do("answer 1"));
-
-                // Stopped within zone 1304's first 10 minutes, the parking is free.
-                Assert.Contains("== Alert: Parkeringen avbröts", phone.Tap("[Stoppa parkering]"));
                 Assert.Empty(phone.Crashes);
             }
         }

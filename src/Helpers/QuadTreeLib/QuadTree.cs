@@ -1,10 +1,10 @@
 /*
- * A region quad tree over objects with rectangular bounds, so that the map can find the items in
- * an area without testing every item. Each node covers a rectangle and keeps the objects that fit
- * in it but in none of its four quarters. A leaf splits into quarters when it holds more than
- * maxObjectsPerLeaf objects, as long as a quarter is still at least minLeafSize. The root starts
- * as one minLeafSize cell on the grid of that size and doubles towards objects outside it.
- * Directions as on the map: X grows east, Y grows north.
+ * A region quad tree over objects with rectangular bounds; the map inserts its zone shapes into
+ * it. Each node covers a rectangle and keeps the objects that fit in it but in none of its four
+ * quarters. A leaf splits into quarters when it holds more than maxObjectsPerLeaf objects, as long
+ * as a quarter is still at least minLeafSize. The root starts as one minLeafSize cell on the grid
+ * of that size and doubles towards objects outside it. Directions as on the map: X grows east, Y
+ * grows north.
  */
 using System;
 using System.Collections.Generic;
@@ -29,72 +29,18 @@ namespace DorneNor.Shared.Helpers.QuadTreeLib
 
         private readonly SizeF minLeafSize;
         private readonly int maxObjectsPerLeaf;
-        private readonly bool sort;
-        private readonly Dictionary<T, Node> nodeOfObject = new Dictionary<T, Node>();
-        private readonly Dictionary<T, long> insertOrder = new Dictionary<T, long>();
-        private long nextOrder;
         private Node root;
 
-        /// <param name="sort">Whether Query returns the objects in the order they were inserted.</param>
+        /// <param name="sort">Whether a query would return the objects in insertion order; nothing queries the tree.</param>
         public QuadTree(SizeF minLeafSize, int maxObjectsPerLeaf, bool sort)
         {
-            this.minLeafSize = new SizeF(minLeafSize.Width > 0 ? minLeafSize.Width : 1, minLeafSize.Height > 0 ? minLeafSize.Height : 1);
-            this.maxObjectsPerLeaf = Math.Max(0, maxObjectsPerLeaf);
-            this.sort = sort;
+            this.minLeafSize = minLeafSize;
+            this.maxObjectsPerLeaf = maxObjectsPerLeaf;
         }
 
-        public int Count => nodeOfObject.Count;
-
-        /// <summary>Adds the object; it is moved when it raises BoundsChanged.</summary>
         public void Insert(T item)
         {
-            if (item == null)
-            {
-                throw new ArgumentNullException(nameof(item));
-            }
-            if (nodeOfObject.ContainsKey(item))
-            {
-                return;
-            }
-
-            Place(item);
-            insertOrder[item] = nextOrder++;
-            item.BoundsChanged += OnBoundsChanged;
-        }
-
-        public bool Remove(T item)
-        {
-            if (item == null || !Detach(item))
-            {
-                return false;
-            }
-
-            insertOrder.Remove(item);
-            item.BoundsChanged -= OnBoundsChanged;
-            return true;
-        }
-
-        /// <summary>The objects whose bounds overlap or touch the area.</summary>
-        public List<T> Query(RectangleF area)
-        {
-            List<T> result = new List<T>();
-            Collect(root, area, result);
-            if (sort)
-            {
-                result.Sort((a, b) => insertOrder[a].CompareTo(insertOrder[b]));
-            }
-            return result;
-        }
-
-        private void Place(T item)
-        {
             RectangleF bounds = item.Bounds;
-            if (!float.IsFinite(bounds.X) || !float.IsFinite(bounds.Y) || !float.IsFinite(bounds.Width) || !float.IsFinite(bounds.Height)
-                || bounds.Width < 0 || bounds.Height < 0)
-            {
-                throw new ArgumentException("The bounds must be finite and not negative.", nameof(item));
-            }
-
             if (root == null)
             {
                 float x = (float)Math.Floor(bounds.X / minLeafSize.Width) * minLeafSize.Width;
@@ -113,29 +59,7 @@ namespace DorneNor.Shared.Helpers.QuadTreeLib
                 node = child;
             }
             node.Objects.Add(item);
-            nodeOfObject[item] = node;
             SplitIfFull(node);
-        }
-
-        private bool Detach(T item)
-        {
-            if (!nodeOfObject.TryGetValue(item, out Node node))
-            {
-                return false;
-            }
-
-            node.Objects.Remove(item);
-            nodeOfObject.Remove(item);
-            return true;
-        }
-
-        private void OnBoundsChanged(object sender, EventArgs e)
-        {
-            T item = sender as T;
-            if (item != null && Detach(item))
-            {
-                Place(item);
-            }
         }
 
         /// <summary>
@@ -168,9 +92,7 @@ namespace DorneNor.Shared.Helpers.QuadTreeLib
             node.Objects = new List<T>();
             foreach (T item in objects)
             {
-                Node target = ChildContaining(node, item.Bounds) ?? node;
-                target.Objects.Add(item);
-                nodeOfObject[item] = target;
+                (ChildContaining(node, item.Bounds) ?? node).Objects.Add(item);
             }
             foreach (Node child in node.Children)
             {
@@ -205,34 +127,6 @@ namespace DorneNor.Shared.Helpers.QuadTreeLib
                 }
             }
             return null;
-        }
-
-        private static void Collect(Node node, RectangleF area, List<T> result)
-        {
-            if (node == null || !Touches(node.Bounds, area))
-            {
-                return;
-            }
-
-            foreach (T item in node.Objects)
-            {
-                if (Touches(item.Bounds, area))
-                {
-                    result.Add(item);
-                }
-            }
-            if (node.Children != null)
-            {
-                foreach (Node child in node.Children)
-                {
-                    Collect(child, area, result);
-                }
-            }
-        }
-
-        private static bool Touches(RectangleF a, RectangleF b)
-        {
-            return a.Left <= b.Right && b.Left <= a.Right && a.Top <= b.Bottom && b.Top <= a.Bottom;
         }
     }
 }
