@@ -285,7 +285,11 @@ namespace DorneNor.Shared
                             Settings.Zone = zoneId;
                             Settings.ZoneText = o.description;
                             Settings.ZoneCompanyCode = o.companyDivisionCode;
+                            ZoneView.SelectListItem(o);
+                            setZoneSelectedMinutes();
+                            setAutostopValues();
                             prepareForNewSession(true, 0);
+                            UpdateEstimates();
 
                         }
                     });
@@ -433,6 +437,7 @@ namespace DorneNor.Shared
 
         void setChangeStopTimeValues()
         {
+            Settings.ZoneSelectedMinutesTemp = Settings.ZoneSelectedMinutes;
             if (Settings.ZoneMaxMinutes < Settings.zoneDefaultParkingMinutes)
             {
                 Settings.ZoneSelectedMinutesTemp = Settings.ZoneMaxMinutes;
@@ -573,6 +578,10 @@ namespace DorneNor.Shared
                     {
                         await DisplayAlert(Localization.errorTitle, e.Message, "OK");
                     }
+                }
+                else if (!Settings.SessionStarted)
+                {
+                    UpdateEstimates();
                 }
 
                 cancelNotifications();
