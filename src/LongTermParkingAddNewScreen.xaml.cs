@@ -358,7 +358,7 @@ namespace DorneNor.Shared
                     PaymentInfoViewModel paymentInfoViewModel = new PaymentInfoViewModel();
                     await paymentInfoViewModel.Init();
                     stopActivityIndicator();
-                    await Navigation.PushAsync(new PaymentInfoScreen(paymentInfoViewModel));
+                    await Navigation.PushModalAsync(new PaymentInfoScreen(paymentInfoViewModel));
                 }
                 catch (Exception e1)
                 {

@@ -19,6 +19,7 @@ namespace DorneNor.Shared
         {
             this.app = app;
             InitializeComponent();
+            Model.ActionButtonSelectedCommand = new Command(() => BackButtonClicked(null, null));
 
             this.BindingContext = Model;
 

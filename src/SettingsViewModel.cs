@@ -26,6 +26,8 @@ namespace DorneNor.Shared
 
         public string ImageCode => FontAwesomeButton.Icon.Gear;
 
+        public Command ActionButtonSelectedCommand { get; set; }
+
         public string SliderValue { get => String.Format("{0:0} {1}", SelectedMinutes, Localization.beforeParkingExpires); }
 
         public bool IsToggled

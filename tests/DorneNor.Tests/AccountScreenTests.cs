@@ -134,6 +134,37 @@ namespace DorneNor.Tests
             }
         }
 
+        // Sent to the payment screen by a long-term purchase without a payment method: on Kort it
+        // shows only the card section, and its "<" leads back.
+        [Fact]
+        public void PaymentScreenFromTheLongTermScreenShowsOnlyTheCardOnKortAndClosesWithItsButton()
+        {
+            using (var phone = Phones.Registered("701000109"))
+            {
+                phone.Tap("[flik] Långtid");
+                phone.WaitFor("[Välj zon]");
+                phone.Tap("[Välj registreringsnummer]");
+                phone.Do("type 2 ABC123");
+                phone.Tap("[Spara]");
+                phone.Tap("[Välj zon]");
+                phone.WaitFor("• Norrby kommun");
+                phone.Tap("• Norrby kommun");
+                phone.Tap("• N100");
+                phone.Tap("[+]");
+                phone.Tap("[Skapa parkering]");
+                phone.Do("answer " + phone.Line("[Ja]"));
+                phone.WaitFor("[Välj nu]");
+                phone.Do("answer " + phone.Line("[Välj nu]"));
+                Pick(phone, "väljare", 2);
+                var screen = Pick(phone, "väljare", 0);
+                Assert.Contains("[Lägg till betalkort]", screen);
+                Assert.DoesNotContain("Personnummer", screen);
+                Assert.DoesNotContain("[Spara]", screen);
+                Assert.Contains("== LongTermParkingAddNewScreen", phone.Tap("[<]"));
+                Assert.Empty(phone.Crashes);
+            }
+        }
+
         [Fact]
         public void NewUserIsOfferedInvoiceAndAValidPersonalNumberMakesItPaperInvoice()
         {
@@ -183,7 +214,7 @@ namespace DorneNor.Tests
                 }
                 var log = LogCount();
                 phone.Tap("[Mitt konto på webben]");
-                phone.Do("back");
+                phone.Do("tap " + (phone.Line("[Mitt konto på webben]") + 1));
                 var lines = LogSince(log);
                 Assert.Contains("I/Launcher: open https://account.parkingportal.example/", lines);
                 // Back on the start tab: the reminders are cancelled, none scheduled.
