@@ -537,6 +537,7 @@ namespace DorneNor.Shared
                             if (clickedDetail.chargerNumber == selectedDetailChargerNumber)
                             {
                                 setDataForSelectedOutlet(clickedDetail);
+                                CheckSelectedChargingOutlet();
                             }
                         }
                     };
@@ -560,8 +561,11 @@ namespace DorneNor.Shared
                 }
             }
             CheckSelectedChargingOutlet();
-            Settings.ESessionId = string.Empty;
-            shouldPullContinuously = false;
+            if (!Settings.ESessionStarted)
+            {
+                Settings.ESessionId = string.Empty;
+                shouldPullContinuously = false;
+            }
         }
 
         protected override async void OnAppearing()

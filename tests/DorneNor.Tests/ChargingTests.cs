@@ -147,8 +147,9 @@ namespace DorneNor.Tests
             }
         }
 
+        // After a restart and after the tab is shown again, the charge still stops with one tap.
         [Fact]
-        public void ReopeningTheAppDuringAChargeShowsIt()
+        public void ReopeningTheAppDuringAChargeShowsItAndStopsIt()
         {
             string folder;
             using (var phone = OnChargingTab("709000004"))
@@ -165,6 +166,33 @@ namespace DorneNor.Tests
                 Assert.Contains(". 00:00:0", tab);
                 Assert.Contains("[Stoppa laddning]", tab);
                 Assert.Contains("1001-3", tab);
+
+                phone.Tap("[flik] Parkera");
+                phone.Tap("[flik] Ladda");
+                phone.WaitFor("[Stoppa laddning]");
+                phone.Tap("[Stoppa laddning]");
+                Assert.Contains("== ReceiptView", phone.WaitFor("== ReceiptView", 15000));
+                Assert.Empty(phone.Crashes);
+            }
+        }
+
+        // An outlet out of service shows its ban sign in the list; a tapped tile shows its outlet at once.
+        [Fact]
+        public void TheListMarksOutletsOutOfServiceAndATappedTileShowsItsOutlet()
+        {
+            using (var phone = OnChargingTab("709000014"))
+            {
+                phone.Tap("[Välj uttag]");
+                phone.WaitFor("• 1001-1");
+                var rows = phone.Do("type " + phone.Line("Sök") + " 200").Split("• ");
+                Assert.Contains(rows, r => r.StartsWith("2002-1") && r.Contains("(BanIcon)"));
+                Assert.Contains(rows, r => r.StartsWith("2001-1") && r.Contains("(ChevronRight)"));
+
+                phone.Tap("• 2001-2");
+                phone.WaitFor("Uttag 1");
+                var tab = phone.Tap("Uttag 1");
+                Assert.Contains("2001-1", tab);
+                Assert.DoesNotContain("2001-2", tab);
                 Assert.Empty(phone.Crashes);
             }
         }
