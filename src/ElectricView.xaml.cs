@@ -96,6 +96,7 @@ namespace DorneNor.Shared
                         ticketData.companyAccount = companyAccount;
                         await PopupNavigation.Instance.PopAsync();
                         bool startChargingIsSuccess = await electricView.SendStartCharging();
+                        electricView.SetupTimer();
                     };
                     buttonStackLayout.Children.Add(button);
                     buttonCount++;
@@ -1037,7 +1038,6 @@ namespace DorneNor.Shared
                         Model.SessionStatusValue = SessionStatus.ONGOING;
                         shouldPullContinuously = true;
                         StartSessionUpdateTimer();
-                        UpdateTimer();
                     }
                     else if (response.resultCode.resultCode == InternalResultCode.REGISTRATION_REQUIRED)
                     {
