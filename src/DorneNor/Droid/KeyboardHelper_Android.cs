@@ -1,3 +1,4 @@
+// Plain stand-in: the phone stand-in has no keyboard; hiding it only writes to the phone's log.
 using Android.Util;
 using DorneNor.Shared;
 

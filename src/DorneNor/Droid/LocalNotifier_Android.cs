@@ -1,3 +1,4 @@
+// Plain stand-in: hands each notification on to the Plugin.LocalNotifications stand-in (the phone's log).
 using DorneNor.Shared;
 using Plugin.LocalNotifications;
 

@@ -1,3 +1,5 @@
+// Plain stand-in for the SMS retriever of Google Play services: takes the SMS the phone stand-in
+// broadcasts and hands its code to the app.
 using System.Text.RegularExpressions;
 using Android.App;
 using Android.Content;
