@@ -1,5 +1,5 @@
 // Plain stand-in for the Android.Views, Android.Widget and Android.Graphics(.Drawables) members
-// (Mono.Android) that ListImageCellRenderer sets: a view tree that only keeps its values.
+// (Mono.Android) that ListImageCellRenderer sets: a view tree keeping only what the renderer reads.
 using System.Collections.Generic;
 using Android.Content;
 using Android.Graphics;
@@ -44,11 +44,8 @@ namespace Android.Graphics.Drawables
     public class ShapeDrawable : Drawable
     {
         public Paint Paint { get; } = new Paint();
-        public int IntrinsicHeight { get; private set; }
-
         public void SetIntrinsicHeight(int height)
         {
-            IntrinsicHeight = height;
         }
     }
 }
@@ -121,11 +118,9 @@ namespace Android.Widget
         }
 
         public int DividerPadding { get; set; }
-        public GravityFlags Gravity { get; private set; }
 
         public void SetGravity(GravityFlags gravity)
         {
-            Gravity = gravity;
         }
     }
 
@@ -150,11 +145,8 @@ namespace Android.Widget
         {
         }
 
-        public ScaleType Scale { get; private set; }
-
         public void SetScaleType(ScaleType scaleType)
         {
-            Scale = scaleType;
         }
     }
 
@@ -167,11 +159,8 @@ namespace Android.Widget
         public string Text { get; set; }
         public float TextSize { get; set; }
         public GravityFlags Gravity { get; set; }
-        public Color TextColor { get; private set; }
-
         public void SetTextColor(Color color)
         {
-            TextColor = color;
         }
     }
 }

@@ -334,9 +334,6 @@ namespace DorneNor.Device
                 case TextCell text:
                     Add("• " + text.Text + (string.IsNullOrEmpty(text.Detail) ? "" : " - " + text.Detail), cell);
                     break;
-                case SwitchCell toggle:
-                    Add("• " + toggle.Text + (toggle.On ? " (på)" : " (av)"), cell, () => toggle.On = !toggle.On);
-                    break;
                 case ViewCell view when view.View != null:
                     var before = lines.Count;
                     Walk(view.View);
@@ -442,7 +439,6 @@ namespace DorneNor.Device
             {
                 case Switch toggle: toggle.IsToggled = !toggle.IsToggled; break;
                 case CheckBox check: check.IsChecked = !check.IsChecked; break;
-                case SwitchCell cell: cell.On = !cell.On; break;
                 default: throw new ArgumentException("line " + n + " is no switch");
             }
         }

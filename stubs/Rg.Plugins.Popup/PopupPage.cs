@@ -1,13 +1,12 @@
 // Working replacement for Rg.Plugins.Popup's PopupPage: a ContentPage shown above the current page
 // while it is on PopupNavigation.Instance.PopupStack.
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
 namespace Rg.Plugins.Popup.Pages
 {
     public class PopupPage : ContentPage
     {
-        // Returning true closes the popup when the area around it is tapped.
+        // The library asks this on a tap around the popup (true closes it); the phone has no such tap.
         protected virtual bool OnBackgroundClicked()
         {
             return true;
@@ -17,15 +16,6 @@ namespace Rg.Plugins.Popup.Pages
         protected override bool OnBackButtonPressed()
         {
             return false;
-        }
-
-        // The phone calls this when the area around the popup is tapped.
-        public void SendBackgroundClick()
-        {
-            if (OnBackgroundClicked())
-            {
-                PopupNavigation.Instance.Remove(this);
-            }
         }
     }
 }

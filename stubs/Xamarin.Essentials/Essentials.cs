@@ -1,6 +1,6 @@
 // Plain stand-in for Xamarin.Essentials (the served package throws for every call this app makes):
 // links, e-mail and shares go to the phone's log; the position comes from PHONE_LOCATION
-// ("lat,lon", default Stockholm), permissions are granted, the display is 1080x1920 at density 3.
+// ("lat,lon", default Stockholm), permissions are granted, the display is 1080x1920.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -109,21 +109,19 @@ namespace Xamarin.Essentials
 
     public struct DisplayInfo
     {
-        public DisplayInfo(double width, double height, double density)
+        public DisplayInfo(double width, double height)
         {
             Width = width;
             Height = height;
-            Density = density;
         }
 
         public double Width { get; }
         public double Height { get; }
-        public double Density { get; }
     }
 
     public static class DeviceDisplay
     {
-        public static DisplayInfo MainDisplayInfo => new DisplayInfo(1080, 1920, 3);
+        public static DisplayInfo MainDisplayInfo => new DisplayInfo(1080, 1920);
     }
 
     public class FeatureNotSupportedException : Exception

@@ -82,11 +82,6 @@ namespace Xamarin.Forms.Maps
 
         public double LongitudeDegrees { get; }
 
-        public Distance Radius
-        {
-            get { return Distance.FromKilometers(LatitudeDegrees * KilometersPerDegree / 2); }
-        }
-
         public static MapSpan FromCenterAndRadius(Position center, Distance radius)
         {
             double latitudeDegrees = 2 * radius.Kilometers / KilometersPerDegree;
