@@ -40,7 +40,8 @@ namespace DorneNor.Device
             Environment.SetEnvironmentVariable("PHONE_DATA_DIR", dataDir);
             if (server == null && Environment.GetEnvironmentVariable("PARKING_API_URL") == null)
             {
-                server = new Backend();
+                // The backend keeps its state in the phone's data folder: a restart finds it as it was.
+                server = new Backend(Path.Combine(dataDir, "backend.json"));
                 Environment.SetEnvironmentVariable("PARKING_API_URL", server.Url);
                 server.Secret = Shared.Standard.Encryption.Decrypt(RequestSender.SECRET, RequestSender.PASS);
                 server.Start();

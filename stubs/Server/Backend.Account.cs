@@ -1,7 +1,6 @@
 // Replacement backend: the account messages (register a device, activate and log in, user id,
-// customer details).
+// customer details). The devices are kept in Seed["devices"], by device id.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -10,23 +9,24 @@ namespace DorneNor.Server
     public partial class Backend
     {
         readonly Random random = new Random();
-        readonly Dictionary<string, JObject> devices = new Dictionary<string, JObject>();
 
         void RegisterAccountHandlers()
         {
             handlers["REGISTER_DEVICE_REQUEST"] = RegisterDevice;
             handlers["APP_ACTIVATE_AND_LOGIN_REQUEST"] = ActivateAndLogin;
             handlers["GET_USER_ID_REQUEST"] = GetUserId;
-            handlers["APP_CUSTOMER_DETAILS_REQUEST"] = m => Customer(m) == null ? Error("UNAUTHORIZED", m) : Ok("APP_CUSTOMER_DETAILS_RESPONSE", CustomerDetails(Customer(m)));
+            handlers["APP_CUSTOMER_DETAILS_REQUEST"] = ForCustomer((m, c) => Ok("APP_CUSTOMER_DETAILS_RESPONSE", CustomerDetails(c)));
         }
 
         JArray Customers { get { return (JArray)Seed["customers"]; } }
+
+        JObject Devices { get { return (JObject)(Seed["devices"] ?? (Seed["devices"] = new JObject())); } }
 
         Answer RegisterDevice(JObject m)
         {
             var msisdn = (string)m["msisdn"];
             var code = random.Next(0, 10000).ToString("0000");
-            devices[(string)m["deviceId"]] = new JObject { ["msisdn"] = msisdn, ["registrationCode"] = code };
+            Devices[(string)m["deviceId"]] = new JObject { ["msisdn"] = msisdn, ["registrationCode"] = code };
             Log("SMS to " + msisdn + ": code " + code);
             SmsSent?.Invoke(msisdn, "Din aktiveringskod: " + code);
             return Ok("REGISTER_DEVICE_RESPONSE", new { success = true });
@@ -34,8 +34,8 @@ namespace DorneNor.Server
 
         Answer ActivateAndLogin(JObject m)
         {
-            JObject device;
-            if (!devices.TryGetValue((string)m["deviceId"] ?? "", out device) || (string)device["registrationCode"] != (string)m["registrationCode"])
+            var device = (JObject)Devices[(string)m["deviceId"] ?? ""];
+            if (device == null || (string)device["registrationCode"] != (string)m["registrationCode"])
             {
                 return Error("UNAUTHORIZED", m);
             }
@@ -70,8 +70,8 @@ namespace DorneNor.Server
         // The customer whose device sent the message, known by the device key it was given.
         JObject Customer(JObject m)
         {
-            JObject device;
-            if (!devices.TryGetValue((string)m["deviceId"] ?? "", out device) || device["deviceKey"] == null || (string)device["deviceKey"] != (string)m["deviceKey"])
+            var device = (JObject)Devices[(string)m["deviceId"] ?? ""];
+            if (device == null || device["deviceKey"] == null || (string)device["deviceKey"] != (string)m["deviceKey"])
             {
                 return null;
             }

@@ -14,7 +14,6 @@ namespace DorneNor.Server
     public partial class Backend
     {
         static readonly CultureInfo swedish = new CultureInfo("sv-SE");
-        int chargeCount;
 
         partial void RegisterChargingHandlers()
         {
@@ -22,7 +21,7 @@ namespace DorneNor.Server
             handlers["APP_GET_CHARGER_STATUS_REQUEST"] = GetChargerStatus;
             handlers["APP_SEARCH_OUTLET_REQUEST"] = SearchOutlet;
             handlers["APP_GET_OUTLET_STATUS_REQUEST"] = GetOutletStatus;
-            handlers["APP_CHARGE_SESSION_REQUEST"] = m => (string)m["session"] == "STOP" ? StopCharge(m) : StartCharge(m);
+            handlers["APP_CHARGE_SESSION_REQUEST"] = ForCustomer((m, c) => (string)m["session"] == "STOP" ? StopCharge(m, c) : StartCharge(m, c));
             handlers["CHECK_CHARGE_SESSION_STATUS_REQUEST"] = CheckChargeSession;
 
             // The parking area's ongoing-session info and delivery report, registered before these,
@@ -31,7 +30,7 @@ namespace DorneNor.Server
             handlers["APP_ONGOING_SESSION_INFO_REQUEST"] = m =>
             {
                 var answer = parkingInfo(m);
-                if ((bool?)m["includeChargingSessions"] == true && Customer(m) != null && answer.MessageType == "APP_ONGOING_SESSION_INFO_RESPONSE")
+                if ((bool?)m["includeChargingSessions"] == true && answer.MessageType == "APP_ONGOING_SESSION_INFO_RESPONSE")
                 {
                     var info = JObject.FromObject(answer.Message);
                     info["ongoingSessionInfo"] = ChargingSessionInfo(Customer(m));
@@ -178,13 +177,8 @@ namespace DorneNor.Server
                 && (string)c["chargerNumber"] == (string)outlet["chargerNumber"] && ChargeStatus(c) != "FINISHED");
         }
 
-        Answer StartCharge(JObject m)
+        Answer StartCharge(JObject m, JObject customer)
         {
-            var customer = Customer(m);
-            if (customer == null)
-            {
-                return Error("UNAUTHORIZED", m);
-            }
             var site = Sites.FirstOrDefault(s => (string)s["ticketCode"] == (string)m["orderCode"]);
             var outlet = site == null ? null : Outlets(site).FirstOrDefault(o => (string)o["chargerId"] == (string)m["appChargerDetails"]?["chargerId"]
                 && (string)o["chargerNumber"] == (string)m["appChargerDetails"]["chargerNumber"]);
@@ -200,15 +194,7 @@ namespace DorneNor.Server
             var accountId = (string)m["companyAccountId"];
             if (accounts != null && accounts.Count > 0 && accountId == null)
             {
-                return Ok("APP_COMPANY_ACCOUNTS_RESPONSE", new JObject
-                {
-                    ["companyAccounts"] = new JArray(accounts.Select(a => new JObject
-                    {
-                        ["id"] = new JObject { ["uuid"] = a["accountId"] },
-                        ["name"] = a["name"],
-                        ["noteOnPurchase"] = a["noteRequirement"]
-                    }))
-                });
+                return CompanyAccounts(accounts);
             }
             var byCompany = accounts != null && accounts.Any(a => (string)a["accountId"] == accountId);
             if (!byCompany && !(bool)CustomerDetails(customer)["customerHasValidPaymentMethod"])
@@ -220,7 +206,7 @@ namespace DorneNor.Server
             {
                 return Info("START_CHARGE_SESSION_FAILED", "Uttaget är inte ledigt.");
             }
-            var n = ++chargeCount;
+            var n = AllCharges.Count() + 1;
             var now = Now();
             var charge = new JObject
             {
@@ -244,13 +230,8 @@ namespace DorneNor.Server
             return Ok("APP_CHARGE_START_RESPONSE", ticket);
         }
 
-        Answer StopCharge(JObject m)
+        Answer StopCharge(JObject m, JObject customer)
         {
-            var customer = Customer(m);
-            if (customer == null)
-            {
-                return Error("UNAUTHORIZED", m);
-            }
             var charge = Charges(customer).Children<JObject>().FirstOrDefault(c => (string)c["chargeSessionId"] == (string)m["chargeSessionId"]);
             if (charge == null || ChargeStatus(charge) == "FINISHED")
             {
@@ -383,23 +364,17 @@ namespace DorneNor.Server
                 ((JArray)customer["tickets"]).Add(new JObject
                 {
                     ["purchaseType"] = "CHARGING",
-                    ["productType"] = "CHARGING",
                     ["ticketCode"] = site["ticketCode"],
                     ["zoneCode"] = site["ticketCode"],
                     ["zones"] = site["ticketCode"],
                     ["zoneDescription"] = site["description"],
-                    ["ticketDescription"] = site["description"] + ", uttag " + charge["publicOutletId"],
-                    ["companyDivisionCode"] = site["companyDivisionCode"],
                     ["mCodeNumber"] = charge["mCodeNumber"],
                     ["paymentId"] = 900000 + n,
                     ["kWhConsumed"] = kWh,
                     ["validFrom"] = charge["validFrom"],
                     ["validUntil"] = stop,
-                    ["purchasedDate"] = stop,
                     ["paymentReservedDate"] = charge["requested"],
-                    ["price"] = cents / 100m,
-                    ["tax"] = (long)charge["taxInCents"] / 100m,
-                    ["companyAccountId"] = charge["companyAccountId"]
+                    ["price"] = Sek(cents)
                 });
             }
             return "FINISHED";

@@ -14,8 +14,6 @@ namespace DorneNor.Server
 {
     public partial class Backend
     {
-        long longTermPaymentId = 5000;
-
         IEnumerable<JObject> LongTermOfferings { get { return Seed["longTermOfferings"].OfType<JObject>(); } }
 
         partial void RegisterLongTermHandlers()
@@ -24,16 +22,16 @@ namespace DorneNor.Server
             offerings["LONG_TERM"] = m => LongTermOfferings
                 .Where(o => (string)m["zoneCode"] == null || o["zones"].Any(z => (string)z["code"] == (string)m["zoneCode"]))
                 .Select(o => LongTermOffering(o));
-            handlers["APP_GET_HISTORICAL_SUMMARY_FOR_USER_REQUEST"] = HistoricalSummary;
-            handlers["APP_RESIDENTIAL_PARKING_APPLICATION_REQUEST"] = PermitApplication;
+            handlers["APP_GET_HISTORICAL_SUMMARY_FOR_USER_REQUEST"] = ForCustomer(HistoricalSummary);
+            handlers["APP_RESIDENTIAL_PARKING_APPLICATION_REQUEST"] = ForCustomer(PermitApplication);
             handlers["APP_RESIDENTIAL_PARKING_MANUAL_APPLICATION_REQUEST"] = ManualPermitApplication;
             handlers["SUBSCRIPTION_CANCEL_REQUEST"] = CancelSubscription;
-            handlers["APP_CHANGE_REGISTRATION_NUMBER_ON_TICKET_REQUEST"] = ChangeTicketPlate;
-            handlers["APP_UPDATE_CUSTOMER_DETAILS_REQUEST"] = UpdateCustomerDetails;
+            handlers["APP_CHANGE_REGISTRATION_NUMBER_ON_TICKET_REQUEST"] = ForCustomer(ChangeTicketPlate);
+            handlers["APP_UPDATE_CUSTOMER_DETAILS_REQUEST"] = ForCustomer(UpdateCustomerDetails);
             // Long-term orders (session NO) and long-term zones go to LongTermTicket and
             // LongTermPrice; the rest to the parking area's handlers, registered before these.
             var parkingTicket = handlers["APP_TICKET_REQUEST"];
-            handlers["APP_TICKET_REQUEST"] = m => ((string)m["session"] == "NO" ? LongTermTicket(m) : null) ?? parkingTicket(m);
+            handlers["APP_TICKET_REQUEST"] = ForCustomer((m, c) => ((string)m["session"] == "NO" ? LongTermTicket(m, c) : null) ?? parkingTicket(m));
             var parkingPrice = handlers["APP_PRICE_INFO_REQUEST"];
             handlers["APP_PRICE_INFO_REQUEST"] = m => LongTermPrice(m) ?? parkingPrice(m);
         }
@@ -51,11 +49,6 @@ namespace DorneNor.Server
         static string LocalTime(JToken ms)
         {
             return ms == null || ms.Type == JTokenType.Null ? null : DateTimeOffset.FromUnixTimeMilliseconds((long)ms).LocalDateTime.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
-        }
-
-        static string Plate(JToken plate)
-        {
-            return Regex.Replace(((string)plate ?? "").ToUpperInvariant(), "[^A-ZÅÄÖ0-9]", "");
         }
 
         static IEnumerable<JObject> Items(JObject customer, string list)
@@ -85,20 +78,15 @@ namespace DorneNor.Server
 
         // APP_GET_HISTORICAL_SUMMARY_FOR_USER_REQUEST: the customer's purchases and permits.
         // Every area records its purchases in customer["tickets"] (List(customer, "tickets")), one
-        // JObject per ticket in the shape of the app's PaidParking: productType (REGULAR, LONG_TERM
-        // or CHARGING), purchaseType (PARKING or CHARGING), registrationNumber, ticketCode, zones
+        // JObject per ticket in the shape of the app's PaidParking: productType (LONG_TERM marks the
+        // long-term tickets), purchaseType (PARKING or CHARGING), registrationNumber, ticketCode, zones
         // and zoneCode (the zone code shown), zoneDescription, companyDivisionCode, merchantDescription,
-        // mCodeNumber, paymentId, price (SEK), validFrom and validUntil (UTC epoch milliseconds),
-        // restriction (NONE, IS_PERMIT, REQUIRES_PERMIT...), kWhConsumed for charges.
+        // mCodeNumber, paymentId, price (SEK as "0.00" text), validFrom and validUntil (UTC epoch
+        // milliseconds), restriction (NONE, IS_PERMIT, REQUIRES_PERMIT...), kWhConsumed for charges.
         // allProductTypes true (the history) gets all of them, false (the long-term tab) the LONG_TERM
         // tickets still valid; both get the permits as registrationNumberPermitInformations.
-        Answer HistoricalSummary(JObject m)
+        Answer HistoricalSummary(JObject m, JObject customer)
         {
-            var customer = Customer(m);
-            if (customer == null)
-            {
-                return Error("UNAUTHORIZED", m);
-            }
             var all = (bool?)m["allProductTypes"] ?? false;
             var tickets = Items(customer, "tickets").Where(t => all || (string)t["productType"] == "LONG_TERM" && (long)t["validUntil"] > Now()).Select(t =>
             {
@@ -143,15 +131,14 @@ namespace DorneNor.Server
         // the applicant's age from it, one live permit per plate; a plate the rules do not
         // approve is AUTO_DENIED (a manual application may follow). A paid permit of the same
         // plate that ends within 30 days is renewed: APPROVED again, to be paid.
-        Answer PermitApplication(JObject m)
+        Answer PermitApplication(JObject m, JObject customer)
         {
-            var customer = Customer(m);
             var plate = Plate(m["registrationNumber"]);
             var division = (string)m["companyDivisionCode"];
             var first = LongTermOfferings.FirstOrDefault(o => (string)o["companyDivisionCode"] == division && (string)o["restriction"] == "IS_PERMIT");
-            if (customer == null || first == null || plate == "")
+            if (first == null || plate == "")
             {
-                return Error(customer == null ? "UNAUTHORIZED" : "PERMIT_NOT_OFFERED", m);
+                return Error("PERMIT_NOT_OFFERED", m);
             }
             var personalNumber = (string)customer["personalIdentityNumber"];
             if (string.IsNullOrEmpty(personalNumber))
@@ -235,17 +222,12 @@ namespace DorneNor.Server
         // the plate in the zone), the payment of an approved permit (IS_PERMIT), or 30-day parking
         // under a paid permit (REQUIRES_PERMIT), with or without recurring payment. Null when the
         // order names no long-term offering.
-        public Answer LongTermTicket(JObject m)
+        public Answer LongTermTicket(JObject m, JObject customer)
         {
             var offering = LongTermOffering(m["companyDivisionCode"], m["orderCode"]);
             if (offering == null)
             {
                 return null;
-            }
-            var customer = Customer(m);
-            if (customer == null)
-            {
-                return Error("UNAUTHORIZED", m);
             }
             var plate = Plate(m["registrationNumber"]);
             var restriction = (string)offering["restriction"];
@@ -253,10 +235,7 @@ namespace DorneNor.Server
             var account = accounts.FirstOrDefault(a => (string)a["accountId"] == (string)m["companyAccountId"]);
             if (restriction == "NONE" && accounts.Count > 0 && (string)m["companyAccountId"] == null)
             {
-                return Ok("APP_COMPANY_ACCOUNTS_RESPONSE", new JObject
-                {
-                    ["companyAccounts"] = new JArray(accounts.Select(a => new JObject { ["id"] = new JObject { ["uuid"] = a["accountId"] }, ["name"] = a["name"], ["noteOnPurchase"] = a["noteRequirement"] }))
-                });
+                return CompanyAccounts(accounts);
             }
             if (account == null && !(bool)CustomerDetails(customer)["customerHasValidPaymentMethod"])
             {
@@ -311,7 +290,7 @@ namespace DorneNor.Server
                         return Error("APP_TICKET_RESPONSE", m, "Biljetten kan gälla högst " + maxFuture / 1440 + " dygn framåt.");
                     }
                     running["validUntil"] = (long)running["validUntil"] + minutes * 60000;
-                    running["price"] = (decimal)running["price"] + LongTermPriceInCents(offering, minutes) / 100m;
+                    running["price"] = Sek((long)((decimal)running["price"] * 100) + LongTermPriceInCents(offering, minutes));
                     return TicketAnswer(running, offering);
                 }
             }
@@ -328,11 +307,10 @@ namespace DorneNor.Server
                 ["merchantDescription"] = offering["companyDivisionDescription"],
                 ["restriction"] = restriction,
                 ["mCodeNumber"] = random.Next(10000000, 100000000).ToString(),
-                ["paymentId"] = ++longTermPaymentId,
-                ["price"] = LongTermPriceInCents(offering, minutes) / 100m,
+                ["paymentId"] = 5001 + Customers.Children<JObject>().SelectMany(LongTermTickets).Count(),
+                ["price"] = Sek(LongTermPriceInCents(offering, minutes)),
                 ["validFrom"] = from,
                 ["validUntil"] = from + minutes * 60000,
-                ["purchasedDate"] = now,
                 ["permitId"] = permit?["permitId"]
             };
             List(customer, "tickets").Add(ticket);
@@ -343,7 +321,8 @@ namespace DorneNor.Server
         {
             return Ok("APP_TICKET_RESPONSE", new JObject
             {
-                ["deliveryReportId"] = Guid.NewGuid().ToString(),
+                // Each answer has a delivery report of its own to wait for.
+                ["deliveryReportId"] = ticket["deliveryReportId"] = Guid.NewGuid().ToString("N"),
                 ["priceInCents"] = (long)((decimal)ticket["price"] * 100),
                 ["validFrom"] = ticket["validFrom"],
                 ["validUntil"] = ticket["validUntil"],
@@ -385,13 +364,8 @@ namespace DorneNor.Server
             return Ok("APP_PRICE_INFO_RESPONSE", new JObject { ["price"] = LongTermPriceInCents(offering, minutes) / 100.0, ["showServiceFee"] = false, ["serviceFeeAmount"] = 0 });
         }
 
-        Answer ChangeTicketPlate(JObject m)
+        Answer ChangeTicketPlate(JObject m, JObject customer)
         {
-            var customer = Customer(m);
-            if (customer == null)
-            {
-                return Error("UNAUTHORIZED", m);
-            }
             var plate = Plate(m["newRegistrationNumber"]);
             var ticket = LongTermTickets(customer).FirstOrDefault(t => (string)t["mCodeNumber"] == (string)m["mCodeNumber"] && (string)t["registrationNumber"] == Plate(m["oldRegistrationNumber"]) && (long)t["validUntil"] > Now());
             string refusal = null;
@@ -413,13 +387,8 @@ namespace DorneNor.Server
 
         // APP_UPDATE_CUSTOMER_DETAILS_REQUEST: a personal number (YYYYMMDDNNNN, or YYMMDDNNNN,
         // with or without a dash) must be a date and end in its check digit; an e-mail is stored.
-        Answer UpdateCustomerDetails(JObject m)
+        Answer UpdateCustomerDetails(JObject m, JObject customer)
         {
-            var customer = Customer(m);
-            if (customer == null)
-            {
-                return Error("UNAUTHORIZED", m);
-            }
             var personalNumber = Regex.Replace((string)m["personalIdentityNumber"] ?? "", "[^0-9]", "");
             if (personalNumber.Length == 10)
             {

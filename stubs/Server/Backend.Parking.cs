@@ -20,7 +20,7 @@ namespace DorneNor.Server
         partial void RegisterParkingHandlers()
         {
             parkingZones = ParkingZones().ToList();
-            Seed["parkingSessions"] = parkingSessions = new JArray();
+            parkingSessions = List(Seed, "parkingSessions");
             offerings["REGULAR"] = m => parkingZones.Where(z => string.IsNullOrEmpty((string)m["zoneCode"]) || (string)z["ticketCode"] == (string)m["zoneCode"]).Select(Offering);
             handlers["APP_TICKET_OFFERINGS_REQUEST"] = m =>
             {
@@ -29,8 +29,8 @@ namespace DorneNor.Server
                 return Ok("APP_TICKET_OFFERINGS_RESPONSE", new JObject { ["appOfferings"] = new JArray(found) });
             };
             handlers["APP_PRICE_INFO_REQUEST"] = PriceInfo;
-            handlers["APP_TICKET_REQUEST"] = Ticket;
-            handlers["UPDATE_STOP_TIME_REQUEST"] = UpdateStopTime;
+            handlers["APP_TICKET_REQUEST"] = ForCustomer(Ticket);
+            handlers["UPDATE_STOP_TIME_REQUEST"] = ForCustomer(UpdateStopTime);
             handlers["APP_DELIVERY_REPORT"] = m =>
             {
                 var session = DeliveredParking(m);
@@ -44,14 +44,14 @@ namespace DorneNor.Server
                     ["startDate"] = s["validFrom"],
                     ["endDate"] = s["validUntil"],
                     ["price"] = (long)s["priceInCents"] / 100m,
-                    ["allowMultipleSessions"] = true,
+                    ["allowMultipleSessions"] = (bool?)Zone(s)["allowMultipleSessions"] ?? true,
                     ["zoneCode"] = s["ticketCode"],
                     ["zoneName"] = Zone(s)["description"],
                     ["zoneInfo"] = PriceText(Zone(s)),
                     ["merchantCode"] = s["companyDivisionCode"]
                 }))
             });
-            handlers["APP_ONGOING_SESSION_INFO_REQUEST"] = m => Customer(m) == null ? Error("UNAUTHORIZED", m) : Ok("APP_ONGOING_SESSION_INFO_RESPONSE", ParkingSessionInfo(m));
+            handlers["APP_ONGOING_SESSION_INFO_REQUEST"] = ForCustomer((m, c) => Ok("APP_ONGOING_SESSION_INFO_RESPONSE", ParkingSessionInfo(m, c)));
             pages["/zones.geojson"] = context => Write(context.Response, 200, new JObject
             {
                 ["type"] = "FeatureCollection",
@@ -64,10 +64,11 @@ namespace DorneNor.Server
             }.ToString(Newtonsoft.Json.Formatting.None), "application/geo+json");
         }
 
-        // The parking whose delivery report this is, marked as received (or not) by the phone.
+        // The parking or long-term ticket whose delivery report this is, marked as received (or not)
+        // by the phone.
         JObject DeliveredParking(JObject m)
         {
-            var session = parkingSessions.Children<JObject>().FirstOrDefault(s => (string)s["deliveryReportId"] == (string)m["deliveryReportId"]);
+            var session = parkingSessions.Children<JObject>().Concat(Customers.Children<JObject>().SelectMany(LongTermTickets)).FirstOrDefault(s => (string)s["deliveryReportId"] == (string)m["deliveryReportId"]);
             if (session != null)
             {
                 session["delivered"] = (bool)m["ticketReceived"];
@@ -77,10 +78,9 @@ namespace DorneNor.Server
 
         // The parking of the plate (or of the customer's only one): ONGOING_SESSION with the ticket,
         // MORE_THAN_ONE_ONGOING_SESSION, or NO_ONGOING_SESSION with the plate's last ended ticket.
-        JObject ParkingSessionInfo(JObject m)
+        JObject ParkingSessionInfo(JObject m, JObject customer)
         {
-            var customer = Customer(m);
-            var plate = Plate((string)m["registrationNumber"]);
+            var plate = Plate(m["registrationNumber"]);
             var running = Running(customer, plate).ToList();
             if (running.Count > 1)
             {
@@ -134,6 +134,12 @@ namespace DorneNor.Server
         static string Text(double number)
         {
             return number.ToString(CultureInfo.InvariantCulture);
+        }
+
+        // A price as the history rows give it: kronor as "0.00" text.
+        static string Sek(long cents)
+        {
+            return (cents / 100m).ToString("0.00", CultureInfo.InvariantCulture);
         }
 
         JObject Offering(JObject z)
@@ -199,9 +205,9 @@ namespace DorneNor.Server
             return Zone((string)session["ticketCode"], (string)session["companyDivisionCode"]);
         }
 
-        static string Plate(string text)
+        static string Plate(JToken text)
         {
-            return Regex.Replace((text ?? "").ToUpperInvariant(), "[^A-ZÅÄÖÜ0-9]", "");
+            return Regex.Replace(((string)text ?? "").ToUpperInvariant(), "[^A-ZÅÄÖÜ0-9]", "");
         }
 
         static long Now()
@@ -252,14 +258,9 @@ namespace DorneNor.Server
             return Ok("APP_INFO_RESPONSE", new { messageType = type, infoText = text });
         }
 
-        Answer Ticket(JObject m)
+        Answer Ticket(JObject m, JObject customer)
         {
-            var customer = Customer(m);
-            if (customer == null)
-            {
-                return Error("UNAUTHORIZED", m);
-            }
-            var plate = Plate((string)m["registrationNumber"]);
+            var plate = Plate(m["registrationNumber"]);
             if ((string)m["session"] == "STOP")
             {
                 return StopTicket(m, customer, plate);
@@ -287,15 +288,7 @@ namespace DorneNor.Server
             var accountId = (string)m["companyAccountId"];
             if (accounts != null && accountId == null)
             {
-                return Ok("APP_COMPANY_ACCOUNTS_RESPONSE", new JObject
-                {
-                    ["companyAccounts"] = new JArray(accounts.Select(a => new JObject
-                    {
-                        ["id"] = new JObject { ["uuid"] = a["accountId"] },
-                        ["name"] = a["name"],
-                        ["noteOnPurchase"] = a["noteRequirement"] ?? "NO_NOTE"
-                    }))
-                });
+                return CompanyAccounts(accounts);
             }
             var account = accounts?.FirstOrDefault(a => (string)a["accountId"] == accountId);
             if (accountId != null && accountId != "PERSONAL" && account == null)
@@ -363,15 +356,10 @@ namespace DorneNor.Server
         // Moves the end of the customer's running ticket (orderId, else the plate's parking) to
         // reserveMinutes after its start, at the price of that time; a refused change keeps the
         // ticket and answers without validUntil.
-        Answer UpdateStopTime(JObject m)
+        Answer UpdateStopTime(JObject m, JObject customer)
         {
-            var customer = Customer(m);
-            if (customer == null)
-            {
-                return Error("UNAUTHORIZED", m);
-            }
             var session = Running(customer, null).FirstOrDefault(s => (string)s["mCodeNumber"] == (string)m["orderId"])
-                ?? Running(customer, Plate((string)m["registrationNumber"])).FirstOrDefault();
+                ?? Running(customer, Plate(m["registrationNumber"])).FirstOrDefault();
             var minutes = (long?)m["reserveMinutes"] ?? 0;
             var z = session == null ? null : Zone(session);
             var until = session == null ? 0 : (long)session["validFrom"] + minutes * 60000;
@@ -416,7 +404,7 @@ namespace DorneNor.Server
                     ["zoneDescription"] = Zone(s)["description"],
                     ["mCodeNumber"] = s["mCodeNumber"],
                     ["paymentId"] = s["paymentId"],
-                    ["price"] = ((long)s["priceInCents"] / 100m).ToString("0.00", CultureInfo.InvariantCulture),
+                    ["price"] = Sek((long)s["priceInCents"]),
                     ["validFrom"] = s["validFrom"],
                     ["validUntil"] = s["validUntil"]
                 });

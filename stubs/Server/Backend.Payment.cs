@@ -1,10 +1,8 @@
 // Replacement backend: the payment messages (payment method and invoice delivery, add and remove a
-// card), and, when no other area answers them, the personal number and e-mail
-// (APP_UPDATE_CUSTOMER_DETAILS_REQUEST) and the history; also the payment provider stand-in's card
-// page: loading it adds the card and redirects to Success.html, a refused card to Failure.html.
-// A customer's past tickets are customer["tickets"]: objects with the fields PaidParking reads
-// (registrationNumber, zoneCode, zoneDescription, mCodeNumber, paymentId, purchaseType PARKING or
-// CHARGING, kWhConsumed, price as text, validFrom and validUntil in Unix milliseconds).
+// card) and the payment provider stand-in's card page: loading it adds the card and redirects to
+// Success.html, a refused card (a customer's "providerCard" that the provider declines) to
+// Failure.html. The personal number and e-mail (APP_UPDATE_CUSTOMER_DETAILS_REQUEST) and the
+// history are answered in Backend.LongTerm.cs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,19 +20,14 @@ namespace DorneNor.Server
 
         partial void RegisterPaymentHandlers()
         {
-            handlers["APP_UPDATE_PAYMENT_DETAILS_REQUEST"] = UpdatePaymentDetails;
+            handlers["APP_UPDATE_PAYMENT_DETAILS_REQUEST"] = ForCustomer(UpdatePaymentDetails);
             pages["/card"] = CardPage;
             pages["/Success.html"] = context => Write(context.Response, 200, "<html><body>Kortet är registrerat.</body></html>", "text/html");
             pages["/Failure.html"] = context => Write(context.Response, 200, "<html><body>Kortet kunde inte registreras.</body></html>", "text/html");
         }
 
-        Answer UpdatePaymentDetails(JObject m)
+        Answer UpdatePaymentDetails(JObject m, JObject c)
         {
-            var c = Customer(m);
-            if (c == null)
-            {
-                return Error("UNAUTHORIZED", m);
-            }
             var info = (JObject)CustomerDetails(c)["paymentInfo"];
             switch ((string)m["action"])
             {
@@ -78,6 +71,7 @@ namespace DorneNor.Server
                     {
                         c["maskedCardNumber"] = "**** **** **** " + number.Substring(number.Length - 4);
                     }
+                    Save();
                 }
             }
             Log("card page: " + (added ? "card added" : "card refused"));

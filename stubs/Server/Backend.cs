@@ -1,6 +1,8 @@
 // Replacement backend: stands in for the parking API server that cannot be had here. It answers
 // the app's AuthenticatedMessageRequest envelopes on loopback (POST /mspRequest), keeps its state
 // in memory, seeded from seed.json, and computes every answer from the request and that state.
+// Given a state file, it starts from that file when there is one and writes its state there after
+// each message, so that a restart finds it as it was left.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +17,7 @@ using Newtonsoft.Json.Linq;
 
 namespace DorneNor.Server
 {
-    public partial class Backend : IDisposable
+    public partial class Backend
     {
         readonly HttpListener listener = new HttpListener();
         readonly Dictionary<string, Func<JObject, Answer>> handlers = new Dictionary<string, Func<JObject, Answer>>();
@@ -23,6 +25,7 @@ namespace DorneNor.Server
         readonly Dictionary<string, Func<JObject, IEnumerable<JObject>>> offerings = new Dictionary<string, Func<JObject, IEnumerable<JObject>>>();
         readonly Dictionary<string, Action<HttpListenerContext>> pages = new Dictionary<string, Action<HttpListenerContext>>();
         readonly object stateLock = new object();
+        readonly string stateFile;
 
         // The signing secret the app hands to createHash.
         public string Secret { get; set; }
@@ -37,9 +40,10 @@ namespace DorneNor.Server
         // An SMS the backend sends: (msisdn, text). The phone stand-in receives it when it runs in-process.
         public event Action<string, string> SmsSent;
 
-        public Backend(string seedFile = null)
+        public Backend(string stateFile = null)
         {
-            Seed = JObject.Parse(File.ReadAllText(seedFile ?? Path.Combine(AppContext.BaseDirectory, "seed.json")));
+            this.stateFile = stateFile;
+            Seed = JObject.Parse(File.ReadAllText(File.Exists(stateFile) ? stateFile : Path.Combine(AppContext.BaseDirectory, "seed.json")));
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -72,11 +76,6 @@ namespace DorneNor.Server
                     _ = Task.Run(() => Serve(context));
                 }
             });
-        }
-
-        public void Dispose()
-        {
-            listener.Close();
         }
 
         void Serve(HttpListenerContext context)
@@ -142,6 +141,7 @@ namespace DorneNor.Server
                 {
                     var answer = handler(message);
                     Log("-> " + answer.MessageType);
+                    Save();
                     return answer;
                 }
             }
@@ -150,6 +150,29 @@ namespace DorneNor.Server
                 Log("error in " + messageType + ": " + e.Message);
                 return Error("INTERNAL_SERVER_ERROR", message);
             }
+        }
+
+        void Save()
+        {
+            if (stateFile != null)
+            {
+                File.WriteAllText(stateFile, Seed.ToString());
+            }
+        }
+
+        // A handler of a registered device's customer; other devices are answered UNAUTHORIZED.
+        Func<JObject, Answer> ForCustomer(Func<JObject, JObject, Answer> handler)
+        {
+            return m => Customer(m) is JObject customer ? handler(m, customer) : Error("UNAUTHORIZED", m);
+        }
+
+        // The customer's company accounts, one of which the app lets the user choose.
+        static Answer CompanyAccounts(IEnumerable<JToken> accounts)
+        {
+            return Ok("APP_COMPANY_ACCOUNTS_RESPONSE", new JObject
+            {
+                ["companyAccounts"] = new JArray(accounts.Select(a => new JObject { ["id"] = new JObject { ["uuid"] = a["accountId"] }, ["name"] = a["name"], ["noteOnPurchase"] = a["noteRequirement"] ?? "NO_NOTE" }))
+            });
         }
 
         // Fields the backend has no value for are left out, as the app's classes expect.

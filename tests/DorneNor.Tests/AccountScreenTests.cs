@@ -159,10 +159,10 @@ namespace DorneNor.Tests
             using (var phone = Phones.Registered("701234567"))
             {
                 var screen = Menu(phone, "Historik");
-                Assert.True(screen.IndexOf("Laddplats Hamngatan") < screen.IndexOf("Drottninggatan"), screen);
-                screen = phone.Tap("Laddplats Hamngatan");
+                Assert.True(screen.IndexOf("Sergels torg") < screen.IndexOf("Drottninggatan"), screen);
+                screen = phone.Tap("Sergels torg");
                 Assert.Contains("== InfoTicketPopup", screen);
-                Assert.Contains("E201", screen);
+                Assert.Contains("E100", screen);
                 Assert.Contains("18,5 kWh", screen);
                 Assert.Empty(phone.Crashes);
             }

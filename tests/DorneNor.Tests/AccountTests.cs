@@ -1,4 +1,7 @@
 using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
 using DorneNor.Device;
 using DorneNor.Shared;
 using Xunit;
@@ -26,6 +29,41 @@ namespace DorneNor.Tests
             {
                 Assert.Contains("[flik*] Parkera", phone.Screen);
                 Assert.Empty(phone.Crashes);
+            }
+        }
+
+        [Fact]
+        public void TheStartCommandFindsItsBackendAsItWasLeftAfterARestart()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "dornenor-tests", Guid.NewGuid().ToString("N"));
+            Assert.Contains("[flik*] Parkera", Start(folder, "type 5 701234567", "tap 7", "toggle 9", "tap 10"));
+            // Betalning asks the backend for the customer of the device registered before the restart.
+            var screen = Start(folder, "tap 4", "tap 16");
+            Assert.Contains("== PaymentInfoScreen", screen);
+            Assert.Contains("**** **** **** 4242", screen);
+        }
+
+        // Runs the start command on the phone data folder, a command every two seconds, then quits.
+        static string Start(string folder, params string[] commands)
+        {
+            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Device.dll"))
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            start.Environment["PHONE_DATA_DIR"] = folder;
+            start.Environment.Remove("PARKING_API_URL");
+            using (var program = Process.Start(start))
+            {
+                var output = program.StandardOutput.ReadToEndAsync();
+                foreach (var command in commands)
+                {
+                    Thread.Sleep(2000);
+                    program.StandardInput.WriteLine(command);
+                }
+                program.StandardInput.WriteLine("quit");
+                program.WaitForExit(60000);
+                return output.Result;
             }
         }
 
