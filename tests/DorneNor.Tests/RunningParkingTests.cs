@@ -269,6 +269,7 @@ namespace DorneNor.Tests
                 Assert.Contains("== Alert: Parkeringen avbröts\nParkeringen avslutades inom 10 min och är avgiftsfri.", phone.Tap("[Stoppa parkering]"));
                 Assert.Contains("[Starta parkering]", phone.Do("answer 1"));
                 Start(phone, "PAY709", "1100");
+                phone.WaitFor("[Stoppa parkering]");
                 Assert.Contains("0,92 SEK", phone.Tap("[Stoppa parkering]"));
                 phone.Tap("[Stäng]");
 
