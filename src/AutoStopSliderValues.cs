@@ -66,46 +66,36 @@ namespace DorneNor.Shared
             return string.Join(" ", parts);
         }
 
-        /// <summary>
-        /// The popup's total is whole minutes already and not bound to slider steps, so it is
-        /// shown as it is.
-        /// </summary>
+        /// <summary>The popup's whole minutes, not bound to slider steps.</summary>
         public static string getFormatedTextFromPickerMinutes(long minutes)
         {
             return getFormatedTextFromMinutes(minutes);
         }
 
-        /// <summary>Day list for the popup: key and position i, "i dagar", from 0 to 60 days.</summary>
+        /// <summary>The popup's lists: key and position i, "i dagar" from 0 to 60 days, "i timmar" to 23, "i minuter" to 59.</summary>
         public static Dictionary<int, string> autoStopDaysDictionary()
         {
-            Dictionary<int, string> days = new Dictionary<int, string>();
-            for (int i = 0; i <= MaxDays; i++)
-            {
-                days.Add(i, i + (i == 1 ? " dag" : " dagar"));
-            }
-            return days;
+            return unitList(MaxDays + 1, " dag", " dagar");
         }
 
-        /// <summary>Hour list for the popup: "0 timmar" to "23 timmar".</summary>
         public static Dictionary<int, string> autoStopHoursDictionary()
         {
-            Dictionary<int, string> hours = new Dictionary<int, string>();
-            for (int i = 0; i < 24; i++)
-            {
-                hours.Add(i, i + (i == 1 ? " timme" : " timmar"));
-            }
-            return hours;
+            return unitList(24, " timme", " timmar");
         }
 
-        /// <summary>Minute list for the popup: "0 minuter" to "59 minuter".</summary>
         public static Dictionary<int, string> autoStopMinutesDictionary()
         {
-            Dictionary<int, string> minutes = new Dictionary<int, string>();
-            for (int i = 0; i < 60; i++)
+            return unitList(60, " minut", " minuter");
+        }
+
+        private static Dictionary<int, string> unitList(int count, string one, string many)
+        {
+            Dictionary<int, string> list = new Dictionary<int, string>();
+            for (int i = 0; i < count; i++)
             {
-                minutes.Add(i, i + (i == 1 ? " minut" : " minuter"));
+                list.Add(i, i + (i == 1 ? one : many));
             }
-            return minutes;
+            return list;
         }
 
         /// <summary>

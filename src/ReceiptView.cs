@@ -5,11 +5,9 @@ using Xamarin.Forms;
 namespace DorneNor.Shared
 {
     /// <summary>
-    /// The receipt of a stopped parking or charge: zone, registration number, start and stop
-    /// times, price with VAT and service fee, the energy of a charge and the ticket id. The values
-    /// come from the stop's ticket, or, when there is none (a parking stopped on its own), from the
-    /// session that the ongoing-session answer reports. Closing it pops the page and raises
-    /// PopupClosed.
+    /// The receipt of a stopped parking or charge, from the stop's ticket or, when there is none (a
+    /// parking stopped on its own), from the ongoing-session answer. Closing it pops the page and
+    /// raises PopupClosed.
     /// </summary>
     public class ReceiptView : ContentPage
     {
@@ -66,53 +64,48 @@ namespace DorneNor.Shared
             valuesGrid.Children.Clear();
             row = 0;
 
-            string ticketCode, ticketDescription, registrationNumber, ticketId;
-            long validFrom, validUntil, priceInCents, taxInCents;
-            if (ticket != null)
+            var shown = ticket;
+            string registrationNumber = Settings.RegistrationNbr;
+            if (shown == null && ongoingResponse != null)
             {
-                ticketCode = ticket.ticketCode;
-                ticketDescription = ticket.ticketDescription;
-                validFrom = ticket.validFrom;
-                validUntil = ticket.validUntil;
-                priceInCents = ticket.priceInCents;
-                taxInCents = ticket.taxInCents;
-                ticketId = ticket.mCodeNumber;
-                registrationNumber = Settings.RegistrationNbr;
+                shown = new AppTicketResponse
+                {
+                    ticketCode = ongoingResponse.ticketCode,
+                    ticketDescription = ongoingResponse.ticketDescription,
+                    validFrom = ongoingResponse.validFrom,
+                    validUntil = ongoingResponse.validUntil,
+                    priceInCents = ongoingResponse.priceInCents,
+                    taxInCents = ongoingResponse.taxInCents,
+                    mCodeNumber = ongoingResponse.mCodeNumber
+                };
+                if (!string.IsNullOrEmpty(ongoingResponse.registrationNumber))
+                {
+                    registrationNumber = ongoingResponse.registrationNumber;
+                }
             }
-            else if (ongoingResponse != null)
-            {
-                ticketCode = ongoingResponse.ticketCode;
-                ticketDescription = ongoingResponse.ticketDescription;
-                validFrom = ongoingResponse.validFrom;
-                validUntil = ongoingResponse.validUntil;
-                priceInCents = ongoingResponse.priceInCents;
-                taxInCents = ongoingResponse.taxInCents;
-                ticketId = ongoingResponse.mCodeNumber;
-                registrationNumber = string.IsNullOrEmpty(ongoingResponse.registrationNumber) ? Settings.RegistrationNbr : ongoingResponse.registrationNumber;
-            }
-            else
+            if (shown == null)
             {
                 return;
             }
 
-            addRow(Localization.zone, ticketCode + ", " + ticketDescription);
+            addRow(Localization.zone, shown.ticketCode + ", " + shown.ticketDescription);
             if (appChargerDetails == null)
             {
                 addRow(Localization.RegNumber, registrationNumber);
             }
-            addRow(Localization.from, formatTime(validFrom));
-            addRow(Localization.to, formatTime(validUntil));
+            addRow(Localization.from, formatTime(shown.validFrom));
+            addRow(Localization.to, formatTime(shown.validUntil));
             if (appChargerDetails != null && !string.IsNullOrEmpty(appChargerDetails.kWhConsumed))
             {
                 addRow("Energi", appChargerDetails.kWhConsumed + " kWh");
             }
-            addRow(Localization.Price, formatCents(priceInCents));
-            addRow(Localization.whichVAT, formatCents(taxInCents));
-            if (ticket != null && ticket.showServiceFee)
+            addRow(Localization.Price, formatCents(shown.priceInCents));
+            addRow(Localization.whichVAT, formatCents(shown.taxInCents));
+            if (shown.showServiceFee)
             {
-                addRow(Localization.whichServiceFee, formatCents((long)ticket.serviceFeeAmount));
+                addRow(Localization.whichServiceFee, formatCents((long)shown.serviceFeeAmount));
             }
-            addRow(Localization.TicketId, ticketId);
+            addRow(Localization.TicketId, shown.mCodeNumber);
         }
 
         private void addRow(string label, string value)

@@ -46,29 +46,23 @@ namespace DorneNor.Shared
             }
             mainStack.Children.Add(grid);
 
-            var confirmButton = new ButtonAppCompat(16)
-            {
-                TextColor = Color.White.ToFormsColor(),
-                BackgroundColor = Color.StartParkingButton.ToFormsColor(),
-                Text = model.ConfirmButtonText,
-                HeightRequest = 40,
-                CornerRadius = 20
-            };
-            confirmButton.Clicked += (s, e) => answer(true);
-
-            var closeButton = new ButtonAppCompat(16)
-            {
-                TextColor = Color.White.ToFormsColor(),
-                BackgroundColor = Color.DarkGrayButton.ToFormsColor(),
-                Text = Localization.Cancel,
-                HeightRequest = 40,
-                CornerRadius = 20
-            };
-            closeButton.Clicked += (s, e) => answer(false);
-
-            mainStack.Children.Add(confirmButton);
-            mainStack.Children.Add(closeButton);
+            mainStack.Children.Add(button(model.ConfirmButtonText, Color.StartParkingButton, true));
+            mainStack.Children.Add(button(Localization.Cancel, Color.DarkGrayButton, false));
             Content = mainStack;
+        }
+
+        private ButtonAppCompat button(string text, Color color, bool confirms)
+        {
+            var button = new ButtonAppCompat(16)
+            {
+                TextColor = Color.White.ToFormsColor(),
+                BackgroundColor = color.ToFormsColor(),
+                Text = text,
+                HeightRequest = 40,
+                CornerRadius = 20
+            };
+            button.Clicked += (s, e) => answer(confirms);
+            return button;
         }
 
         private async void answer(bool confirmed)

@@ -8,19 +8,15 @@ namespace DorneNor.Shared
     /// </summary>
     public class TimerModel
     {
-        /// <summary>Name of the unit shown on the row, for example "Veckor".</summary>
         public string UnitLabelText { get; set; } = "";
 
-        /// <summary>The unit's key as the offering names it, for example "WEEKS".</summary>
         public string TimeUnit { get; set; } = "";
 
-        /// <summary>Length of one unit in minutes.</summary>
         public long UnitTime { get; set; }
 
         /// <summary>Minutes chosen in total when the row was built.</summary>
         public long TotalAddedMinutes { get; set; }
 
-        /// <summary>Number of units chosen on this row.</summary>
         public int SelectedUnit { get; set; }
 
         /// <summary>Nothing is chosen at first, so only the plus button starts enabled.</summary>
