@@ -72,7 +72,10 @@ namespace DorneNor.Shared
             return getFormatedTextFromMinutes(minutes);
         }
 
-        /// <summary>The popup's lists: key and position i, "i dagar" from 0 to 60 days, "i timmar" to 23, "i minuter" to 59.</summary>
+        /// <summary>
+        /// The popup's lists: key and position i, "i dagar" from 0 to 60 days, "i timmar" to 23,
+        /// "i minuter" to 59.
+        /// </summary>
         public static Dictionary<int, string> autoStopDaysDictionary()
         {
             return unitList(MaxDays + 1, " dag", " dagar");
