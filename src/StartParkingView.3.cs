@@ -285,10 +285,10 @@ namespace DorneNor.Shared
                             Settings.Zone = zoneId;
                             Settings.ZoneText = o.description;
                             Settings.ZoneCompanyCode = o.companyDivisionCode;
+                            prepareForNewSession(true, 0);
                             ZoneView.SelectListItem(o);
                             setZoneSelectedMinutes();
                             setAutostopValues();
-                            prepareForNewSession(true, 0);
                             UpdateEstimates();
 
                         }

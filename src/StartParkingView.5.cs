@@ -521,11 +521,13 @@ namespace DorneNor.Shared
             endTimeInfoText.Text = "";
             priceInfoText.IsVisible = true;
             priceInfoText.Text = "";
+            Settings.SessionStarted = false;
+            setZoneSelectedMinutes();
+            setAutostopValues();
             UpdateEstimates();
             reserveTimeInfo.IsVisible = true;
             reserveTimeInfo.Text = AutoStopSliderValues.getFormatedTextFromPickerMinutes(Settings.ZoneSelectedMinutes);
             timerStack.IsVisible = true;
-            Settings.SessionStarted = false;
         }
 
 

@@ -380,9 +380,9 @@ namespace DorneNor.Shared
                     Settings.comesFromPicker = true;
                     // The slider, label, end time and price are refreshed from the new setting in
                     // that order before the popup closes. The label and analytics text use the
-                    // unclamped and clamped totals respectively.
+                    // clamped total.
                     startParkingView.autoStopParkingSlider.Value = startParkingView.getValueForAutoStopSlider();
-                    StartParkingView.reserveTimeInfo.Text = AutoStopSliderValues.getFormatedTextFromPickerMinutes(minutesToSet);
+                    StartParkingView.reserveTimeInfo.Text = AutoStopSliderValues.getFormatedTextFromPickerMinutes(Settings.ZoneSelectedMinutes);
                     StartParkingView.SetEstimatedEndTime(true);
                     StartParkingView.SetEstimatedPriceAsync(true);
                     minutesToSet = 0;

@@ -32,11 +32,21 @@ namespace Xamarin.Forms.Platform.Android
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
         }
 
-        // Walks the app's tree once, then enables each element that is added to it.
+        // Walks the app's tree once, then enables each element that is added to it and each main
+        // page that is set later (after registration, log-in or log-out).
         public static void Attach(Application application)
         {
             Enable(application);
             application.DescendantAdded += EnablePlatform;
+            application.PropertyChanged += EnableMainPage;
+        }
+
+        static void EnableMainPage(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(Application.MainPage))
+            {
+                Enable(((Application)sender).MainPage);
+            }
         }
 
         // Page.DisplayAlert and DisplayActionSheet only send their message when the page is enabled.

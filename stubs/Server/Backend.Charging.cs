@@ -184,7 +184,7 @@ namespace DorneNor.Server
                 && (string)o["chargerNumber"] == (string)m["appChargerDetails"]["chargerNumber"]);
             if (outlet == null)
             {
-                return Info("START_CHARGE_SESSION_FAILED", "Uttaget finns inte.");
+                return Info("RESERVE_FAILED", "Uttaget finns inte.");
             }
             if (Charges(customer).Children<JObject>().Any(c => ChargeStatus(c) != "FINISHED"))
             {
@@ -204,7 +204,7 @@ namespace DorneNor.Server
             var status = (string)ChargerDetails(site, outlet)["status"];
             if (status != "AVAILABLE" && status != "PREPARING")
             {
-                return Info("START_CHARGE_SESSION_FAILED", "Uttaget är inte ledigt.");
+                return Info("RESERVE_FAILED", "Uttaget är inte ledigt.");
             }
             var n = AllCharges.Count() + 1;
             var now = Now();

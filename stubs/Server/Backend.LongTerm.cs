@@ -307,7 +307,7 @@ namespace DorneNor.Server
                 ["merchantDescription"] = offering["companyDivisionDescription"],
                 ["restriction"] = restriction,
                 ["mCodeNumber"] = random.Next(10000000, 100000000).ToString(),
-                ["paymentId"] = 5001 + Customers.Children<JObject>().SelectMany(LongTermTickets).Count(),
+                ["paymentId"] = 50001 + Customers.Children<JObject>().SelectMany(LongTermTickets).Count(),
                 ["price"] = Sek(LongTermPriceInCents(offering, minutes)),
                 ["validFrom"] = from,
                 ["validUntil"] = from + minutes * 60000,

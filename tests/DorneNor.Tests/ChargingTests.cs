@@ -193,6 +193,14 @@ namespace DorneNor.Tests
                 var tab = phone.Tap("Uttag 1");
                 Assert.Contains("2001-1", tab);
                 Assert.DoesNotContain("2001-2", tab);
+
+                // An outlet that is not free refuses the start with the server's text.
+                phone.Tap("[E200, Medborgarplatsen]");
+                phone.WaitFor("• 1001-1");
+                phone.Tap("• 1002-1");
+                phone.WaitFor("Uttag 1");
+                Start(phone);
+                Assert.Contains("== Alert: Fel\nUttaget är inte ledigt.", phone.WaitFor("Uttaget är inte ledigt."));
                 Assert.Empty(phone.Crashes);
             }
         }

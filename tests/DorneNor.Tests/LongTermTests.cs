@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using DorneNor.Device;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -177,6 +178,12 @@ namespace DorneNor.Tests
         {
             using (var phone = LongTermPhone("708000020"))
             {
+                // Paid parkings in the history, numbered from 5001 as the seed customer's are.
+                var history = (JArray)Phone.Server.Seed["customers"].Last(c => (string)c["msisdn"] == "46708000020")["tickets"];
+                for (var id = 5001; id <= 5100; id++)
+                {
+                    history.Add(new JObject { ["purchaseType"] = "PARKING", ["paymentId"] = id });
+                }
                 // An empty list opens the add screen.
                 Assert.Contains("== LongTermParkingAddNewScreen", phone.Screen);
                 Choose(phone, "DEF456", "Norrby kommun", "N100");
@@ -188,6 +195,8 @@ namespace DorneNor.Tests
                 Assert.Contains("Tid: 1 dag", screen);
                 phone.Do("answer 1");
                 Assert.Contains("Giltig till: " + Day(1), Sees(phone, "• DEF456"));
+                // The new ticket's id is no other ticket's.
+                Assert.Single(history, t => (long)t["paymentId"] == (long)history.Last["paymentId"]);
                 Assert.Empty(phone.Crashes);
             }
         }
@@ -198,6 +207,13 @@ namespace DorneNor.Tests
             var accounts = JArray.Parse("[{ 'accountId': 'LA1', 'name': 'Åkeri Service', 'noteRequirement': 'NO_NOTE' }]");
             using (var phone = LongTermPhone("708000021", null, accounts))
             {
+                Customer("708000029", null, null, new JArray(Ticket("STU901", 5, "S10")));
+                // A refusal after the choice shows the server's text on the phone that has just registered.
+                Buy(phone, "JKL012", "S10", 1, "Sjöstads samfällighet");
+                Sees(phone, "== CompanyAccountPopup");
+                phone.Tap("[Åkeri Service]");
+                Assert.Contains("== Alert: Fel", Sees(phone, "Sjöstadsgaraget är fullt."));
+                phone.Do("answer 1");
                 Buy(phone, "JKL012", "N100", 1);
                 var screen = Sees(phone, "== CompanyAccountPopup");
                 Assert.Contains("[Privat]", screen);

@@ -189,10 +189,16 @@ namespace DorneNor.Tests
                 var screen = reopened.WaitFor("Sluttid");
                 Assert.Contains("<- APP_ONGOING_SESSIONS_REQUEST", server);
                 Assert.Contains("<- APP_ONGOING_SESSION_INFO_REQUEST", server);
-                Assert.Matches(@"\[REO706\]\n.*\[1203\]\n.*Östermalm, Karlavägen\n(.*\n){3}.*00:00:\d\d\n.*Sluttid: " + Local(s["validUntil"], "HH:mm") + "\n", screen);
+                Assert.Matches(@"\[REO706\]\n.*\[1203\]\n.*Östermalm, Karlavägen\n(.*\n){3}.*00:00:\d\d\n.*Sluttid: " + Local(s["validUntil"], "HH:mm"), screen);
                 Assert.Contains("[Stoppa parkering]", screen);
                 Assert.Matches("Biljett-id\n.*" + s["mCodeNumber"] + "\n", reopened.Tap("[Aktiv biljett]"));
                 Assert.Empty(reopened.Crashes);
+            }
+            // Ended while the app was closed: the start tab has the zone's own range again.
+            StartedEarlier("REO706", (long)s["validUntil"] - Now() + 60000);
+            using (var again = new Phone(folder))
+            {
+                Assert.Contains("reglage 3 (0-47)", again.WaitFor("Beräknat pris: 72 SEK"));
             }
         }
 
@@ -292,7 +298,13 @@ namespace DorneNor.Tests
                 Assert.Contains("reglage 1 (0-2)", phone.Screen);
                 phone.Do("slide " + phone.Line("reglage") + " 2");
                 Assert.Contains("1 tim 30 min", phone.WaitFor("Beräknat pris: 30 SEK"));
-                Assert.Matches(@"Beräknat pris:\n.*30 SEK", phone.Tap("[Starta parkering]"));
+                // The clock popup books and shows at most the zone's longest time.
+                phone.Tap("[clock.png]");
+                phone.Do("pick " + (phone.Line("väljare") + 1) + " 1");
+                phone.Do("pick " + (phone.Line("väljare") + 2) + " 59");
+                phone.Tap("[OK]");
+                Assert.Contains("1 tim 50 min", phone.WaitFor("Beräknat pris: 36,67 SEK"));
+                Assert.Matches(@"Parkeringstid\n.*1 tim 50 min\n.*Beräknat pris:\n.*36,67 SEK", phone.Tap("[Starta parkering]"));
                 Assert.Contains("[Stoppa parkering]", phone.Tap("[Starta parkering]"));
                 Assert.Empty(phone.Crashes);
             }
@@ -318,6 +330,9 @@ namespace DorneNor.Tests
                 ParkingTests.AddPlate(phone, "NEW712");
                 ParkingTests.PickZone(phone, "1102");
                 Assert.Matches(@"Beräknat pris:\n.*90 SEK", phone.Tap("[Starta parkering]"));
+                phone.Tap("[Avbryt]");
+                phone.Do("link https://zalrero.se/?screen=start&zoneid=2602");
+                Assert.Contains("reglage 5 (0-143)", phone.WaitFor("Beräknat pris: 123 SEK"));
                 Assert.Empty(phone.Crashes);
             }
         }
