@@ -13,7 +13,7 @@ namespace DorneNor.Shared
         public LongTimeAddNewViewModel Model;
         CompaniesViewModel cModel = new CompaniesViewModel();
         LongTimeMainViewModel ltMainModel;
-        AppOffering appOffering = new AppOffering();
+        AppOffering appOffering;
         public bool lockButtons = false;
         RequestSender requestSender;
         public string regNbr;
@@ -234,6 +234,12 @@ namespace DorneNor.Shared
                             requestSender = new RequestSender();
                             var priceResponse = await requestSender.GetAppPriceInfo(divisionCode, ticketCode, updatedTime, isUpdatedTime, regNbr, true);
                             AppPriceInfoResponse priceResponse1 = priceResponse;
+                            if (priceResponse1.internalResultCode.resultCode != InternalResultCode.SUCCESS)
+                            {
+                                await DisplayAlert(Standard.Localization.errorTitle, priceResponse1.internalResultCode.infoText, "OK");
+                                lockButtons = false;
+                                return;
+                            }
 
                             string priceText = Standard.Localization.EstimatedPrice + string.Format(" {0} SEK", priceResponse1.price);
 

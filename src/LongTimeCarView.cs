@@ -142,8 +142,8 @@ namespace DorneNor.Shared
                     }
 
                     // The checks run in order: under 2 characters is an error, over 12 is an
-                    // error, 8 to 12 asks for confirmation, and only then is the list checked for
-                    // duplicates.
+                    // error, 8 to 12 asks for confirmation unless already saved, and only then is
+                    // the list checked for duplicates.
                     if (regNbr.Length < 2)
                     {
                         longTimeCarView.showTooShortError();
@@ -156,7 +156,7 @@ namespace DorneNor.Shared
                         return;
                     }
 
-                    if (regNbr.Length > 7)
+                    if (regNbr.Length > 7 && !checkIfRegNbrExistInList(regNbr))
                     {
                         // The popup stays open while the warning is shown; on a yes answer,
                         // SelectCar performs the same store, close and select steps as below.
@@ -550,11 +550,16 @@ namespace DorneNor.Shared
         private async void ChangeRegNbrOnTicket(string regNbr, bool newCar)
         {
             // Choosing the plate already on the ticket sends nothing, and it unlocks row taps so
-            // another plate can be picked.
+            // another plate can be picked; a plate just added through the popup is shown.
             if (purchasedTicket.registrationNumber.Equals(regNbr))
             {
                 await DisplayAlert(Localization.sameRegistrationTitle, Localization.sameRegistrationMessage, "OK");
                 lockedClick = false;
+                if (newCar)
+                {
+                    carList = SetupCarList();
+                    SetupStack(carList);
+                }
             }
             else
             {
@@ -625,9 +630,10 @@ namespace DorneNor.Shared
                     Localization.areYouSureToDelete + regNbr, Localization.yes, Localization.no);
             if (answer)
             {
-                // Removes the plate together with its trailing comma, which keeps the
-                // comma-terminated format of the rest of the string.
-                Settings.Cars = Settings.Cars.Replace(regNbr + ",", "");
+                // Removes the whole plate together with its trailing comma, which keeps the
+                // comma-terminated format of the rest of the string; a longer plate ending with
+                // it stays.
+                Settings.Cars = ("," + Settings.Cars).Replace("," + regNbr + ",", ",").Substring(1);
 
                 if (regNbr.Equals(Settings.RegistrationNbrLong))
                 {

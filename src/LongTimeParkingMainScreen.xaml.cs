@@ -39,6 +39,7 @@ namespace DorneNor.Shared
 		public LongTimeParkingMainScreen(LongTimeMainViewModel vm=null,App app = null)
         {
 			this.app = app; 
+			Model = vm ?? Model;
 			InitializeComponent();
 			BindingContext = Model;
 			NavigationPage.SetHasNavigationBar(this, false);
@@ -226,13 +227,22 @@ namespace DorneNor.Shared
                     bool answer = await DisplayAlert(Localization.payPermitButton, Localization.payPermitButtonMessage + vm.RegistrationNumber + Localization.price1, Localization.yes, Localization.no);
                     if (answer)
                     {
-                        TicketData ticketData = Model.CreateTicketData(vm);
-                        startActivityIndicator();
-                        ListName.IsEnabled = false;
-                        await Model.SendTicketRequest(ticketData, false);
-                        await Model.Init();
-                        stopActivityIndicator();
-                        ListName.IsEnabled = true;
+                        try
+                        {
+                            TicketData ticketData = Model.CreateTicketData(vm);
+                            startActivityIndicator();
+                            ListName.IsEnabled = false;
+                            await Model.SendTicketRequest(ticketData, false);
+                            await Model.Init();
+                            stopActivityIndicator();
+                            ListName.IsEnabled = true;
+                        }
+                        catch (Exception ex)
+                        {
+                            await DisplayAlert(Localization.errorTitle, ex.Message, "OK");
+                            ListName.IsEnabled = true;
+                            stopActivityIndicator();
+                        }
                     }
                 }
                 else if (vm.Status == STATUS.CHANGE_REGISTRATION)

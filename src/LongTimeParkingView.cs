@@ -425,7 +425,6 @@ namespace DorneNor.Shared
                                     Spacing = 3,
                                     Children =
                                     {
-                                        registrationLabel,                    
                                         registrationLineStackLayout,
                                         buttonStackLayout
                                     }
@@ -563,7 +562,6 @@ namespace DorneNor.Shared
                                     Spacing = 3,
                                     Children =
                                     {
-                                        registrationLabel,
                                         registrationLineStackLayout,
                                         buttonStackLayout
                                     }

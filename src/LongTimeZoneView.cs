@@ -456,7 +456,8 @@ namespace DorneNor.Shared
             bool isLocationAvailable = false;
 
             // isLocationAvailable becomes true for the named cities, for a two-company list
-            // containing Kalmar, or when any filtered offering's first zone has both coordinates.
+            // containing Kalmar whose stored selection names neither, or when any filtered
+            // offering's first zone has both coordinates.
             switch (Settings.SelectedCompanyLongTime)
             {
                 case "Kalmar":
@@ -468,10 +469,9 @@ namespace DorneNor.Shared
                 default:
                     if (companyCodeList != null)
                     {
-                        // With exactly two companies, one being Kalmar, the selection is switched
-                        // to Kalmar; this happens after filtering, so it affects the search filter
-                        // and later visits, not the list already built here.
-                        if (companyCodeList.Count == 2 && (companyCodeList[0].name == "Kalmar" || companyCodeList[1].name == "Kalmar"))
+                        // With exactly two companies, one being Kalmar, a stored selection that
+                        // names neither is switched to Kalmar; a chosen company is kept.
+                        if (companyCodeList.Count == 2 && (companyCodeList[0].name == "Kalmar" || companyCodeList[1].name == "Kalmar") && !companyCodeList.Exists(c => c.name == Settings.SelectedCompanyLongTime))
                         {
                             Settings.SelectedCompanyLongTime = "Kalmar";
                             isLocationAvailable = true;
@@ -663,12 +663,11 @@ namespace DorneNor.Shared
             }
             else if (companyName.Equals("Linköping"))
             {
-                // Linköping, Huddinge and Lund are built from the raw ticketOfferings argument
-                // rather than from offerings, so synthetic permit entries and restriction
-                // filtering do not apply to them.
-                List<AppOffering> linstaList = ticketOfferings.Where(y => y.companyDivisionCode.Equals("LINSTA")).ToList();
-                var linList = ticketOfferings.Where(y => y.companyDivisionCode.Equals("LIN")).ToList();
-                var dukList = ticketOfferings.Where(y => y.companyDivisionCode.Equals("DUK")).ToList();
+                // Linköping, Huddinge and Lund are built from offerings like the other cities, so
+                // restriction filtering and the synthetic permit entries apply to them too.
+                List<AppOffering> linstaList = offerings.Where(y => y.companyDivisionCode.Equals("LINSTA")).ToList();
+                var linList = offerings.Where(y => y.companyDivisionCode.Equals("LIN")).ToList();
+                var dukList = offerings.Where(y => y.companyDivisionCode.Equals("DUK")).ToList();
                 linstaList.AddRange(linList);
                 linstaList.AddRange(dukList);
 
@@ -683,9 +682,9 @@ namespace DorneNor.Shared
             }
             else if (companyName.Equals("Huddinge"))
             {
-                List<AppOffering> hugList = ticketOfferings.Where(y => y.companyDivisionCode.Equals("HUG")).ToList();
-                var hukList = ticketOfferings.Where(y => y.companyDivisionCode.Equals("HUK")).ToList();
-                var husList = ticketOfferings.Where(y => y.companyDivisionCode.Equals("HUS")).ToList();
+                List<AppOffering> hugList = offerings.Where(y => y.companyDivisionCode.Equals("HUG")).ToList();
+                var hukList = offerings.Where(y => y.companyDivisionCode.Equals("HUK")).ToList();
+                var husList = offerings.Where(y => y.companyDivisionCode.Equals("HUS")).ToList();
                 hugList.AddRange(hukList);
                 hugList.AddRange(husList);
 
@@ -693,7 +692,7 @@ namespace DorneNor.Shared
             }
             else if (companyName.Equals("Lund"))
             {
-                var lunList = ticketOfferings.Where(y => y.companyDivisionCode.Equals("LKP")).ToList();
+                var lunList = offerings.Where(y => y.companyDivisionCode.Equals("LKP")).ToList();
                 return lunList;
             }
             else if (!(companyName.Equals("Alla") || companyName.Equals(string.Empty)))

@@ -93,8 +93,9 @@ namespace DorneNor.Shared
                         await DisplayAlert(Localization.sent, Localization.manualApplicationSent, "OK");
                         await PopupNavigation.Instance.PopAsync(true);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        await DisplayAlert(Localization.errorTitle, ex.Message, "OK");
                     }
                 }
                 lockButtons = false;
@@ -103,12 +104,12 @@ namespace DorneNor.Shared
 
         }
 
-        void OnClosePopupClick(object sender, EventArgs e)
+        async void OnClosePopupClick(object sender, EventArgs e)
         {
             if (lockButtons == false)
             {
                 lockButtons = true;
-                PopupNavigation.Instance.PopAsync(true);
+                await PopupNavigation.Instance.PopAsync(true);
                 lockButtons = false;
             }
             

@@ -368,9 +368,9 @@ namespace DorneNor.Shared
 
             set
             {
-                // There is no equality guard, so every assignment raises the event. permitInfo
-                // reads Count from this list, so it needs a non-null list to be assigned here.
-                permitInformations = value;
+                // There is no equality guard, so every assignment raises the event. A null list
+                // (no permits) is stored empty, as permitInfo reads Count from it.
+                permitInformations = value ?? new List<PermitInfo>();
 
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(PermitInformations)));
             }

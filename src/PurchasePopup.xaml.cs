@@ -35,12 +35,12 @@ namespace DorneNor.Shared
             listOfferings = Model.AppOfferings?.Select(off => off)?.ToList();
             purchaseModel.SetComponents(listOfferings);
         }
-        void OnCloseClick(object sender, EventArgs e)
+        async void OnCloseClick(object sender, EventArgs e)
         {
             if (!lockButtons)
             {
                 lockButtons = true;
-                PopupNavigation.Instance.PopAsync();
+                await PopupNavigation.Instance.PopAsync();
                 lockButtons = false;
             }
         }

@@ -12,9 +12,9 @@ namespace DorneNor.Shared
 
         public int CompareTo(RegistrationNumberPermitInformation that)
         {
-            if (String.IsNullOrEmpty(this.registrationNumber) || String.IsNullOrEmpty(that.registrationNumber))
+            if (String.IsNullOrEmpty(this.registrationNumber) || String.IsNullOrEmpty(that?.registrationNumber))
             {
-                return -1;
+                return String.IsNullOrEmpty(that?.registrationNumber).CompareTo(String.IsNullOrEmpty(this.registrationNumber));
             }
             return this.registrationNumber.CompareTo(that.registrationNumber);
         }

@@ -405,6 +405,57 @@ namespace DorneNor.Tests
             }
         }
 
+        // While the server is out, paying a permit, a manual application and the price of a new
+        // ticket each show an error, and their buttons work again afterwards.
+        [Fact]
+        public void AnOutageShowsAnErrorAndLeavesTheButtonsWorking()
+        {
+            using (var phone = LongTermPhone("708000090", Adult, null, new JArray(Permit("RST789", "APPROVED"), Permit("UVW012", "AUTO_DENIED"))))
+            {
+                try
+                {
+                    Phone.Server.Unavailable = true;
+                    phone.Tap("[Betala tillstånd]");
+                    phone.Do("answer 1");
+                    Sees(phone, "== Alert: Fel");
+                    phone.Do("answer 1");
+                    Phone.Server.Unavailable = false;
+                    Assert.Contains("Vill du betala tillståndet för RST789", phone.Tap("[Betala tillstånd]"));
+                    phone.Do("answer 2");
+
+                    phone.Tap("[Skicka ansökan]");
+                    phone.Do("type " + phone.Line("<>") + " Jag bor på Storgatan 1 sedan mars.");
+                    phone.Tap("[Boende Söder]");
+                    Phone.Server.Unavailable = true;
+                    phone.Tap("[Skicka ansökan]");
+                    Sees(phone, "== Alert: Fel");
+                    phone.Do("answer 1");
+                    Phone.Server.Unavailable = false;
+                    phone.Tap("[Skicka ansökan]");
+                    Sees(phone, "== Alert: Skickat");
+                    phone.Do("answer 1");
+
+                    phone.WaitFor("[Ny parkering]");
+                    phone.Tap("[Ny parkering]");
+                    Choose(phone, "XYZ345", "Norrby kommun", "N100");
+                    phone.Tap("[+]");
+                    Phone.Server.Unavailable = true;
+                    phone.Tap("[Skapa parkering]");
+                    var screen = Sees(phone, "Kontrollera din internetanslutning");
+                    Assert.DoesNotContain("Beräknat pris", screen);
+                    phone.Do("answer 1");
+                    Phone.Server.Unavailable = false;
+                    phone.Tap("[Skapa parkering]");
+                    Sees(phone, "Beräknat pris: 60 SEK");
+                    Assert.Empty(phone.Crashes);
+                }
+                finally
+                {
+                    Phone.Server.Unavailable = false;
+                }
+            }
+        }
+
         [Fact]
         public void TheEmptyUserIdAlertLeavesTheButtonsWorking()
         {
