@@ -76,9 +76,9 @@ namespace DorneNor.Shared
                     }
                     if (persNbrInput.Length == 10)
                     {
-                        persNbrInput = "19" + persNbrInput;
+                        persNbrInput = (2000 + int.Parse(persNbrInput.Substring(0, 2)) > DateTime.Today.Year ? "19" : "20") + persNbrInput;
                     }
-                    else if (persNbrInput.Length == 12)
+                    if (persNbrInput.Length == 12)
                     {
                         persNbrInput = persNbrInput.Substring(0, 8) + "-" + persNbrInput.Substring(8, 4);
                     }

@@ -35,7 +35,7 @@ namespace DorneNor.Shared
         public string priceDescription
         {
             get { return _priceDescription; }
-            set { _priceDescription = value.Replace("\\n", Environment.NewLine); }
+            set { _priceDescription = (value ?? "").Replace("\\n", Environment.NewLine); }
         }
         public List<AppZone> zones;
         public long maxReserveMinutes { get; set; }

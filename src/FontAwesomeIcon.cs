@@ -10,6 +10,7 @@ namespace DorneNor.Shared
 
         public FontAwesomeIcon()
         {
+            this.FontFamily = Typeface;
         }
 
         public FontAwesomeIcon(string fontAwesomeIcon = null)

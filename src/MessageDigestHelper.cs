@@ -15,7 +15,7 @@ namespace DorneNor.Shared
             {
                 var hashAlgorithm = HashAlgorithm.Create("MD5");
                 byte[] hashValue = hashAlgorithm.ComputeHash(UTF8Encoding.UTF8.GetBytes(message));
-                return UTF8Encoding.UTF8.GetString(hashValue);
+                return BitConverter.ToString(hashValue).Replace("-", "").ToLowerInvariant();
             }
             catch (Exception)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using DorneNor.Shared.Standard;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -101,7 +102,7 @@ namespace DorneNor.Shared
                 cardStack.IsVisible = false;
                 try
                 {
-                    setViews();
+                    await setViews();
                 } 
                 catch(Exception e) 
                 {
@@ -135,6 +136,7 @@ namespace DorneNor.Shared
                 }
                 catch (Exception ex)
                 {
+                    StopIndicator();
                     await DisplayAlert(Localization.errorTitle, ex.Message, "OK");
                     lockButtons = false;
                 }
@@ -164,6 +166,7 @@ namespace DorneNor.Shared
                     }
                     catch (Exception x)
                     {
+                        StopIndicator();
                         await DisplayAlert(Localization.errorTitle, x.Message, "OK");
                     }
                 }
@@ -218,7 +221,7 @@ namespace DorneNor.Shared
 					personalNumb = Regex.Replace(personNumber.Text, "[^0-9]+", "");
                     if (personalNumb.Length == 10)
                     {
-                        personalNumb = "19" + personalNumb;
+                        personalNumb = (2000 + int.Parse(personalNumb.Substring(0, 2)) > DateTime.Today.Year ? "19" : "20") + personalNumb;
                     }
                     if (personalNumb.Length == 12)
                     {
@@ -317,6 +320,7 @@ namespace DorneNor.Shared
             }
             catch (Exception e)
             {
+                StopIndicator();
                 await DisplayAlert("Fel", e.Message, "OK");
                 lockButtons = false;
             }
@@ -333,7 +337,7 @@ namespace DorneNor.Shared
                 try{
                     var picker = sender as Picker;
                     int index = picker.SelectedIndex;
-                    setViews(index);
+                    await setViews(index);
                 }
                 catch(Exception err)
                 {
@@ -342,7 +346,7 @@ namespace DorneNor.Shared
             }
         }
 
-        private void OnEmptyPickerChanged(object sender, EventArgs e)
+        private async void OnEmptyPickerChanged(object sender, EventArgs e)
         {
 			var picker = sender as Picker;
 			int index = picker.SelectedIndex;
@@ -353,11 +357,11 @@ namespace DorneNor.Shared
                 shouldShowEmptyPickerField = false;
                 pickerStack.IsVisible = true;
                 this.picker.SelectedIndex = index - 1;
-                setViews(index - 1);
+                await setViews(index - 1);
             }
         }
 
-        private async void setViews(int index = 0)
+        private async Task setViews(int index = 0)
         {
             StartIndicator();
             RemoveButton.IsEnabled = Model.Info.MaskedCardNumber != Localization.NoCardAdded;

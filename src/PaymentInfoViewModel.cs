@@ -169,6 +169,7 @@ namespace DorneNor.Shared
                 var info = await svc.Remove();
                 Info.CardRemoved = info.CardRemoved;
                 Info.MaskedCardNumber = Info.CardRemoved ? Localization.NoCardAdded : Info.MaskedCardNumber;
+                OnPropertyChanged("MaskedCardNumberFormatted");
                 AddCardButton = Info.CardRemoved ? Localization.AddPaymentCard : Localization.ChangePaymentCard;
             }
             catch

@@ -240,7 +240,7 @@ namespace DorneNor.Shared
 
                         }).ContinueWith(async (t) =>
                         {
-                            if (t.Result != null && t.Result.success)
+                            if (!t.IsFaulted && t.Result != null && t.Result.success)
                             {
                                 GoogleAnalyticsServiceConnect.TrackAppEvent(GoogleAnalyticsEventCategory.RegisterOk, "Register ok");
                                 activityIndicator.IsRunning = false;
@@ -285,6 +285,8 @@ namespace DorneNor.Shared
 
         private string getFormattedPhoneNumber(string phoneNumber)
         {
+            //A leading plus is the international prefix, as "00"
+            phoneNumber = Regex.Replace(phoneNumber, @"^\s*\+", "00");
             //Strip all non numeric chars
             phoneNumber = Regex.Replace(phoneNumber, @"[^0-9]+", "");
 

@@ -412,16 +412,16 @@ namespace DorneNor.Shared
                         if (result.messageType != null)
                         {
                             String message = result.infoText;
-                            return null;
+                            return new PurchaseTicketResult(new InternalResultCode(result.messageType, result.infoText), appTicketResponse);
                         }
                         else
                         {
-                            return null;
+                            return new PurchaseTicketResult(new InternalResultCode(InternalResultCode.UNKNOWN_ERROR, "Unknown error"), appTicketResponse);
                         }
                     }
                     catch
                     {
-                        return null;
+                        return new PurchaseTicketResult(new InternalResultCode(InternalResultCode.UNKNOWN_ERROR, "Unknown error"), appTicketResponse);
                     }
                 }
             }
@@ -509,16 +509,16 @@ namespace DorneNor.Shared
                             if (result2.messageType != null)
                             {
                                 String message1 = result2.infoText;
-                                return null;
+                                return new PurchaseTicketResult(new InternalResultCode(result2.messageType, result2.infoText), appTicketResponse);
                             }
                             else
                             {
-                                return null;
+                                return new PurchaseTicketResult(new InternalResultCode(InternalResultCode.UNKNOWN_ERROR, "Unknown error"), appTicketResponse);
                             }
                         }
                         catch
                         {
-                            return null;
+                            return new PurchaseTicketResult(new InternalResultCode(InternalResultCode.UNKNOWN_ERROR, "Unknown error"), appTicketResponse);
                         }
                     }
                 }
@@ -971,6 +971,10 @@ namespace DorneNor.Shared
                     appPriceInfoRequest.startDate = Settings.PreliminaryValidFrom;
                 }
                 endDate = newTickTime * 60L * 1000L;
+            }
+            else
+            {
+                appPriceInfoRequest.startDate = System.DateTimeOffset.Now.ToUnixTimeMilliseconds();
             }
 
             appPriceInfoRequest.endDate = appPriceInfoRequest.startDate + endDate;

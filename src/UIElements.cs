@@ -270,7 +270,7 @@ namespace DorneNor.Shared
         public double MillisecondsTimeStamp(DateTime TheDate)
         {
             DateTime dt1970 = new DateTime(1970, 1, 1);
-            DateTime t = TheDate.ToLocalTime();
+            DateTime t = TheDate.ToUniversalTime();
             TimeSpan span = new TimeSpan(t.Ticks - dt1970.Ticks);
             double time = span.TotalMilliseconds;
             return time;

@@ -70,6 +70,23 @@ namespace DorneNor.Tests
             }
         }
 
+        // A ten-digit number of someone born in this century is sent with its own century.
+        [Fact]
+        public void PaymentScreenSavesATenDigitPersonalNumberWithTheCenturyOfTheBirth()
+        {
+            using (var phone = Phones.Registered("701000110"))
+            {
+                Menu(phone, "Betalning");
+                Pick(phone, "väljare", 2);
+                Pick(phone, "väljare E-faktura", 1);
+                Type(phone, "Ange ett svenskt personnummer", "050101-2348");
+                phone.Tap("[Spara]");
+                var customer = (JObject)Phone.Server.Seed["customers"].First(c => (string)c["msisdn"] == "46701000110");
+                Assert.Equal("200501012348", (string)customer["personalIdentityNumber"]);
+                Assert.Empty(phone.Crashes);
+            }
+        }
+
         [Fact]
         public void AddedCardShowsMaskedAndIsRemovedAfterTheQuestion()
         {

@@ -86,6 +86,16 @@ namespace DorneNor.Tests
         }
 
         [Fact]
+        public void ANumberTypedWithAPlusAndTheCountryCodeIsRegisteredWithTheCodeOnce()
+        {
+            using (var phone = Phones.Registered("+46701112299"))
+            {
+                Assert.Equal("46701112299", Settings.Msisdn);
+                Assert.Empty(phone.Crashes);
+            }
+        }
+
+        [Fact]
         public void ActivationNeedsTheFourDigitsOfTheSms()
         {
             using (var phone = Phones.New())
