@@ -305,6 +305,22 @@ namespace DorneNor.Tests
             }
         }
 
+        // A ten-digit number of someone born in this century is saved with its own century.
+        [Fact]
+        public void TheNumberPopupSavesATenDigitPersonalNumberWithTheCenturyOfTheBirth()
+        {
+            using (var phone = LongTermPhone("708000043"))
+            {
+                Apply(phone, "KLM789");
+                Sees(phone, "Du har inte angett något personnummer.");
+                phone.Do("type 2 050101-2348");
+                phone.Tap("[Spara]");
+                var customer = Phone.Server.Seed["customers"].First(c => (string)c["msisdn"] == "46708000043");
+                Assert.Equal("200501012348", (string)customer["personalIdentityNumber"]);
+                Assert.Empty(phone.Crashes);
+            }
+        }
+
         [Fact]
         public void RefusedApplicationsShowTheAppsOwnTexts()
         {
