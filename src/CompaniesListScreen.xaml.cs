@@ -36,6 +36,7 @@ namespace DorneNor.Shared
 			}
 			catch (Exception e)
 			{
+				stopActivityIndicator();
 				await DisplayAlert(Localization.errorTitle, e.Message, "OK");
 			}
 
@@ -46,7 +47,7 @@ namespace DorneNor.Shared
             }
         }
 
-        private void OnItemTapped(object sender, ItemTappedEventArgs e)
+        private async void OnItemTapped(object sender, ItemTappedEventArgs e)
         {
             if (!lockButtons)
             {
@@ -54,7 +55,7 @@ namespace DorneNor.Shared
 
                 Company item = e.Item as Company;
 
-                Navigation.PushAsync(new ZonesListScreen(Model, item, ltViewModel));
+                await Navigation.PushAsync(new ZonesListScreen(Model, item, ltViewModel));
 
                 ((ListView)sender).SelectedItem = null;
                 lockButtons = false;

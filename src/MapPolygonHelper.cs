@@ -8,6 +8,15 @@ namespace DorneNor.Shared
     {
         public static string getZoneForPoint(Point point, List<MapPolygon> mapPolygons)
         {
+            // A polygon that holds the point itself wins over one that only holds an offset point.
+            foreach (var mapPolygon in mapPolygons.ToArray())
+            {
+                if (MapHelper.IsPointInPolygon(point, mapPolygon.points))
+                {
+                    return mapPolygon.ticketCode;
+                }
+            }
+
             foreach (var mapPolygon in mapPolygons.ToArray())
             {
                 if (MapHelper.IsPointInPolygon(point, mapPolygon.points))

@@ -245,6 +245,8 @@ namespace DorneNor.Shared
             AbsoluteLayout.SetLayoutFlags(userLocationButton, AbsoluteLayoutFlags.All);
             AbsoluteLayout.SetLayoutBounds(userLocationButton, new Rectangle(0.975f, 0.14f, 0.1f, 0.1f));
 
+            absoluteLayout.Children.Add(userLocationButton);
+
             AbsoluteLayout.SetLayoutFlags(priceDescriptionStack, AbsoluteLayoutFlags.All);
             AbsoluteLayout.SetLayoutBounds(priceDescriptionStack, new Rectangle(0.5f, 0.90f, 0.8f, 0.2f));
 

@@ -76,9 +76,9 @@ namespace DorneNor.Shared
                 regNbrNote.Text = System.Text.RegularExpressions.Regex.Replace(regNbrNote.Text, @"[^A-ZÅÄÖÜa-zåäöü0-9\s]+", "");
             }
 
-            // Length checks run before the duplicate check, so a plate of 8 to 12 characters goes
-            // to the warning without being compared with the list. For example, 10 characters asks
-            // for confirmation and 13 shows the error.
+            // Length checks run before the duplicate check; a plate of 8 to 12 characters that is
+            // not in the list goes to the warning. For example, 10 characters asks for
+            // confirmation and 13 shows the error.
             if (regNbr.Length < 2)
             {
                 showTooShortError();
@@ -87,7 +87,7 @@ namespace DorneNor.Shared
             {
                 showTooLongError();
             }
-            else if (regNbr.Length > 7)
+            else if (regNbr.Length > 7 && !checkIfRegNbrExistInList(regNbr))
             {
                 showTooLongErrorWarning(regNbr);
                 //NOTE: We need check if it's > 7, because if the reg_nbr it's 11 for example it shows the correct message

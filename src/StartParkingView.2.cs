@@ -433,6 +433,7 @@ namespace DorneNor.Shared
             }
             else
             {
+                autoStopParkingSlider = new Slider { Maximum = 1 };
                 sliderStack.Children.Add(fixedTimeLabel);
             }
 

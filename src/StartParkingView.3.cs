@@ -217,6 +217,7 @@ namespace DorneNor.Shared
             }
             catch (Exception)
             {
+                await DisplayAlert(Localization.errorTitle, Localization.errorTryAgain, "OK");
             }
         }
 

@@ -387,6 +387,9 @@ namespace DorneNor.Shared
 
                 if(ticketData.companyCode == null)
                 {
+                    startButtonPressed = false;
+                    lockButtons = false;
+                    registrationNbrLabel.IsEnabled = zoneLabel.IsEnabled = true;
                     await DisplayAlert(Localization.errorTitle, Localization.zoneInformationNotDownloaded, "OK");
                 } else
                 {
@@ -409,7 +412,7 @@ namespace DorneNor.Shared
 
                         await Navigation.PushPopupAsync(new StartParkingInfoPopup(startParkingInfoViewModel));
                         
-                        startParkingInfoViewModel.OnConfirmClick += (s, c) =>
+                        startParkingInfoViewModel.OnConfirmClick += async (s, c) =>
                         {
                             startButtonPressed = true;
                             registrationNbrLabel.IsEnabled = zoneLabel.IsEnabled = false;
@@ -423,7 +426,7 @@ namespace DorneNor.Shared
                                 GoogleAnalyticsServiceConnect.TrackAppException(message);
                                 try
                                 {
-                                    checkIfSessionIsStarted(Settings.RegistrationNbr, true);
+                                    await checkIfSessionIsStarted(Settings.RegistrationNbr, true);
                                 }
                                 catch (Exception ex2)
                                 {
@@ -453,7 +456,7 @@ namespace DorneNor.Shared
                             GoogleAnalyticsServiceConnect.TrackAppException(message);
                             try
                             {
-                                checkIfSessionIsStarted(Settings.RegistrationNbr, true);
+                                await checkIfSessionIsStarted(Settings.RegistrationNbr, true);
                             }
                             catch (Exception ex2)
                             {

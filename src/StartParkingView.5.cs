@@ -289,6 +289,7 @@ namespace DorneNor.Shared
             }
             catch (InvalidOperationException)
             {
+                stopActivityIndicator();
                 if (numberOfTimesTriedToShowReceipt < 10)
                 {
                     waitForReceipt();

@@ -141,8 +141,10 @@ namespace DorneNor.Shared
                     };
 
                     DependencyService.Get<ILocalNotifier>().Notify(localNotification);
+                    localNotification.Id = 102;
                     localNotification.NotifyTime = DateTime.Now.AddDays(14);
                     DependencyService.Get<ILocalNotifier>().Notify(localNotification);
+                    localNotification.Id = 103;
                     localNotification.NotifyTime = DateTime.Now.AddMonths(1);
                     DependencyService.Get<ILocalNotifier>().Notify(localNotification);
 
@@ -150,8 +152,8 @@ namespace DorneNor.Shared
                 else
                 {
                     Plugin.LocalNotifications.CrossLocalNotifications.Current.Show(Localization.NotificationTitle, Localization.NotificationMessage, 101, DateTime.Now.AddDays(7));
-                    Plugin.LocalNotifications.CrossLocalNotifications.Current.Show(Localization.NotificationTitle, Localization.NotificationMessage, 101, DateTime.Now.AddDays(14));
-                    Plugin.LocalNotifications.CrossLocalNotifications.Current.Show(Localization.NotificationTitle, Localization.NotificationMessage, 101, DateTime.Now.AddMonths(1));
+                    Plugin.LocalNotifications.CrossLocalNotifications.Current.Show(Localization.NotificationTitle, Localization.NotificationMessage, 102, DateTime.Now.AddDays(14));
+                    Plugin.LocalNotifications.CrossLocalNotifications.Current.Show(Localization.NotificationTitle, Localization.NotificationMessage, 103, DateTime.Now.AddMonths(1));
                 }
 
                 await BlobCache.UserAccount.InsertObject<bool>("isRreminderSet", true, DateTime.Now.AddMonths(1));
@@ -161,10 +163,14 @@ namespace DorneNor.Shared
                 if (Device.RuntimePlatform.Equals("Android"))
                 {
                     DependencyService.Get<ILocalNotifier>().Cancel(101);
+                    DependencyService.Get<ILocalNotifier>().Cancel(102);
+                    DependencyService.Get<ILocalNotifier>().Cancel(103);
                 }
                 else
                 {
                     Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(101);
+                    Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(102);
+                    Plugin.LocalNotifications.CrossLocalNotifications.Current.Cancel(103);
                 }
 
                 await BlobCache.UserAccount.InsertObject<bool>("isRreminderSet", false);
@@ -173,9 +179,9 @@ namespace DorneNor.Shared
 
         private async void retrieveZones(long zonesUpdatedDate)
         {
-            long cachedZonesUpdatedDate = await BlobCache.UserAccount.GetObject<long>("zonesUpdatedDate").FirstOrDefaultAsync().Catch(Observable.Return(0L));
+            DateTime cachedZonesUpdatedDate = await BlobCache.UserAccount.GetObject<DateTime>("zonesUpdatedDate").FirstOrDefaultAsync().Catch(Observable.Return(DateTime.MinValue));
 
-            if (zonesUpdatedDate == 0 || zonesUpdatedDate >= cachedZonesUpdatedDate)
+            if (zonesUpdatedDate == 0 || Utils.FromUnixTime(zonesUpdatedDate) >= cachedZonesUpdatedDate)
                 await BlobCache.UserAccount.InvalidateAll();
         }
     }

@@ -641,6 +641,14 @@ namespace DorneNor.Shared
                 allItems.Add(new ZoneItem(o));
             }
 
+            // The first appearance's load and the location's reload run side by side: the
+            // sections of the one that finished first are taken down before these are added.
+            mainContainer.Children.Remove(mapButtonStack);
+            mainContainer.Children.Remove(searchbarStack);
+            mainContainer.Children.Remove(zoneListStack);
+            zoneListStack.Children.Clear();
+            mainContainer.Children.Remove(noGPSStack);
+
             zoneListView = new ZoneListView(sortedItems, allItems, Color.Black.ToFormsColor())
             {
                 HasUnevenRows = true,
@@ -1094,6 +1102,7 @@ namespace DorneNor.Shared
                                 Position position = new Position(latitude, longitude);
                                 double equalDistance = CalculateDistance(gpsPoint, position);
                                 offering.distance = String.Format("{0:0}", equalDistance) + " km";
+                                offering.distanceInM = Math.Round(equalDistance, 2) * 1000;
 
                             }
                         }

@@ -142,9 +142,9 @@ namespace DorneNor.Shared
                     break;
 
                 case "Linköping":
-                    List<AppOffering> LID = ticketOfferings.Where(y => y.companyDivisionCode.Equals("LID")).ToList();
-                    List<AppOffering> LIN = ticketOfferings.Where(y => y.companyDivisionCode.Equals("LIN")).ToList();
-                    List<AppOffering> LINSTA = ticketOfferings.Where(y => y.companyDivisionCode.Equals("LINSTA")).ToList();
+                    List<AppOffering> LID = longTermTicketOfferings.Where(y => y.companyDivisionCode.Equals("DUK")).ToList();
+                    List<AppOffering> LIN = longTermTicketOfferings.Where(y => y.companyDivisionCode.Equals("LIN")).ToList();
+                    List<AppOffering> LINSTA = longTermTicketOfferings.Where(y => y.companyDivisionCode.Equals("LINSTA")).ToList();
 
                     LID.AddRange(LIN);
                     LID.AddRange(LINSTA);
@@ -153,9 +153,9 @@ namespace DorneNor.Shared
                     break;
 
                 case "Huddinge":
-                    List<AppOffering> HUG = ticketOfferings.Where(y => y.companyDivisionCode.Equals("HUG")).ToList();
-                    List<AppOffering> HUK = ticketOfferings.Where(y => y.companyDivisionCode.Equals("HUK")).ToList();
-                    List<AppOffering> HUS = ticketOfferings.Where(y => y.companyDivisionCode.Equals("HUS")).ToList();
+                    List<AppOffering> HUG = longTermTicketOfferings.Where(y => y.companyDivisionCode.Equals("HUG")).ToList();
+                    List<AppOffering> HUK = longTermTicketOfferings.Where(y => y.companyDivisionCode.Equals("HUK")).ToList();
+                    List<AppOffering> HUS = longTermTicketOfferings.Where(y => y.companyDivisionCode.Equals("HUS")).ToList();
 
                     HUG.AddRange(HUK);
                     HUG.AddRange(HUS);
@@ -164,7 +164,7 @@ namespace DorneNor.Shared
                     break;
 
                 case "Lund":
-                    List<AppOffering> LKP = ticketOfferings.Where(y => y.companyDivisionCode.Equals("LKP")).ToList();
+                    List<AppOffering> LKP = longTermTicketOfferings.Where(y => y.companyDivisionCode.Equals("LKP")).ToList();
 
                     longTermTicketOfferings = LKP;
                     break;

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DorneNor.Device;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace DorneNor.Tests
@@ -120,6 +121,62 @@ namespace DorneNor.Tests
                 Assert.Contains("Riksgatan", screen);
                 Assert.Contains("Beräknat pris: 110 SEK", screen);
                 Assert.Empty(phone.Crashes);
+            }
+        }
+
+        [Fact]
+        public void MapTapNextToTheEdgeOfAnEarlierZoneGivesTheZoneTapped()
+        {
+            using (var phone = Phones.Registered("706000112"))
+            {
+                // Zone 1102 laid for the test along the upper edges of 1304, which comes later in
+                // the list.
+                var zone = (JObject)Phone.Server.Seed["parkingZones"].First(z => (string)z["ticketCode"] == "1102");
+                var polygon = zone["polygon"];
+                zone["polygon"] = JArray.Parse("[[[18.0708, 59.3164], [18.0725, 59.3171], [18.0742, 59.3164], [18.0742, 59.318], [18.0708, 59.318], [18.0708, 59.3164]]]");
+                try
+                {
+                    phone.Do("tap " + ZoneButton(phone));
+                    phone.WaitFor("[Karta]");
+                    phone.Tap("[Karta]");
+                    phone.WaitFor("• nål");
+                    // Three metres inside 1304.
+                    Assert.Contains("[Välj zon 1304, Södermalm, Götgatan]", phone.Do("map 59.3167 18.0716"));
+                    Assert.Empty(phone.Crashes);
+                }
+                finally
+                {
+                    zone["polygon"] = polygon;
+                }
+            }
+        }
+
+        [Fact]
+        public void ZoneWithoutALongestTimeIsKeptOverARestart()
+        {
+            string folder;
+            var phone = Phones.Registered("706000113");
+            var zone = (JObject)Phone.Server.Seed["parkingZones"].First(z => (string)z["ticketCode"] == "1405");
+            zone["maxReserveMinutes"] = 0;
+            try
+            {
+                using (phone)
+                {
+                    folder = Environment.GetEnvironmentVariable("PHONE_DATA_DIR");
+                    PickZone(phone, "1405");
+                    phone.WaitFor("Kungsholmen, Fleminggatan");
+                }
+                using (var again = new Phone(folder))
+                {
+                    var screen = again.WaitFor("Kungsholmen, Fleminggatan");
+                    Assert.Contains("[1405]", screen);
+                    Assert.Contains("Stopptiden kan inte ändras för den här parkeringen.", screen);
+                    Assert.Empty(again.Crashes);
+                }
+            }
+            finally
+            {
+                zone["maxReserveMinutes"] = 2880;
             }
         }
 
@@ -306,6 +363,74 @@ namespace DorneNor.Tests
                 phone.Do("link https://zalrero.se/?screen=start&zoneid=9999");
                 Assert.Contains("== Alert: Ingen zon vald", phone.WaitFor("== Alert"));
                 Assert.Empty(phone.Crashes);
+            }
+        }
+
+        [Fact]
+        public void FirstStartSchedulesTheThreeRemindersUnderIdsOfTheirOwn()
+        {
+            var log = Phones.LogCount();
+            using (var phone = Phones.Registered("706000110"))
+            {
+                // A week, two weeks and a month on: none replaces another.
+                string[] ids = null;
+                for (var i = 0; i < 25 && (ids == null || ids.Length < 3); i++)
+                {
+                    phone.Do("");
+                    ids = Phones.LogSince(log).Select(l => Regex.Match(l, @"notification scheduled (\d+) at .*: Påminnelse \|")).Where(m => m.Success).Select(m => m.Groups[1].Value).ToArray();
+                }
+                Assert.Equal(3, ids.Length);
+                Assert.Equal(3, ids.Distinct().Count());
+                Assert.Empty(phone.Crashes);
+            }
+        }
+
+        [Fact]
+        public void LongTermZoneListsOfTheCityCompaniesHoldTheirOpenZonesAndThePermit()
+        {
+            var phone = Phones.Registered("706000111");
+            // Each city company with an open zone (1), a permit zone (2) and a zone that needs the
+            // permit (3), in the divisions its list is put together from.
+            var seed = (JArray)Phone.Server.Seed["longTermOfferings"];
+            var from = new[] { "N100", "B1", "BP30" }.Select(code => seed.First(o => (string)o["ticketCode"] == code)).ToArray();
+            var cities = new[] { new[] { "Linköping", "L", "DUK", "LIN" }, new[] { "Huddinge", "H", "HUG", "HUS" }, new[] { "Lund", "U", "LKP", "LKP" } };
+            var added = cities.SelectMany(c => from.Select((o, i) =>
+            {
+                var offering = (JObject)o.DeepClone();
+                offering["ticketCode"] = c[1] + (i + 1);
+                offering["companyDivisionCode"] = i == 0 ? c[2] : c[3];
+                offering["companyDivisionDescription"] = c[0];
+                return offering;
+            })).ToList();
+            added.ForEach(seed.Add);
+            try
+            {
+                using (phone)
+                {
+                    phone.Tap("] Långtid");
+                    phone.WaitFor("== LongTermParkingAddNewScreen");
+                    phone.Do("tap " + (phone.Line("Välj zon") + 1));
+                    foreach (var c in cities)
+                    {
+                        phone.WaitFor("• " + c[0]);
+                        var list = phone.Tap("• " + c[0]);
+                        Assert.Contains("• " + c[1] + "1 - ", list);
+                        Assert.Contains("• Tillstånd - ", list);
+                        Assert.DoesNotContain("• " + c[1] + "2 - ", list);
+                        Assert.DoesNotContain("• " + c[1] + "3 - ", list);
+                        if (c[0] == "Linköping")
+                        {
+                            // The search keeps to the same divisions.
+                            Assert.Contains("• L1 - ", phone.Do("type " + phone.Line("Sök") + " stations"));
+                        }
+                        phone.Tap("[<]");
+                    }
+                    Assert.Empty(phone.Crashes);
+                }
+            }
+            finally
+            {
+                added.ForEach(o => o.Remove());
             }
         }
 
