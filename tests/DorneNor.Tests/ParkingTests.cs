@@ -8,7 +8,8 @@ using Xunit;
 
 namespace DorneNor.Tests
 {
-    // Short-term parking on the start tab: car, zone (list, map, link), time and price, start.
+    // Short-term parking on the start tab: car, zone (list, map, link), time and price, start,
+    // reminders; and the zone lists of the long-term tab's companies.
     // Zones and tariffs come from the "parkingZones" of stubs/Server/seed.json; the phone stands at
     // 59.3293,18.0686, inside zone 1100.
     public class ParkingTests
@@ -157,6 +158,7 @@ namespace DorneNor.Tests
             string folder;
             var phone = Phones.Registered("706000113");
             var zone = (JObject)Phone.Server.Seed["parkingZones"].First(z => (string)z["ticketCode"] == "1405");
+            var max = zone["maxReserveMinutes"];
             zone["maxReserveMinutes"] = 0;
             try
             {
@@ -176,7 +178,7 @@ namespace DorneNor.Tests
             }
             finally
             {
-                zone["maxReserveMinutes"] = 2880;
+                zone["maxReserveMinutes"] = max;
             }
         }
 
