@@ -641,14 +641,6 @@ namespace DorneNor.Shared
                 allItems.Add(new ZoneItem(o));
             }
 
-            // The first appearance's load and the location's reload run side by side: the
-            // sections of the one that finished first are taken down before these are added.
-            mainContainer.Children.Remove(mapButtonStack);
-            mainContainer.Children.Remove(searchbarStack);
-            mainContainer.Children.Remove(zoneListStack);
-            zoneListStack.Children.Clear();
-            mainContainer.Children.Remove(noGPSStack);
-
             zoneListView = new ZoneListView(sortedItems, allItems, Color.Black.ToFormsColor())
             {
                 HasUnevenRows = true,
