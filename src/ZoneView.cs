@@ -1094,6 +1094,7 @@ namespace DorneNor.Shared
                                 Position position = new Position(latitude, longitude);
                                 double equalDistance = CalculateDistance(gpsPoint, position);
                                 offering.distance = String.Format("{0:0}", equalDistance) + " km";
+                                offering.distanceInM = Math.Round(equalDistance, 2) * 1000;
 
                             }
                         }
