@@ -374,7 +374,8 @@ namespace DorneNor.Shared
 
                 var deliveryReportResponse = await RequestSender.PostAsJson(RequestSender.URL, parentRequest).ConfigureAwait(true);
 
-                if (MessageType.APP_DELIVERY_REPORT_RESPONSE.Equals(deliveryReportResponse.messageType))
+                // The charge has started; a report that is lost on the way does not undo it.
+                if (MessageType.APP_DELIVERY_REPORT_RESPONSE.Equals(deliveryReportResponse.messageType) || MessageType.CONNECT_FAILURE.Equals(deliveryReportResponse.messageType))
                 {
                     appChargeSessionResponse.resultCode = new InternalResultCode(InternalResultCode.SUCCESS);
                     return appChargeSessionResponse;

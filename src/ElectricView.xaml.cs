@@ -698,6 +698,12 @@ namespace DorneNor.Shared
                 sortedZoneItems = new List<ZoneItem>();
 
                 List<AppOffering> ticketOfferingsList = await getOfferingsAsync();
+                if (ticketOfferingsList == null)
+                {
+                    stopActivityIndicator();
+                    lockButtons = false;
+                    return;
+                }
 
                 if (gpsPosition.Latitude != 0.0 && gpsPosition.Longitude != 0.0)
                 {

@@ -52,18 +52,21 @@ namespace DorneNor.Shared
                 status.TextColor = textColor;
                 status.MinimumWidthRequest = 100;
                 status.SetBinding(Label.TextProperty, "OutletAppChargerDetails.LocalizedName");
-                if (status.Text == Localization.Available)
+                status.BindingContextChanged += (sender, e) =>
                 {
-                    status.TextColor = Color.StartParkingButton.ToFormsColor();
-                }
-                else if (status.Text == Localization.PluggedIn)
-                {
-                    status.TextColor = Color.Blue.ToFormsColor();
-                }
-                else
-                {
-                    status.TextColor = Color.Red.ToFormsColor();
-                }
+                    if (status.Text == Localization.Available)
+                    {
+                        status.TextColor = Color.StartParkingButton.ToFormsColor();
+                    }
+                    else if (status.Text == Localization.PluggedIn)
+                    {
+                        status.TextColor = Color.Blue.ToFormsColor();
+                    }
+                    else
+                    {
+                        status.TextColor = Color.Red.ToFormsColor();
+                    }
+                };
 
                 if ((Device.RuntimePlatform.Equals("iOS")))
                 {
@@ -158,7 +161,7 @@ namespace DorneNor.Shared
         {
             BeginRefresh();
 
-            List<OutletItem> outlets = null;
+            List<OutletItem> outlets = new List<OutletItem>();
             List<OutletItem> filteredOutlets = new List<OutletItem>();
 
             ItemsSource = null;

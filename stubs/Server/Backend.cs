@@ -33,6 +33,10 @@ namespace DorneNor.Server
         // While set, the backend answers every message 503 Service Unavailable, as in an outage.
         public bool Unavailable { get; set; }
 
+        // While set, a message of this type gets its connection dropped unanswered, as when the
+        // phone loses its network on the way.
+        public string Unreachable { get; set; }
+
         public JObject Seed { get; }
         public string BaseUrl { get; }
         public string Url { get { return BaseUrl + "/mspRequest"; } }
@@ -97,6 +101,14 @@ namespace DorneNor.Server
                         body = reader.ReadToEnd();
                     }
                     var envelope = JObject.Parse(body);
+                    if (Unreachable != null && (string)envelope["messageType"] == Unreachable)
+                    {
+                        // The listener sends the headers before it drops the connection: they
+                        // promise a body that never comes, so the phone gets no answer.
+                        response.ContentLength64 = 1;
+                        response.Abort();
+                        return;
+                    }
                     if ((string)envelope["hash"] != Hash((string)envelope["clientId"], (string)envelope["message"]))
                     {
                         Log("refused " + envelope["messageType"] + ": wrong hash");

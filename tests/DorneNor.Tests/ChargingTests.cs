@@ -123,6 +123,49 @@ namespace DorneNor.Tests
             }
         }
 
+        // A lost connection: the sites that cannot be fetched are reported and the list opens once
+        // they can; a start whose delivery report is lost on the way has still started the charge.
+        [Fact]
+        public void ALostConnectionLeavesTheListToOpenLaterAndAStartedChargeShown()
+        {
+            using (var phone = OnChargingTab("709000015"))
+            {
+                Phone.Server.Unreachable = "APP_TICKET_OFFERINGS_REQUEST";
+                try
+                {
+                    phone.Tap("[Välj uttag]");
+                    Assert.Contains("== Alert: Fel\nKunde inte kontakta servern", phone.WaitFor("Kunde inte kontakta servern"));
+                    phone.Do("answer 1");
+                }
+                finally
+                {
+                    Phone.Server.Unreachable = null;
+                }
+                phone.Tap("[Välj uttag]");
+                phone.WaitFor("• 1001-1");
+                phone.Do("type " + phone.Line("Sök") + " 3001-2");
+                phone.WaitFor("• 3001-2");
+                phone.Tap("• 3001-2");
+                phone.WaitFor("Uttag 1");
+
+                Phone.Server.Unreachable = "APP_DELIVERY_REPORT";
+                try
+                {
+                    Start(phone);
+                }
+                finally
+                {
+                    Phone.Server.Unreachable = null;
+                }
+                var tab = phone.WaitFor("[Stoppa laddning]");
+                Assert.DoesNotContain("== Alert", tab);
+                Assert.Contains("[Stoppa laddning]", tab);
+                Assert.Null(Charge("709000015")["delivered"]);
+                Assert.Equal((string)Charge("709000015")["chargeSessionId"], Settings.ESessionId);
+                Assert.Empty(phone.Crashes);
+            }
+        }
+
         [Fact]
         public void StoppingIsPendingThenTheReceiptShowsEnergyAndPrice()
         {
