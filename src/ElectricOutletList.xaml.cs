@@ -229,7 +229,9 @@ namespace DorneNor.Shared
                 }
             }
             catch (Exception ex)
-            { }
+            {
+                await DisplayAlert(Localization.errorTitle, ex.Message, "OK");
+            }
 
         }
 

@@ -105,7 +105,10 @@ namespace DorneNor.Shared
 
 				SetChargerDetails(selectedOffer, res.chargerDetails);
 			}
-			catch { }
+			catch
+			{
+				Settings.EZone = "";
+			}
         }
 
         public async Task FetchData(AppOffering appOffering, string chargerId)

@@ -32,6 +32,7 @@ namespace DorneNor.Shared
         public ElectricViewRelatedParking(ElectricViewRelatedParkingModel viewModel, App app)
         {
             ViewModel = viewModel;
+            lockButtons = false;
 
             // Sent each time a popup is constructed, before any layout is built, whether or not
             // the user then acts on it.
@@ -110,6 +111,10 @@ namespace DorneNor.Shared
 
             cancelBtn.Clicked += (s, e) => 
             {
+                if (lockButtons)
+                {
+                    return;
+                }
                 // The animated close is started but not awaited. Settings are left unchanged, so
                 // they keep whatever zone they held before.
                 PopupNavigation.Instance.PopAsync(true);
@@ -127,6 +132,11 @@ namespace DorneNor.Shared
 
             startBtn.Clicked += async (s, e) =>
             {
+                if (lockButtons)
+                {
+                    return;
+                }
+                lockButtons = true;
                 // Zone and company code are written to Settings before the page change and before
                 // the linking call below.
                 Settings.Zone = ViewModel.relatedParkingInfo.ticketCode;
