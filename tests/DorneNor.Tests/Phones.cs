@@ -31,7 +31,12 @@ namespace DorneNor.Tests
             {
                 phone.Tap("[Stäng]");
             }
-            phone.WaitFor("[flik*]");
+            // On a loaded machine the offer can come after the tap's screen: it then covers the tabs.
+            if (phone.WaitFor("[flik*]").Contains("== PaymentPopUpView"))
+            {
+                phone.Tap("[Stäng]");
+                phone.WaitFor("[flik*]");
+            }
             return phone;
         }
 
