@@ -27,7 +27,7 @@ namespace DorneNor.Shared
 
             var responseStr = String.Empty;
             AndroidClientHandler handler = new AndroidClientHandler();
-            HttpClient client = new HttpClient(handler);
+            using HttpClient client = new HttpClient(handler);
             client.DefaultRequestHeaders.Accept.Clear();
             client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
             client.Timeout = TimeSpan.FromSeconds(30);
