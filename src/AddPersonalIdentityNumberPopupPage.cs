@@ -76,7 +76,7 @@ namespace DorneNor.Shared
                     }
                     if (persNbrInput.Length == 10)
                     {
-                        persNbrInput = (2000 + int.Parse(persNbrInput.Substring(0, 2)) > DateTime.Today.Year ? "19" : "20") + persNbrInput;
+                        persNbrInput = Utils.PersonalNumberWithCentury(persNbrInput);
                     }
                     if (persNbrInput.Length == 12)
                     {

@@ -221,7 +221,7 @@ namespace DorneNor.Shared
 					personalNumb = Regex.Replace(personNumber.Text, "[^0-9]+", "");
                     if (personalNumb.Length == 10)
                     {
-                        personalNumb = (2000 + int.Parse(personalNumb.Substring(0, 2)) > DateTime.Today.Year ? "19" : "20") + personalNumb;
+                        personalNumb = Utils.PersonalNumberWithCentury(personalNumb);
                     }
                     if (personalNumb.Length == 12)
                     {

@@ -10,6 +10,12 @@ namespace DorneNor.Shared
             return epoch.AddMilliseconds(unixTime).ToLocalTime();
         }
 
+        // A ten-digit personal number gets the century of the birth: the latest that is not in the future.
+        public static string PersonalNumberWithCentury(string tenDigits)
+        {
+            return (2000 + int.Parse(tenDigits.Substring(0, 2)) > DateTime.Today.Year ? "19" : "20") + tenDigits;
+        }
+
         public static string parseDateTimeToENCulture(DateTime initialDateTime)
         {
             try
