@@ -98,8 +98,14 @@ namespace DorneNor.Device
         {
             LastSms = text;
             Android.Util.Log.Info("SMS", text);
-            // An SMS takes a moment to reach the phone.
-            System.Threading.Tasks.Task.Delay(1000).ContinueWith(_ => looper.Post(_ => Android.App.Application.Context.SendBroadcast(new Android.Content.Intent(Droid.SmsRetriever_Android.SmsRetrievedAction).PutExtra(Droid.SmsRetriever_Android.ExtraSmsMessage, text)), null));
+            // An SMS takes a few seconds to reach the phone: here two, counted from when the phone is
+            // done with the request that sent it, so that a loaded machine does not make it come first.
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                Quiet(() => !looper.Idle || Xamarin.Android.Net.AndroidClientHandler.Pending > 0);
+                Thread.Sleep(2000);
+                looper.Post(__ => Android.App.Application.Context.SendBroadcast(new Android.Content.Intent(Droid.SmsRetriever_Android.SmsRetrievedAction).PutExtra(Droid.SmsRetriever_Android.ExtraSmsMessage, text)), null);
+            });
         }
 
         // Runs one command of the phone and returns the screen after it.
@@ -184,12 +190,19 @@ namespace DorneNor.Device
         // request is under way, for a while; then renders the screen.
         public void Settle()
         {
+            Quiet(() => !looper.Idle || Xamarin.Android.Net.AndroidClientHandler.Pending > 0 || loading > 0 || looper.Run(Show));
+            Screen = looper.Run(Render);
+        }
+
+        // Waits until the phone has not been busy for a while (at most 20 seconds).
+        static void Quiet(Func<bool> busy)
+        {
             var start = DateTime.Now;
             var quietSince = DateTime.Now;
             while ((DateTime.Now - start).TotalSeconds < 20)
             {
                 Thread.Sleep(20);
-                if (!looper.Idle || Xamarin.Android.Net.AndroidClientHandler.Pending > 0 || loading > 0 || looper.Run(Show))
+                if (busy())
                 {
                     quietSince = DateTime.Now;
                 }
@@ -198,7 +211,6 @@ namespace DorneNor.Device
                     break;
                 }
             }
-            Screen = looper.Run(Render);
         }
 
         // Like Android's renderers, tells the pages that came on the screen and those that left it:

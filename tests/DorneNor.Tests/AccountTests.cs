@@ -36,7 +36,7 @@ namespace DorneNor.Tests
         public void TheStartCommandFindsItsBackendAsItWasLeftAfterARestart()
         {
             var folder = Path.Combine(Path.GetTempPath(), "dornenor-tests", Guid.NewGuid().ToString("N"));
-            Assert.Contains("[flik*] Parkera", Start(folder, "type 5 701234567", "tap 7", "toggle 9", "tap 10"));
+            Assert.Contains("[flik*] Parkera", Start(folder, "type 5 701234567", "tap 7", "", "toggle 9", "tap 10"));
             // Betalning asks the backend for the customer of the device registered before the restart.
             var screen = Start(folder, "tap 4", "tap 16");
             Assert.Contains("== PaymentInfoScreen", screen);

@@ -121,6 +121,9 @@ namespace DorneNor.Tests
                 phone.Tap("[bild]");
                 phone.Tap("[Ny parkering]");
                 Assert.Contains("[2]", Start(phone, "LST714", "2602"));
+                // The started parking's price estimate comes from a timer two seconds later; it is let
+                // in before another parking is shown, as a user's taps would.
+                Thread.Sleep(2500);
                 var first = Session("LST704");
 
                 var list = ParkingTests.ServerLog(() => phone.Tap("[bild]"));
