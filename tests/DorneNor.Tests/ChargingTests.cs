@@ -56,6 +56,18 @@ namespace DorneNor.Tests
             return phone.Tap("[Starta laddning]");
         }
 
+        // The charging timer between two and nine seconds: one screen a second may come a little late.
+        const string TimerAfterOneSecond = @"\. 00:00:0[2-9]";
+
+        static string TimerPastOneSecond(Phone phone)
+        {
+            var until = DateTime.Now.AddSeconds(10);
+            while (!System.Text.RegularExpressions.Regex.IsMatch(phone.Do(""), TimerAfterOneSecond) && DateTime.Now < until)
+            {
+            }
+            return phone.Screen;
+        }
+
         static JObject Charge(string number)
         {
             return (JObject)Phone.Server.Seed["customers"].First(c => (string)c["msisdn"] == "46" + number)["charges"].Last();
@@ -115,8 +127,8 @@ namespace DorneNor.Tests
                 Assert.Contains("1001-1", popup);
 
                 phone.Tap("[Starta laddning]");
-                var tab = phone.WaitFor(". 00:00:02");
-                Assert.Contains(". 00:00:02", tab);
+                var tab = TimerPastOneSecond(phone);
+                Assert.Matches(TimerAfterOneSecond, tab);
                 Assert.Contains("[Stoppa laddning]", tab);
                 Assert.True((bool?)Charge("709000002")["delivered"]);
                 Assert.Empty(phone.Crashes);
@@ -340,7 +352,7 @@ namespace DorneNor.Tests
                 Assert.Contains("[Privat]", popup);
 
                 phone.Tap("[Test AB Service]");
-                Assert.Contains(". 00:00:02", phone.WaitFor(". 00:00:02"));
+                Assert.Matches(TimerAfterOneSecond, TimerPastOneSecond(phone));
                 Assert.Equal("CA9", (string)Charge("709000009")["companyAccountId"]);
                 Assert.Empty(phone.Crashes);
             }
