@@ -11,8 +11,6 @@ namespace DorneNor.Shared
     {
         public async Task<AppGetChargerDetailsResponse> SearchForOutletNumbers(string outletId)
         {
-            AppGetChargerDetailsResponse result;
-
             AppSearchForOutletNumberRequest internalRequest = new AppSearchForOutletNumberRequest(outletId);
             internalRequest.deviceKey = Settings.ConfirmationCode;
             internalRequest.deviceId = Settings.DeviceId;
@@ -35,16 +33,13 @@ namespace DorneNor.Shared
             var response = await RequestSender.PostAsJson(RequestSender.URL, parentRequest);
             if (MessageType.APP_SEARCH_OUTLET_RESPONSE.Equals(response.messageType))
             {
-                var timedOutletResult=await Task.Factory.StartNew(() =>
+                return await Task.Factory.StartNew(() =>
                 {
-                    result = JsonConvert.DeserializeObject<AppGetChargerDetailsResponse>(response.message);
-                    return result;
+                    return JsonConvert.DeserializeObject<AppGetChargerDetailsResponse>(response.message);
                 }).ContinueWith(t =>
                 {
                     return t.Result;
                 }, TaskScheduler.FromCurrentSynchronizationContext()).ConfigureAwait(true);
-
-                return timedOutletResult as AppGetChargerDetailsResponse;
             }
             else if (MessageType.CONNECT_FAILURE.Equals(response.messageType))
             {   
@@ -64,8 +59,6 @@ namespace DorneNor.Shared
 
         public async Task<AppGetOutletDetailsResponse> GetOutletStatus(string outletId,string providerCode)
         {
-            AppGetOutletDetailsResponse result;
-
             var internalRequest = new AppGetOutletStatusRequest(outletId,providerCode);
             internalRequest.outletId = outletId;
             internalRequest.providerCode = providerCode;
@@ -90,16 +83,13 @@ namespace DorneNor.Shared
             var response = await RequestSender.PostAsJson(RequestSender.URL, parentRequest).ConfigureAwait(true);
             if (MessageType.APP_GET_OUTLET_STATUS_RESPONSE.Equals(response.messageType))
             {
-                var timedOutletResult = await Task.Factory.StartNew(() =>
+                return await Task.Factory.StartNew(() =>
                 {
-                    result = JsonConvert.DeserializeObject<AppGetOutletDetailsResponse>(response.message);
-                    return result;
+                    return JsonConvert.DeserializeObject<AppGetOutletDetailsResponse>(response.message);
                 }).ContinueWith(t =>
                 {
                     return t.Result;
                 }, TaskScheduler.FromCurrentSynchronizationContext()).ConfigureAwait(true);
-
-                return timedOutletResult as AppGetOutletDetailsResponse;
             }
             else if (MessageType.CONNECT_FAILURE.Equals(response.messageType))
             {
@@ -119,8 +109,6 @@ namespace DorneNor.Shared
 
         public async Task<AppGetChargerDetailsResponse> GetChargerStatus(string siteId,string merchantCode)
         {
-            AppGetChargerDetailsResponse result;
-
             var internalRequest = new AppGetChargerDetailsRequest(siteId,merchantCode);
             internalRequest.deviceKey = Settings.ConfirmationCode;
             internalRequest.deviceId = Settings.DeviceId;
@@ -143,16 +131,13 @@ namespace DorneNor.Shared
             var response = await RequestSender.PostAsJson(RequestSender.URL, parentRequest);
             if (MessageType.APP_GET_CHARGER_STATUS_RESPONSE.Equals(response.messageType))
             {
-                var timedChargerResult = await Task.Factory.StartNew(() =>
+                return await Task.Factory.StartNew(() =>
                 {
-                    result = JsonConvert.DeserializeObject<AppGetChargerDetailsResponse>(response.message);
-                    return result;
+                    return JsonConvert.DeserializeObject<AppGetChargerDetailsResponse>(response.message);
                 }).ContinueWith(t =>
                 {
                     return t.Result;
                 }, TaskScheduler.FromCurrentSynchronizationContext()).ConfigureAwait(true);
-
-                return timedChargerResult as AppGetChargerDetailsResponse;
             }
             else if (MessageType.CONNECT_FAILURE.Equals(response.messageType))
             {
@@ -208,7 +193,7 @@ namespace DorneNor.Shared
 
             if (response.messageType.Equals(MessageType.APP_TICKET_RESPONSE))
             {
-                var apTicketResponse = JsonConvert.DeserializeObject<AppTicketResponse>(response.message);
+                var ticketResponse = JsonConvert.DeserializeObject<AppTicketResponse>(response.message);
 
                 var lastChargerIndex = response.message.LastIndexOf("{");
                 var appChargerDetailsString = response.message.Substring(lastChargerIndex);
@@ -226,9 +211,9 @@ namespace DorneNor.Shared
                     appChargerDetails = JsonConvert.DeserializeObject<AppChargerDetails>(appChargerDetailsString.Substring(0, appChargerDetailsString.Length - 1));
                 }
 
-                appChargeSessionResponse.appTicketResponse = apTicketResponse;
+                appChargeSessionResponse.appTicketResponse = ticketResponse;
                 appChargeSessionResponse.appChargerDetails = appChargerDetails;
-                appChargeSessionResponse.resultCode = new InternalResultCode(InternalResultCode.SESSION_CANCELLED, apTicketResponse.infoText);
+                appChargeSessionResponse.resultCode = new InternalResultCode(InternalResultCode.SESSION_CANCELLED, ticketResponse.infoText);
             }
             else if (response.messageType.Equals(MessageType.COULD_NOT_STOP_CHARGE_SESSION_AT_CHARGING_PROVIDER))
             {
@@ -283,24 +268,21 @@ namespace DorneNor.Shared
             var response = await RequestSender.PostAsJson(RequestSender.URL, parentRequest);
             if (response.messageType == MessageType.APP_ERROR_RESPONSE)
             {
-                var errorMessage = response.message;
                 var appOngoingSessionStatusResponse = new AppOngoingSessionStatusResponse();
-                appOngoingSessionStatusResponse.errorMessage = errorMessage;
+                appOngoingSessionStatusResponse.errorMessage = response.message;
                 appOngoingSessionStatusResponse.status = SessionStatus.CANCELLED_START_CHARGE_TIMEOUT;
                 return appOngoingSessionStatusResponse;
             }
             else if (response.messageType == MessageType.CANCELLED_START_CHARGE_TIMEOUT)
             {
-                var errorMessage = response.message;
                 var appOngoingSessionStatusResponse = new AppOngoingSessionStatusResponse();
-                appOngoingSessionStatusResponse.errorMessage = errorMessage;
+                appOngoingSessionStatusResponse.errorMessage = response.message;
                 appOngoingSessionStatusResponse.status = SessionStatus.CANCELLED_START_CHARGE_TIMEOUT;
                 return appOngoingSessionStatusResponse;
             }
             else
             {
-                AppOngoingSessionStatusResponse appOngoingSessionStatusResponse = JsonConvert.DeserializeObject<AppOngoingSessionStatusResponse>(response.message);
-                return appOngoingSessionStatusResponse;
+                return JsonConvert.DeserializeObject<AppOngoingSessionStatusResponse>(response.message);
             }
         }
 
@@ -351,11 +333,11 @@ namespace DorneNor.Shared
 
             if (response.messageType.Equals(MessageType.APP_CHARGE_START_RESPONSE))
             {
-                var apTicketResponse = JsonConvert.DeserializeObject<AppTicketResponse>(response.message);
-                appChargeSessionResponse.appTicketResponse = apTicketResponse;
+                var ticketResponse = JsonConvert.DeserializeObject<AppTicketResponse>(response.message);
+                appChargeSessionResponse.appTicketResponse = ticketResponse;
             
                 AppDeliveryReport appDeliveryReport = new AppDeliveryReport();
-                appDeliveryReport.deliveryReportId = apTicketResponse.deliveryReportId;
+                appDeliveryReport.deliveryReportId = ticketResponse.deliveryReportId;
                 appDeliveryReport.ticketReceived = true;
                 appDeliveryReport.deviceKey = Settings.ConfirmationCode;
                 appDeliveryReport.deviceId = Settings.DeviceId;
@@ -464,9 +446,9 @@ namespace DorneNor.Shared
             }
             else if (MessageType.SUBSCRIPTION_CREATE_RESPONSE.Equals(response.messageType))
             {
-                AppTicketResponse responseplus = JsonConvert.DeserializeObject<AppTicketResponse>(response.message);
+                AppTicketResponse subscriptionResponse = JsonConvert.DeserializeObject<AppTicketResponse>(response.message);
 
-                if (responseplus.success)
+                if (subscriptionResponse.success)
                 {
                     return new PurchaseAppChargeSessionResponse(new InternalResultCode(InternalResultCode.SUBSCRIPTION_CREATE_RESPONSE));
                 }
