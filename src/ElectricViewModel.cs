@@ -70,20 +70,17 @@ namespace DorneNor.Shared
 			AppChargerDetails appChargerDetails = new AppChargerDetails();
 			appChargerDetails.chargerId = chargerId;
 			appChargerDetails.chargerNumber = chargerNumber;
-			PurchaseAppChargeSessionResponse purchaseAppChargeSessionResponse = await svc.GetChargeSession(ticketData, appChargerDetails);
-			return purchaseAppChargeSessionResponse;
+			return await svc.GetChargeSession(ticketData, appChargerDetails);
          }
 
         public async Task<PurchaseAppChargeSessionResponse> StopCharging(string chargeSessionId)
         {
-			PurchaseAppChargeSessionResponse purchaseAppChargeSessionResponse = await svc.StopChargeSession(chargeSessionId);
-			return purchaseAppChargeSessionResponse;
+			return await svc.StopChargeSession(chargeSessionId);
         }
 
 		public async Task<AppOngoingSessionStatusResponse> ChargingSessionStatus(string chargeSessionId)
         {
-			AppOngoingSessionStatusResponse appOngoingSessionStatusResponse = await svc.GetChargeSessionStatus(chargeSessionId);
-            return appOngoingSessionStatusResponse;
+			return await svc.GetChargeSessionStatus(chargeSessionId);
         }
 
 		public async Task FetchDataWithProviderCode(string providerId, string chargerId)
@@ -93,9 +90,9 @@ namespace DorneNor.Shared
 				AppGetOutletDetailsResponse res = await svc.GetOutletStatus(chargerId, providerId);
 				AppOffering selectedOffer = null;
 
-				var result = await getOfferingsAsync();
+				var offerings = await getOfferingsAsync();
 
-                foreach (var appOffering in result)
+                foreach (var appOffering in offerings)
                 {
 					if ( appOffering.zones[0].externalSiteId == res.chargerDetails.siteId)
                     {
