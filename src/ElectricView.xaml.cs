@@ -95,7 +95,7 @@ namespace DorneNor.Shared
                     {
                         ticketData.companyAccount = companyAccount;
                         await PopupNavigation.Instance.PopAsync();
-                        bool startChargingIsSuccess = await electricView.SendStartCharging();
+                        await electricView.SendStartCharging();
                         electricView.SetupTimer();
                     };
                     buttonStackLayout.Children.Add(button);
@@ -125,8 +125,8 @@ namespace DorneNor.Shared
         static TicketData ticketData;
         static string currentChargeSessionId;
         bool isStopCharging;
-        double screenWidth = (double)CrossScreen.Current.Size.Width;
-        double screenHeight = (double)CrossScreen.Current.Size.Height;
+        double screenWidth = CrossScreen.Current.Size.Width;
+        double screenHeight = CrossScreen.Current.Size.Height;
         ElectricListViewModel electricListViewModel = new ElectricListViewModel();
         public static Position gpsPosition;
         string sessionStatusRequestTime;
