@@ -22,7 +22,7 @@ namespace DorneNor.Shared
         IChargingService svc;
         public ObservableCollection<AppChargerDetails> ChargingDetailList { get; set; }
         public IEnumerable<AppChargerDetails> FilteredChargingDetailList { get; set; }
-        public List<AppChargerDetails> current = new List<AppChargerDetails>();
+        public List<AppChargerDetails> allChargingDetails = new List<AppChargerDetails>();
         private string outletListTitle = "";
         ChargerStatus outletStatus;
 
@@ -69,7 +69,7 @@ namespace DorneNor.Shared
         {
 
             ChargingDetailList.Clear();
-            current.Clear();
+            allChargingDetails.Clear();
             try
             {
                 string siteId = appOffering.zones[0].externalSiteId;
@@ -84,7 +84,7 @@ namespace DorneNor.Shared
                         det.siteId = siteId;
                         det.appOffering = appOffering;
                         ChargingDetailList.Add(det);
-                        current.Add(det);
+                        allChargingDetails.Add(det);
 
                     }
                 }
@@ -99,7 +99,7 @@ namespace DorneNor.Shared
         public void ClearList()
         {
             ChargingDetailList.Clear();
-            current.Clear();
+            allChargingDetails.Clear();
         }
 
         public void FilterOutlets(string filter)
@@ -109,7 +109,7 @@ namespace DorneNor.Shared
             List<AppChargerDetails> filteredList = new List<AppChargerDetails>();
             if (!string.IsNullOrWhiteSpace(filter))
             {
-                filteredList.AddRange(current.Where(x =>
+                filteredList.AddRange(allChargingDetails.Where(x =>
                 x.publicOutletId.ToLower().Contains(filter.ToLower()) || x.status.ToLower().Contains(filter.ToLower())));
 
                 PopulateOutletList(filteredList);
@@ -117,7 +117,7 @@ namespace DorneNor.Shared
             }
             else
             {
-                PopulateOutletList(current);
+                PopulateOutletList(allChargingDetails);
             }
 
         }

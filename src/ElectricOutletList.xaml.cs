@@ -122,12 +122,12 @@ namespace DorneNor.Shared
             }
         }
 
-        public async void AddOutletsFromNewOffering(AppOffering appOfferingFormOffer)
+        public async void AddOutletsFromNewOffering(AppOffering newOffering)
         {
             startActivityIndicator();
             try
             {
-                await Model.FetchData(appOfferingFormOffer);
+                await Model.FetchData(newOffering);
             }
             catch (Exception ex)
             {

@@ -12,9 +12,9 @@ namespace DorneNor.Shared
         private DataTemplate outletInfoItem;
         private DataTemplate outletItem;
 
-        public OutletListView(List<OutletItem> OutletsDetailList, Xamarin.Forms.Color textColor)
+        public OutletListView(List<OutletItem> outletsDetailList, Xamarin.Forms.Color textColor)
         {
-            outletItems = OutletsDetailList;
+            outletItems = outletsDetailList;
 
             if (outletItems != null)
             {
@@ -25,13 +25,13 @@ namespace DorneNor.Shared
 
             outletItem = new DataTemplate(() =>
             {
-                var cat = new FixedSizeLabel(18);
-                cat.SetBinding(Label.TextProperty, "OutletAppChargerDetails.publicOutletId");
-                cat.TextColor = textColor;
-                cat.MinimumWidthRequest = 300;
-                cat.HorizontalOptions = LayoutOptions.Start;
-                cat.LineBreakMode = LineBreakMode.NoWrap;
-                cat.FontAttributes = FontAttributes.Bold;
+                var outletId = new FixedSizeLabel(18);
+                outletId.SetBinding(Label.TextProperty, "OutletAppChargerDetails.publicOutletId");
+                outletId.TextColor = textColor;
+                outletId.MinimumWidthRequest = 300;
+                outletId.HorizontalOptions = LayoutOptions.Start;
+                outletId.LineBreakMode = LineBreakMode.NoWrap;
+                outletId.FontAttributes = FontAttributes.Bold;
 
                 var provider = new FixedSizeLabel(18);
                 provider.SetBinding(Label.TextProperty, "OutletAppChargerDetails.provider.name");
@@ -79,7 +79,7 @@ namespace DorneNor.Shared
                             VerticalOptions = LayoutOptions.CenterAndExpand,
                             BackgroundColor = Xamarin.Forms.Color.White,
                             Children = {
-                                cat,
+                                outletId,
                                 provider,
                                 status,
                                 accessIcon
@@ -99,7 +99,7 @@ namespace DorneNor.Shared
                             VerticalOptions = LayoutOptions.CenterAndExpand,
                             BackgroundColor = Xamarin.Forms.Color.White,
                             Children = {
-                                cat,
+                                outletId,
                                 provider,
                                 status,
                                 accessIcon
