@@ -90,7 +90,7 @@ namespace DorneNor.Shared
             try
             {
                 TicketData ticketData = model.CreateTicketData(false, model.AppOffer.ticketCode, companyAccount);
-                await model.SendTicketReuqest(ticketData, false);
+                await model.SendTicketRequest(ticketData, false);
             }
             catch (Exception ex)
             {

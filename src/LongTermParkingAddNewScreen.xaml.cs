@@ -251,7 +251,7 @@ namespace DorneNor.Shared
                                 try
                                 {
                                     startActivityIndicator();
-                                    bool result = await Model.SendTicketReuqest(ticketData, false);
+                                    bool result = await Model.SendTicketRequest(ticketData, false);
                                     stopActivityIndicator();
                                     lockButtons = false;
                                     if (Model.IsPaymentRequired)
@@ -274,9 +274,9 @@ namespace DorneNor.Shared
                                             {
                                                 OnPaymentClickedInSide(null, null);
                                             }
-                                            else if (Model.IsTicketBough)
+                                            else if (Model.IsTicketBought)
                                             {
-                                                Model.IsTicketBough = false;
+                                                Model.IsTicketBought = false;
                                                 await Navigation.PopAsync();
                                             }
                                             stopActivityIndicator();

@@ -148,13 +148,13 @@ namespace DorneNor.Shared
                 OnPropertyChanged("IsPaymentRequired");
             }
         }
-        public bool IsTicketBough
+        public bool IsTicketBought
         {
             get { return isTicketBought; }
             set
             {
                 isTicketBought = value;
-                OnPropertyChanged("IsTicketBough");
+                OnPropertyChanged("IsTicketBought");
             }
         }
         public TimerModel TimeModel
@@ -378,7 +378,7 @@ namespace DorneNor.Shared
         }
         private List<string> allowedTimeUnitsList(AppOffering item)
         {
-            List<string> temp = new List<string>();
+            List<string> timeUnits = new List<string>();
             foreach (LongTermDurationOptions longTermDurationOption in item.longTermDurationOptions)
             {
                 switch (longTermDurationOption)
@@ -386,37 +386,37 @@ namespace DorneNor.Shared
 
                     case LongTermDurationOptions.DAYS:
                         {
-                            temp.Add(DAYS);
+                            timeUnits.Add(DAYS);
                             break;
                         }
                     case LongTermDurationOptions.WEEKS:
                         {
-                            temp.Add(WEEKS);
+                            timeUnits.Add(WEEKS);
                             break;
                         }
                     case LongTermDurationOptions.THIRTY_DAYS:
                         {
-                            temp.Add(THIRTY_DAYS);
+                            timeUnits.Add(THIRTY_DAYS);
                             break;
                         }
                     case LongTermDurationOptions.FOUR_MONTHS:
                         {
-                            temp.Add(FOUR_MONTHS);
+                            timeUnits.Add(FOUR_MONTHS);
                             break;
                         }
                     case LongTermDurationOptions.YEAR:
                         {
-                            temp.Add(YEAR);
+                            timeUnits.Add(YEAR);
                             break;
                         }
                     default:
                         {
-                            temp.Add(DAYS);
+                            timeUnits.Add(DAYS);
                             break;
                         }
                 }
             }
-            return temp;
+            return timeUnits;
         }
         public void IncreaseUnit(TimerModel item)
         {
@@ -473,8 +473,7 @@ namespace DorneNor.Shared
             {
                 ticketData.registrationNumber = SelectedRegistrationLabel;
                 ticketData.companyCode = AppOffer.companyDivisionCode;
-                string totalMin = TotalAddedMinutes.ToString() + "m";
-                ticketData.parkingTime = totalMin;
+                ticketData.parkingTime = TotalAddedMinutes.ToString() + "m";
             }
             ticketData.session = AppTicketRequest.Session.NO;
             ticketData.orderCode = orderCode;
@@ -483,18 +482,18 @@ namespace DorneNor.Shared
         }
         public String GetSelectedTime()
         {
-            double selectedHourAsInt = TotalAddedMinutes / 60;
-            double selectedTimeAsInt = selectedHourAsInt / (double)24;
-            if (selectedTimeAsInt == 1)
+            double selectedHours = TotalAddedMinutes / 60;
+            double selectedDays = selectedHours / 24;
+            if (selectedDays == 1)
             {
-                return Convert.ToString(System.Math.Round(selectedTimeAsInt)) + Localization.day;
+                return Convert.ToString(System.Math.Round(selectedDays)) + Localization.day;
             }
             else
             {
-                return Convert.ToString(System.Math.Round(selectedTimeAsInt)) + Localization.days;
+                return Convert.ToString(System.Math.Round(selectedDays)) + Localization.days;
             }
         }
-        public async Task<bool> SendTicketReuqest(TicketData ticketData, bool isRegisterRequest = false)
+        public async Task<bool> SendTicketRequest(TicketData ticketData, bool isRegisterRequest = false)
         {
             AppTicketResponse response = await svc.SendTicketRequest(ticketData, isRegisterRequest);
 
@@ -583,7 +582,7 @@ namespace DorneNor.Shared
                 }
                 else if (response.MsgType.Equals(MessageType.APP_TICKET_RESPONSE))
                 {
-                    IsTicketBough = true;
+                    IsTicketBought = true;
                 }
                 else
                 {
@@ -594,8 +593,7 @@ namespace DorneNor.Shared
         }
         public async Task<AppResidentialParkingApplicationResponse> SendPermitApplicationRequest()
         {
-            var res = await svc.SendPermitApplicationRequest(SelectedRegistrationLabel,AppOffer.companyDivisionCode);
-            return res;
+            return await svc.SendPermitApplicationRequest(SelectedRegistrationLabel,AppOffer.companyDivisionCode);
         }
         public async Task SendPermitApplicationRequestWithDivCode(string regNumber,string companyDivisionCode)
         {
