@@ -30,15 +30,14 @@ namespace DorneNor.Shared
             this.ltMainModel = ltMainModel;
             Model = new LongTimeAddNewViewModel(ltMainModel);
 
-            LongTimeMainViewModel ltMainVMx = ltMainModel;
-            if (ltMainVMx.registrationNumberForPermitExtendin != null && ltMainVMx.selectedZoneForPermitExtending != null)
+            if (ltMainModel.registrationNumberForPermitExtending != null && ltMainModel.selectedZoneForPermitExtending != null)
             {
-                Model.SelectedRegistrationLabel = ltMainVMx.registrationNumberForPermitExtendin;
-                Model.SelectedZoneLabel = ltMainVMx.selectedZoneForPermitExtending;
+                Model.SelectedRegistrationLabel = ltMainModel.registrationNumberForPermitExtending;
+                Model.SelectedZoneLabel = ltMainModel.selectedZoneForPermitExtending;
                 Model.CreateParkingButton = Standard.Localization.regPermitMessageLongTime;
-                Model.statusForPermitExtending = ltMainVMx.statusForPermitExtending;
-                ltMainVMx.registrationNumberForPermitExtendin = null;
-                ltMainVMx.selectedZoneForPermitExtending = null;
+                Model.statusForPermitExtending = ltMainModel.statusForPermitExtending;
+                ltMainModel.registrationNumberForPermitExtending = null;
+                ltMainModel.selectedZoneForPermitExtending = null;
 
             }
 
@@ -233,15 +232,14 @@ namespace DorneNor.Shared
 
                             requestSender = new RequestSender();
                             var priceResponse = await requestSender.GetAppPriceInfo(divisionCode, ticketCode, updatedTime, isUpdatedTime, regNbr, true);
-                            AppPriceInfoResponse priceResponse1 = priceResponse;
-                            if (priceResponse1.internalResultCode.resultCode != InternalResultCode.SUCCESS)
+                            if (priceResponse.internalResultCode.resultCode != InternalResultCode.SUCCESS)
                             {
-                                await DisplayAlert(Standard.Localization.errorTitle, priceResponse1.internalResultCode.infoText, "OK");
+                                await DisplayAlert(Standard.Localization.errorTitle, priceResponse.internalResultCode.infoText, "OK");
                                 lockButtons = false;
                                 return;
                             }
 
-                            string priceText = Standard.Localization.EstimatedPrice + string.Format(" {0} SEK", priceResponse1.price);
+                            string priceText = Standard.Localization.EstimatedPrice + string.Format(" {0} SEK", priceResponse.price);
 
                             bool answer = await DisplayAlert(Standard.Localization.createTicketTitle, Standard.Localization.createTicketMessage + "\n\n" + Standard.Localization.createTicketMessageRegister + " " + Model.SelectedRegistrationLabel + "\n" +
                             Standard.Localization.zoneDescriptionLabel + Model.AppOffer.ticketCode + ", " + Model.AppOffer.description + "\n" + priceText + "\n" + Standard.Localization.time + selectedTime, Standard.Localization.yes, Standard.Localization.no);
@@ -251,7 +249,7 @@ namespace DorneNor.Shared
                                 try
                                 {
                                     startActivityIndicator();
-                                    bool result = await Model.SendTicketRequest(ticketData, false);
+                                    await Model.SendTicketRequest(ticketData, false);
                                     stopActivityIndicator();
                                     lockButtons = false;
                                     if (Model.IsPaymentRequired)

@@ -21,7 +21,7 @@ namespace DorneNor.Shared
 
         public bool OnAppearingCalled;
 
-        public string registrationNumberForPermitExtendin { get; set; }
+        public string registrationNumberForPermitExtending { get; set; }
         public string selectedZoneForPermitExtending { get; set; }
         public STATUS statusForPermitExtending { get; set; }
 
@@ -96,13 +96,13 @@ namespace DorneNor.Shared
 
         public async Task CancelSubscription(string permitId)
         {
-            var res = await svc.SendCancelSubscriptionRequest(permitId);
+            await svc.SendCancelSubscriptionRequest(permitId);
 
         }
 
         public async Task SendTicketRequest(TicketData ticket, bool isExpanded)
         {
-            var res = await svc.SendTicketRequest(ticket, isExpanded);
+            await svc.SendTicketRequest(ticket, isExpanded);
         }
 
         public TicketData CreateTicketData(LongTimeTicketsViewModel vm)
@@ -117,8 +117,7 @@ namespace DorneNor.Shared
 
         public async Task<AuthenticatedMessageInfoResponse> ChangeTicketRegistration(PaidParking parking, string regNumber)
         {
-            var resposne = await svc.ChangeTicketRegistrationNumber(parking, regNumber);
-            return resposne;
+            return await svc.ChangeTicketRegistrationNumber(parking, regNumber);
         }
 
 

@@ -212,7 +212,7 @@ namespace DorneNor.Shared
                         if (answer)
                         {
                             lockButtons = true;
-                            Model.registrationNumberForPermitExtendin = vm.RegistrationNumber;
+                            Model.registrationNumberForPermitExtending = vm.RegistrationNumber;
                             Model.selectedZoneForPermitExtending = vm.CompanyDivisionCode;
                             Model.statusForPermitExtending = vm.Status;
                             await Navigation.PushAsync(new LongTermParkingAddNewScreen(Model,app:app));
