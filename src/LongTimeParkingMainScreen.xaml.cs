@@ -151,16 +151,16 @@ namespace DorneNor.Shared
                         {
                             startActivityIndicator();
                             await Model.CancelSubscription(vm.permitInfo.PermitId.uuid);
-                            ListName.IsEnabled = false;
+                            longTermParkingListView.IsEnabled = false;
                             await Model.Init();
                             stopActivityIndicator();
-                            ListName.IsEnabled = true;
+                            longTermParkingListView.IsEnabled = true;
                         }
                         catch (Exception ex)
                         {
                             await DisplayAlert(Localization.errorTitle, ex.Message, "OK");
                             stopActivityIndicator();
-                            ListName.IsEnabled = true;
+                            longTermParkingListView.IsEnabled = true;
                         }
 
                     }
@@ -191,16 +191,16 @@ namespace DorneNor.Shared
                             {
                                 TicketData ticketData = Model.CreateTicketData(vm);
                                 startActivityIndicator();
-                                ListName.IsEnabled = false;
+                                longTermParkingListView.IsEnabled = false;
                                 await Model.SendTicketRequest(ticketData, false);
                                 await Model.Init();
-                                ListName.IsEnabled = true;
+                                longTermParkingListView.IsEnabled = true;
                                 stopActivityIndicator();
                             }
                             catch (Exception ex)
                             {
                                 await DisplayAlert(Localization.errorTitle, ex.Message, "OK");
-                                ListName.IsEnabled = true;
+                                longTermParkingListView.IsEnabled = true;
                                 stopActivityIndicator();
                             }
 
@@ -231,16 +231,16 @@ namespace DorneNor.Shared
                         {
                             TicketData ticketData = Model.CreateTicketData(vm);
                             startActivityIndicator();
-                            ListName.IsEnabled = false;
+                            longTermParkingListView.IsEnabled = false;
                             await Model.SendTicketRequest(ticketData, false);
                             await Model.Init();
                             stopActivityIndicator();
-                            ListName.IsEnabled = true;
+                            longTermParkingListView.IsEnabled = true;
                         }
                         catch (Exception ex)
                         {
                             await DisplayAlert(Localization.errorTitle, ex.Message, "OK");
-                            ListName.IsEnabled = true;
+                            longTermParkingListView.IsEnabled = true;
                             stopActivityIndicator();
                         }
                     }
@@ -306,16 +306,16 @@ namespace DorneNor.Shared
             var faqSL = MenuDrawer.GetFaqSL();
             var termsSL = MenuDrawer.GetTermsSL();
 
-			TapGestureRecognizer historyGestureRecognalizer = new TapGestureRecognizer
+			TapGestureRecognizer historyGestureRecognizer = new TapGestureRecognizer
             {
                 Command = new Command(() =>
                 {
                     OnHistoryClicked(null, null);
                 })
             };
-			historySL.GestureRecognizers.Add(historyGestureRecognalizer);
+			historySL.GestureRecognizers.Add(historyGestureRecognizer);
 
-			TapGestureRecognizer paymentGestureRecognalizer = new TapGestureRecognizer
+			TapGestureRecognizer paymentGestureRecognizer = new TapGestureRecognizer
             {
                 Command = new Command(() =>
                 {
@@ -323,7 +323,7 @@ namespace DorneNor.Shared
                 })
             };
 
-			paymentCardSL.GestureRecognizers.Add(paymentGestureRecognalizer);
+			paymentCardSL.GestureRecognizers.Add(paymentGestureRecognizer);
 
 			TapGestureRecognizer settingsGestureRecognizer = new TapGestureRecognizer
             {
