@@ -98,8 +98,6 @@ namespace DorneNor.Shared
 
             }
 
-            var gpsPosition = StartParkingView.gpsPosition;
-
             var lat = StartParkingView.gpsPosition.Latitude;
             var lon = StartParkingView.gpsPosition.Longitude;
 
@@ -128,7 +126,6 @@ namespace DorneNor.Shared
                 throw new Exception(response.message);
             }
             
-            var authMsg = response;
 
 
 
@@ -137,7 +134,7 @@ namespace DorneNor.Shared
 
             if(response.messageType.Equals(MessageType.APP_TICKET_RESPONSE))
             {
-                var result = await SendDeliveryRequest(msg);
+                await SendDeliveryRequest(msg);
             }
          
 
@@ -206,8 +203,6 @@ namespace DorneNor.Shared
         public async Task<PurchaseTicketResult> SendPurchaseParking(TicketData ticket, bool isRegisterRequest=false)
         {
 
-
-            var gpsPosition = StartParkingView.gpsPosition;
 
             var lat = StartParkingView.gpsPosition.Latitude;
             var lon = StartParkingView.gpsPosition.Longitude;
