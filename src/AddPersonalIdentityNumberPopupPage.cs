@@ -13,8 +13,8 @@ namespace DorneNor.Shared
 
         public AddPersonalIdentityNumberPopupPage(LongTermParkingAddNewScreen view)
         {
-            PaymentInfoViewModel vModel = new PaymentInfoViewModel();
-            PaymentInfoScreen view2 = new PaymentInfoScreen(vModel);
+            PaymentInfoViewModel paymentInfoViewModel = new PaymentInfoViewModel();
+            PaymentInfoScreen paymentInfoScreen = new PaymentInfoScreen(paymentInfoViewModel);
             longTermParkingAddNewScreenView = view;
             GoogleAnalyticsServiceConnect.TrackAppEvent(GoogleAnalyticsEventCategory.AddPersonalIdentityNumberPopup, "Add personal identity number popup");
 
@@ -82,7 +82,7 @@ namespace DorneNor.Shared
                     {
                         persNbrInput = persNbrInput.Substring(0, 8) + "-" + persNbrInput.Substring(8, 4);
                     }
-                    view2.updatePersonalNumber(persNbrInput);
+                    paymentInfoScreen.updatePersonalNumber(persNbrInput);
                     PopupNavigation.Instance.PopAsync(true);
                 }
                 else if (persNbrEntry.IsVisible)
