@@ -17,19 +17,19 @@ namespace DorneNor.Shared
             BackgroundColor = Xamarin.Forms.Color.Transparent;
             ItemTemplate = new DataTemplate(() =>
             {
-                var billRecipient = new Label();
+                var registrationNumberLabel = new Label();
 
-                billRecipient.SetBinding(Label.TextProperty, "registrationNumber");
+                registrationNumberLabel.SetBinding(Label.TextProperty, "registrationNumber");
 
-                billRecipient.FontAttributes = FontAttributes.Bold;
-                billRecipient.TextColor = Color.White.ToFormsColor();
-                billRecipient.FontSize = 22;
+                registrationNumberLabel.FontAttributes = FontAttributes.Bold;
+                registrationNumberLabel.TextColor = Color.White.ToFormsColor();
+                registrationNumberLabel.FontSize = 22;
                 
-                var purchasedDate = new Label();
-                purchasedDate.SetBinding(Label.TextProperty,
+                var validUntilLabel = new Label();
+                validUntilLabel.SetBinding(Label.TextProperty,
                 new Binding("validUntil", BindingMode.TwoWay, new PurchasedTicketListViewValiduntilConverter()));
-                purchasedDate.TextColor = Color.White.ToFormsColor();
-                purchasedDate.FontSize = 14;
+                validUntilLabel.TextColor = Color.White.ToFormsColor();
+                validUntilLabel.FontSize = 14;
 
                 var purchasedTicketSpec = new Label();
                purchasedTicketSpec.SetBinding(Label.TextProperty,
@@ -38,8 +38,6 @@ namespace DorneNor.Shared
                 purchasedTicketSpec.FontSize = 14;
 
                 var viewCell = new ViewCell();
-     
-                var viewCellRoot = viewCell;
 
                 var horizontalStacklayout = new StackLayout();
                 horizontalStacklayout.Padding = new Thickness(5, 5);
@@ -52,12 +50,12 @@ namespace DorneNor.Shared
                     VerticalOptions = LayoutOptions.Center,
                     Spacing = 0
                 }; // verticalLayout
-                verticalStacklayout.Children.Add(billRecipient);
-                verticalStacklayout.Children.Add(purchasedDate);
+                verticalStacklayout.Children.Add(registrationNumberLabel);
+                verticalStacklayout.Children.Add(validUntilLabel);
                 verticalStacklayout.Children.Add(purchasedTicketSpec);
 
                 horizontalChildren.Add(verticalStacklayout);
-                viewCellRoot.View = horizontalStacklayout;
+                viewCell.View = horizontalStacklayout;
 
                 return viewCell;
             });
