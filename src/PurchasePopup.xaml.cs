@@ -27,10 +27,10 @@ namespace DorneNor.Shared
             InitializeComponent();
             Model = vm;
             MainModel = mainModel;
-            SetInitializeComponent();
+            SetupOfferings();
             BindingContext = purchaseModel;
         }
-        private void SetInitializeComponent()
+        private void SetupOfferings()
         {
             listOfferings = Model.AppOfferings?.Select(off => off)?.ToList();
             purchaseModel.SetComponents(listOfferings);
@@ -58,14 +58,12 @@ namespace DorneNor.Shared
 
                 if(answer)
                 {
-                    var confirmAnswer = await DisplayAlert(Localization.confirmPurchaseTitle, Localization.confirmPurchaseMessage, Localization.yes, Localization.no);
-                    confirmTicket = confirmAnswer;
+                    confirmTicket = await DisplayAlert(Localization.confirmPurchaseTitle, Localization.confirmPurchaseMessage, Localization.yes, Localization.no);
                     startPaymentSubscription = true;
                 }
                 else
                 {
-                    var confirmAnswer = await DisplayAlert(Localization.confirmPurchaseTitle, Localization.purchaseResidentialParking, Localization.yes, Localization.no);
-                    confirmTicket = confirmAnswer;
+                    confirmTicket = await DisplayAlert(Localization.confirmPurchaseTitle, Localization.purchaseResidentialParking, Localization.yes, Localization.no);
                 }
                 if (confirmTicket)
                 {
@@ -105,14 +103,14 @@ namespace DorneNor.Shared
 
         private void startActivityIndicator()
         {
-            ActivityIndicator.IsVisible = true;
-            ActivityIndicator.IsRunning = true;
+            activityIndicator.IsVisible = true;
+            activityIndicator.IsRunning = true;
         }
 
         private void stopActivityIndicator()
         {
-            ActivityIndicator.IsRunning = false;
-            ActivityIndicator.IsVisible = false;
+            activityIndicator.IsRunning = false;
+            activityIndicator.IsVisible = false;
         }
     }
 }
