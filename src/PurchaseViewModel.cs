@@ -16,7 +16,7 @@ namespace DorneNor.Shared
 
         public List<AppOffering> appOfferings { get; set; } = new List<AppOffering>();
 
-        #region MyProperty
+        #region Properties
         public string BtnText
         {
             get { return btnText; }
@@ -90,9 +90,7 @@ namespace DorneNor.Shared
         }
         public async Task<AppTicketResponse> SendPurchaseParking(TicketData ticket, bool isRegisterRequest = false)
         {
-            AppTicketResponse response = await svc.SendTicketRequest(ticket, isRegisterRequest);
-
-            return response;
+            return await svc.SendTicketRequest(ticket, isRegisterRequest);
         }
     }
 
