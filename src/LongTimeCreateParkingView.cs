@@ -51,7 +51,6 @@ namespace DorneNor.Shared
 				IsVisible = false,
 			};
 
-            bool isiOS = Device.RuntimePlatform.Equals(Device.iOS);
             NavigationPage.SetHasNavigationBar(this, false);
 
 			menuStack = new StackLayout

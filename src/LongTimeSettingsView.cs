@@ -15,7 +15,6 @@ namespace DorneNor.Shared
 
         public LongTimeSettingsView()
         {
-            Device.RuntimePlatform.Equals("iOS");
             NavigationPage.SetHasNavigationBar(this, false);
 
             menuStack = new StackLayout
@@ -90,12 +89,12 @@ namespace DorneNor.Shared
                 , Spacing=10, Padding=10, Margin=10};
 			coreStack.Children.Add(centerStack);
 			
-			StackLayout s1 = new StackLayout {BackgroundColor = Color.Background.ToFormsColor(), Spacing=0};
-			s1.Children.Add(menuStack);
-			s1.Children.Add(new ScrollView(){VerticalOptions=LayoutOptions.FillAndExpand, Content=coreStack});
+			StackLayout pageStack = new StackLayout {BackgroundColor = Color.Background.ToFormsColor(), Spacing=0};
+			pageStack.Children.Add(menuStack);
+			pageStack.Children.Add(new ScrollView(){VerticalOptions=LayoutOptions.FillAndExpand, Content=coreStack});
 			
 			GoogleAnalyticsServiceConnect.TrackAppPage("Long Time Settings View");
-            Content = s1;
+            Content = pageStack;
         }
 
         private void myZalreroButtonClicked(object sender, EventArgs e)
