@@ -133,8 +133,6 @@ namespace DorneNor.Shared
             // earlier instance.
             lockedClick = false;
 
-            var isIos = Device.RuntimePlatform.Equals("iOS");
-
             NavigationPage.SetHasNavigationBar(this, false);
 
             menuStack = new StackLayout
@@ -946,7 +944,7 @@ namespace DorneNor.Shared
             // and 43200 allows thirty days; any other value produces no rows.
             long validityTimeInMinutes = item.validityTimeInMinutes;
             // Default maximum is 1440 × 60 = 86400 minutes when the offering gives none.
-            long maximumTimeMinutes = 1440 * 60;
+            long maximumTimeMinutes = DAY_MINUTES * 60;
 
             // A non-zero maxSessionMinutes always wins; otherwise the grouped Malmö divisions get
             // 14 × 24 × 60 = 20160 minutes.
@@ -1012,7 +1010,7 @@ namespace DorneNor.Shared
             {
                 String timeUnitText = "";
                 var unitTime = 0L;
-                if (timeUnit.Equals("DAY"))
+                if (timeUnit.Equals(DAY))
                 {
                     timeUnitText = Localization.DaysLabel;
                     unitTime = DAY_MINUTES;
@@ -1155,7 +1153,7 @@ namespace DorneNor.Shared
                 // Converts cents to a two-decimal amount; 12500 gives "125.00", followed by the
                 // per-hour, per-day, per-week or thirty-day suffix, and with any other validity no
                 // suffixed price is shown and the fallback text stays.
-                var price = ((float)(item.priceInCents)) / 100.0f;
+                var price = item.priceInCents / 100.0f;
                 String priceString = price.ToString("0.00");
 
                 if (item.validityTimeInMinutes == 60)
