@@ -255,7 +255,6 @@ namespace DorneNor.Shared
         public LongTimeCarView(LongTimeCreateParkingView longTimeCreateParkingView)
         {
             this.longTimeCreateParkingView = longTimeCreateParkingView;
-            var isiOS = Device.RuntimePlatform.Equals(Device.iOS);
             NavigationPage.SetHasNavigationBar(this, false);
             carList = SetupCarList();
 
@@ -270,7 +269,6 @@ namespace DorneNor.Shared
         {
             this.longTimeParkingView = longTimeParkingView;
             this.purchasedTicket = purchasedTicket;
-            var isiOS = Device.RuntimePlatform.Equals(Device.iOS);
             NavigationPage.SetHasNavigationBar(this, false);
             carList = SetupCarList();
 
@@ -284,14 +282,14 @@ namespace DorneNor.Shared
         /// </summary>
         private List<Car> SetupCarList()
         {
-            string toMatch;
+            string carsText;
             List<Car> carList = new List<Car>();
 
             if (Settings.Cars.Length > 0)
             {
-                toMatch = Settings.Cars.Remove(Settings.Cars.Length - 1);
+                carsText = Settings.Cars.Remove(Settings.Cars.Length - 1);
 
-                string[] cars = toMatch.Split(new string[] { "," }, System.StringSplitOptions.None);
+                string[] cars = carsText.Split(new string[] { "," }, System.StringSplitOptions.None);
 
                 foreach (string reg in cars)
                 {
@@ -300,7 +298,7 @@ namespace DorneNor.Shared
             }
             else
             {
-                toMatch = "";
+                carsText = "";
             }
 
             return carList;
@@ -655,7 +653,7 @@ namespace DorneNor.Shared
 
                 // Finds the index of the first Car whose regNbr equals the plate, so that one
                 // entry can be removed from carList.
-                int iterator = 0;
+                int index = 0;
 
                 foreach (var car in carList)
                 {
@@ -664,10 +662,10 @@ namespace DorneNor.Shared
                         break;
                     }
 
-                    iterator++;
+                    index++;
                 }
 
-                carList.RemoveAt(iterator);
+                carList.RemoveAt(index);
 
                 // carList is a plain List that sends no change notifications, so ItemsSource is
                 // set to null and then back again to make the ListView redraw without the removed
