@@ -38,7 +38,7 @@ namespace DorneNor.Shared
                 Keyboard = Keyboard.Text,
             };
 
-            ButtonAppCompat sendOfferingsRequestButton = new ButtonAppCompat(14)
+            ButtonAppCompat sendApplicationButton = new ButtonAppCompat(14)
             {
                 TextColor = Color.White.ToFormsColor(),
                 BackgroundColor = Color.DarkGrayButton.ToFormsColor(),
@@ -87,7 +87,7 @@ namespace DorneNor.Shared
 
             closeButton.Clicked += (s, e) => { longTimeParkingView.closePopUp(); };
 
-            sendOfferingsRequestButton.Clicked += async (object s, EventArgs e) =>
+            sendApplicationButton.Clicked += async (object s, EventArgs e) =>
             {
                 if (!lockedClick) { 
                 lockedClick = true;
@@ -101,11 +101,11 @@ namespace DorneNor.Shared
                 }
                 else
                 {
-                    AppResidentialParkingApplicationResponse appresidentialParkingApplicationResponse = await longTimeParkingView.sendManualApplicationRequest(registrationNumberPermitInformation.registrationNumber, extraInfoEntry.Text, selectedRadioButtonOrderCode, registrationNumberPermitInformation.permitInformations[0].companyDivisionCode);
+                    AppResidentialParkingApplicationResponse applicationResponse = await longTimeParkingView.sendManualApplicationRequest(registrationNumberPermitInformation.registrationNumber, extraInfoEntry.Text, selectedRadioButtonOrderCode, registrationNumberPermitInformation.permitInformations[0].companyDivisionCode);
 
-                    if (appresidentialParkingApplicationResponse != null)
+                    if (applicationResponse != null)
                     {
-                        if (appresidentialParkingApplicationResponse.status != null && appresidentialParkingApplicationResponse.status.Equals("PENDING"))
+                        if (applicationResponse.status != null && applicationResponse.status.Equals("PENDING"))
                         {
                             longTimeParkingView.getLongTimePurchasedTickets();
                             await DisplayAlert(Localization.sent, Localization.manualApplicationSent, "OK");
@@ -137,7 +137,7 @@ namespace DorneNor.Shared
             {
                 popupStackButtons.Children.Add(radioButtonGroup);
             }
-            popupStackButtons.Children.Add(sendOfferingsRequestButton);
+            popupStackButtons.Children.Add(sendApplicationButton);
             popupStackButtons.Children.Add(closeButton);
 
 
