@@ -117,9 +117,9 @@ namespace DorneNor.Shared
                         }
                         else if (appOffering.priceInCents != 0)
                         {
-                            double doublePriceInCents = appOffering.priceInCents / 100;
-                            int priceInCents = (int)doublePriceInCents;
-                            priceDescription = priceInCents.ToString();
+                            double doublePrice = appOffering.priceInCents / 100;
+                            int price = (int)doublePrice;
+                            priceDescription = price.ToString();
                         }
 
                         ButtonAppCompat purchaseButton = new ButtonAppCompat(14)
@@ -131,26 +131,26 @@ namespace DorneNor.Shared
                             CornerRadius = 20
                         };
 
-                        purchaseButton.Clicked += async (object sender, EventArgs EventArgs) =>
+                        purchaseButton.Clicked += async (object sender, EventArgs e) =>
                         {
                             purchaseButton.IsEnabled = false;
                             string parkingTime = "30d";
 
                             bool startPaymentSubscription = false;
-                            bool recurringAnwser = await DisplayAlert(Localization.recurringPaymentTitle, Localization.recurringPaymentMessage + "\n" + Localization.recurringPaymentMessageExtend + "\n\n" + Localization.recurringPaymentMessageExtendNewLine, Localization.yes, Localization.no);
-                            bool confirmOrderAnwser = false;
+                            bool recurringAnswer = await DisplayAlert(Localization.recurringPaymentTitle, Localization.recurringPaymentMessage + "\n" + Localization.recurringPaymentMessageExtend + "\n\n" + Localization.recurringPaymentMessageExtendNewLine, Localization.yes, Localization.no);
+                            bool confirmOrderAnswer = false;
 
-                            if (recurringAnwser)
+                            if (recurringAnswer)
                             {
-                                confirmOrderAnwser = await DisplayAlert(Localization.confirmPurchaseTitle, Localization.confirmPurchaseMessage, Localization.yes, Localization.no);
+                                confirmOrderAnswer = await DisplayAlert(Localization.confirmPurchaseTitle, Localization.confirmPurchaseMessage, Localization.yes, Localization.no);
                                 startPaymentSubscription = true;
                             }
                             else
                             {
-                                confirmOrderAnwser = await DisplayAlert(Localization.confirmPurchaseTitle, Localization.purchaseResidentialParking, Localization.yes, Localization.no);
+                                confirmOrderAnswer = await DisplayAlert(Localization.confirmPurchaseTitle, Localization.purchaseResidentialParking, Localization.yes, Localization.no);
                             }
 
-                            if (confirmOrderAnwser)
+                            if (confirmOrderAnswer)
                             {
                                 sendPurchaseParking(registrationNumberPermitInformation, appOffering.ticketCode, parkingTime, startPaymentSubscription, null);
                             }
