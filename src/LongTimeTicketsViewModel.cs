@@ -582,7 +582,7 @@ namespace DorneNor.Shared
                 
                 InfoStatus = $"{Localization.validUntilLabelPermit}{Utils.parseDateTimeToENCulture(DateTime.Parse(ticket.PermitInformations[0].ValidUntil))}";
                 isInfoStatusSecVisible = true;
-                InfoStatusSec = $"{Localization.validUntilLabel}{Utils.parseDateTimeToENCulture((DateTime)(ticket.permitInfo.connectedTicketValidUntil))}";
+                InfoStatusSec = $"{Localization.validUntilLabel}{Utils.parseDateTimeToENCulture(ticket.permitInfo.connectedTicketValidUntil)}";
                 isInfoStatusExtraVisible = true;
                 InfoStatusExtra = $"{Localization.parkingNextChargeLabel}{Utils.parseDateTimeToENCulture(DateTime.Parse(ticket.permitInfo.NextCharge))}";
 
@@ -640,7 +640,7 @@ namespace DorneNor.Shared
                 }
                 isExtendBtnVisible = false;
                 isInfoStatusSecVisible = true;
-                InfoStatusSec = $"{Localization.validUntilLabel}{Utils.parseDateTimeToENCulture((DateTime)(ticket.permitInfo.connectedTicketValidUntil))}";
+                InfoStatusSec = $"{Localization.validUntilLabel}{Utils.parseDateTimeToENCulture(ticket.permitInfo.connectedTicketValidUntil)}";
                 btnText = Localization.extendPermitParkingButton;
                 Status = STATUS.ACTIVE_PARKING;
                 ValidFromDateTime = ticket.ValidFromDateTime;
