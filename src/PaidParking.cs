@@ -277,8 +277,7 @@ namespace DorneNor.Shared
                 // validFrom.
                 orig = orig.AddMilliseconds(validFrom).ToLocalTime();
 
-                string localDate = Utils.parseDateTimeToENCulture(orig);
-                return localDate;
+                return Utils.parseDateTimeToENCulture(orig);
             }
         }
 
@@ -290,8 +289,7 @@ namespace DorneNor.Shared
                 // This returns the local DateTime itself rather than text, so callers can compare
                 // or calculate with it. Changes to ValidFrom do not announce this property, so a
                 // binding to it will not refresh.
-                DateTime localDate = orig.AddMilliseconds(validFrom).ToLocalTime();
-                return localDate;
+                return orig.AddMilliseconds(validFrom).ToLocalTime();
             }
         }
 
