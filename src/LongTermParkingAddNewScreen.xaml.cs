@@ -419,7 +419,7 @@ namespace DorneNor.Shared
 
             Init(Helpers.PanelSetEnum.psLeft);
 
-            StackLayout leftPanel = MenuDrawer.GetSettingsSL();
+            StackLayout settingsPanel = MenuDrawer.GetSettingsSL();
 
             StackLayout paymentPanel = MenuDrawer.GetPaymentCardSL();
 
@@ -445,17 +445,17 @@ namespace DorneNor.Shared
             };
             paymentPanel.GestureRecognizers.Add(gestureRecognizerpaymentSL);
 
-            var gestureRecognizerleftPanelSL = new TapGestureRecognizer
+            var gestureRecognizerSettingsPanelSL = new TapGestureRecognizer
             {
                 Command = new Command(() => OnSettingsClicked(null, null))
             };
-            leftPanel.GestureRecognizers.Add(gestureRecognizerleftPanelSL);
+            settingsPanel.GestureRecognizers.Add(gestureRecognizerSettingsPanelSL);
 
-            var gestureRecognizerSupporPanelSL = new TapGestureRecognizer
+            var gestureRecognizerSupportPanelSL = new TapGestureRecognizer
             {
                 Command = new Command(() => OnSupportClicked(null, null))
             };
-            supportPanel.GestureRecognizers.Add(gestureRecognizerSupporPanelSL);
+            supportPanel.GestureRecognizers.Add(gestureRecognizerSupportPanelSL);
 
             var gestureRecognizerCustomerServicePanelSL = new TapGestureRecognizer
             {
@@ -496,7 +496,7 @@ namespace DorneNor.Shared
                 Padding = new Thickness(0, 5),
                 Children =
                 {
-                    historyPanel, MenuDrawer.GetItemSeparator(), paymentPanel, MenuDrawer.GetItemSeparator(), leftPanel, MenuDrawer.GetItemSeparator(),
+                    historyPanel, MenuDrawer.GetItemSeparator(), paymentPanel, MenuDrawer.GetItemSeparator(), settingsPanel, MenuDrawer.GetItemSeparator(),
                     supportPanel, MenuDrawer.GetItemSeparator(), supportItemsSL
                 }
             };
