@@ -135,12 +135,12 @@ namespace DorneNor.Shared
         async void ongoingTicketButtonClicked(object sender, EventArgs e)
         {
             OngoingParkingTicketViewModel ongoingParkingTicketViewModel = new OngoingParkingTicketViewModel();
-            long validFrom = Convert.ToInt64(Settings.PreliminaryValidFrom);
+            long validFrom = Settings.PreliminaryValidFrom;
             DateTime start = Utils.FromUnixTime(validFrom);
             string ticketStartTimeText = Utils.parseDateTimeToENCulture(start);
             ongoingParkingTicketViewModel.ticketStartTime = ticketStartTimeText;
 
-            long validUntil = Convert.ToInt64(Settings.PreliminaryValidUntil);
+            long validUntil = Settings.PreliminaryValidUntil;
             DateTime stop = Utils.FromUnixTime(validUntil);
             string ticketEndTimeText = Utils.parseDateTimeToENCulture(stop);
             ongoingParkingTicketViewModel.ticketStopTime = ticketEndTimeText;
@@ -624,7 +624,7 @@ namespace DorneNor.Shared
                 Settings.ZoneSelectedMinutes = Settings.ZoneSelectedMinutesTemp;
                 createNotification();
 
-                long validUntil = Convert.ToInt64(Settings.PreliminaryValidUntil);
+                long validUntil = Settings.PreliminaryValidUntil;
                 DateTime stop = Utils.FromUnixTime(validUntil);
                 TimeSpan timeDifference = stop - DateTime.Now;
 

@@ -116,9 +116,9 @@ namespace DorneNor.Shared
         {
             if (Settings.ReminderNotificationEnabled)
             {
-                bool test = await BlobCache.UserAccount.GetObject<bool>("isRreminderSet").FirstOrDefaultAsync().Catch(Observable.Return(false));
+                bool isReminderSet = await BlobCache.UserAccount.GetObject<bool>("isRreminderSet").FirstOrDefaultAsync().Catch(Observable.Return(false));
 
-                if (test)
+                if (isReminderSet)
                 {
                     if (Device.RuntimePlatform.Equals("Android"))
                     {

@@ -37,8 +37,6 @@ namespace DorneNor.Shared
             lockMenuButtons = false;
             Settings.shouldStartTimer = true;
 
-            bool isOnIOsDevice = Device.RuntimePlatform.Equals("iOS");
-
             menuStack = new StackLayout { VerticalOptions = LayoutOptions.Start, Orientation = StackOrientation.Horizontal, BackgroundColor = Color.White.ToFormsColor(), HeightRequest = 50, Spacing = 0 };
 
             menuButton = new ButtonAppCompat(18)
@@ -213,9 +211,9 @@ namespace DorneNor.Shared
 
             // when zoneInfo button is added:            
             double screenWidth = CrossScreen.Current.Size.Width;
-            double zoneInfoMartinAdjust = (screenWidth - 200) / 2 - 70 ;
+            double zoneInfoMarginAdjust = (screenWidth - 200) / 2 - 70 ;
             Thickness zoneInfoMargin = zoneInfoButton.Margin;
-            zoneInfoMargin.Left = zoneInfoMartinAdjust;
+            zoneInfoMargin.Left = zoneInfoMarginAdjust;
             zoneInfoButton.Margin = zoneInfoMargin;
 
             ongoingSessionsGridLayout.Children.Add(ongoingSessionsAbsoluteLayout, 0, 0);
@@ -406,8 +404,6 @@ namespace DorneNor.Shared
                 Text = Localization.CannotChangeTime,
                 Padding = 10
             };
-
-            DisplayInfo content = DeviceDisplay.MainDisplayInfo;
 
             if (Settings.ZoneMaxMinutes > 0)
             {

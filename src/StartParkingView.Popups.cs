@@ -66,17 +66,17 @@ namespace DorneNor.Shared
                     BackgroundColor = Color.White.ToFormsColor()
                 };
 
-                FixedSizeLabel link = new FixedSizeLabel(18) { TextColor = Color.Black.ToFormsColor(), Text = Localization.selectPaymentInfoLabel + "\n" + Localization.selectPaymentInfoLabelExtend };
-                FontAwesomeIcon visa = new FontAwesomeIcon(FontAwesomeIcon.Icon.CreditCard) { FontSize = 50, TextColor = Color.Black.ToFormsColor(), HorizontalOptions = LayoutOptions.Center };
+                FixedSizeLabel selectPaymentLabel = new FixedSizeLabel(18) { TextColor = Color.Black.ToFormsColor(), Text = Localization.selectPaymentInfoLabel + "\n" + Localization.selectPaymentInfoLabelExtend };
+                FontAwesomeIcon cardIcon = new FontAwesomeIcon(FontAwesomeIcon.Icon.CreditCard) { FontSize = 50, TextColor = Color.Black.ToFormsColor(), HorizontalOptions = LayoutOptions.Center };
                 FixedSizeLabel label = new FixedSizeLabel(18) { TextColor = Color.Black.ToFormsColor(), Text = Localization.myZalreroLabel + Settings.Msisdn + Localization.andPassword + password };
-                ButtonAppCompat vabutton = new ButtonAppCompat(14) { TextColor = Color.White.ToFormsColor(), BackgroundColor = Color.DarkGrayButton.ToFormsColor(), Text = Localization.addCard, HeightRequest = 40, WidthRequest = 240, CornerRadius = 20 };
+                ButtonAppCompat addCardButton = new ButtonAppCompat(14) { TextColor = Color.White.ToFormsColor(), BackgroundColor = Color.DarkGrayButton.ToFormsColor(), Text = Localization.addCard, HeightRequest = 40, WidthRequest = 240, CornerRadius = 20 };
 
-                ButtonAppCompat ownBil = new ButtonAppCompat(14)
+                ButtonAppCompat invoiceButton = new ButtonAppCompat(14)
                 { TextColor = Color.White.ToFormsColor(), BackgroundColor = Color.DarkGrayButton.ToFormsColor(), Text = Localization.selectInvoice, HeightRequest = 40, WidthRequest = 240, CornerRadius = 20 };
 
                 // Records an analytics event, releases the lock and closes the popup, then opens
                 // the account web page in the device browser so the user can add a card.
-                vabutton.Clicked += (s, e) =>
+                addCardButton.Clicked += (s, e) =>
                 {
                     GoogleAnalyticsServiceConnect.TrackAppEvent(GoogleAnalyticsEventCategory.RegisterPopUpAction, "Register popup my zalrero button pressed");
                     lockButtons = false;
@@ -86,7 +86,7 @@ namespace DorneNor.Shared
 
                 // Choosing invoice only records the event, releases the lock and closes the popup;
                 // nothing else is set from here.
-                ownBil.Clicked += (s, e) =>
+                invoiceButton.Clicked += (s, e) =>
                 {
                     GoogleAnalyticsServiceConnect.TrackAppEvent(GoogleAnalyticsEventCategory.RegisterPopUpAction, "Register popup invoice button pressed");
                     lockButtons = false;
@@ -96,11 +96,11 @@ namespace DorneNor.Shared
                 ScrollView scrollView = new ScrollView { HorizontalOptions = LayoutOptions.Center };
                 StackLayout stackLayout2 = new StackLayout { HorizontalOptions = LayoutOptions.Center, Padding = new Thickness(10, 0, 10, 0) };
 
-                stackLayout2.Children.Add(link);
-                stackLayout2.Children.Add(ownBil);
-                stackLayout2.Children.Add(visa);
+                stackLayout2.Children.Add(selectPaymentLabel);
+                stackLayout2.Children.Add(invoiceButton);
+                stackLayout2.Children.Add(cardIcon);
                 stackLayout2.Children.Add(label);
-                stackLayout2.Children.Add(vabutton);
+                stackLayout2.Children.Add(addCardButton);
                 scrollView.Content = stackLayout2;
 
 
@@ -214,23 +214,23 @@ namespace DorneNor.Shared
                 {
                     if (selectedMinutes > 1439)
                     {
-                        var tempDaysMinutes = selectedMinutes / 24 / 60;
-                        var tempHoursMinutes = selectedMinutes / 60 - tempDaysMinutes * 24;
-                        var tempMinutes = selectedMinutes - (tempHoursMinutes * 60 + tempDaysMinutes * 24 * 60);
+                        var dayPart = selectedMinutes / 24 / 60;
+                        var hourPart = selectedMinutes / 60 - dayPart * 24;
+                        var minutePart = selectedMinutes - (hourPart * 60 + dayPart * 24 * 60);
 
-                        values.Add(Convert.ToInt32(tempDaysMinutes));
-                        values.Add(Convert.ToInt32(tempHoursMinutes));
-                        values.Add(Convert.ToInt32(tempMinutes));
+                        values.Add(Convert.ToInt32(dayPart));
+                        values.Add(Convert.ToInt32(hourPart));
+                        values.Add(Convert.ToInt32(minutePart));
                     }
                     else
                     {
                         // Under a day only hours and minutes are produced: 90 minutes gives 1 hour
                         // and 30 minutes.
-                        var daysMinutes = selectedMinutes / 60;
-                        var daysMinutesMinutes = (selectedMinutes - daysMinutes * 60);
+                        var hourPart = selectedMinutes / 60;
+                        var minutePart = (selectedMinutes - hourPart * 60);
 
-                        values.Add(Convert.ToInt32(daysMinutes));
-                        values.Add(Convert.ToInt32(daysMinutesMinutes));
+                        values.Add(Convert.ToInt32(hourPart));
+                        values.Add(Convert.ToInt32(minutePart));
                     }
                 }
                 else
@@ -321,9 +321,6 @@ namespace DorneNor.Shared
                 // maxDaySelected.
                 daysPicker.SelectedIndexChanged += (sender, args) =>
                 {
-                    var tempDays = daysPicker.Items[daysPicker.SelectedIndex];
-                    var tempDayPicked = tempDays.Split(' ');
-
                     days = daysPicker.SelectedIndex;
                     minimumMinutesSetup();
                     maxDaySelected(days);
@@ -331,11 +328,6 @@ namespace DorneNor.Shared
 
                 hoursPicker.SelectedIndexChanged += (sender, args) =>
                 {
-                    var tempHours = hoursPicker.Items[hoursPicker.SelectedIndex];
-                    var tempHourPicked = tempHours.Split(' ');
-
-                    var tempHour = tempHourPicked[0];
-
                     hours = hoursPicker.SelectedIndex;
 
                     minimumMinutesSetup();
@@ -343,9 +335,6 @@ namespace DorneNor.Shared
 
                 minutesPicker.SelectedIndexChanged += (sender, args) =>
                 {
-                    var tempMinutes = minutesPicker.Items[minutesPicker.SelectedIndex];
-                    var tempMinutesPicked = tempMinutes.Split(' ');
-
                     minutes = minutesPicker.SelectedIndex;
                     minimumMinutesSetup();
 
@@ -540,7 +529,7 @@ namespace DorneNor.Shared
         /// into Settings and marks the ticket as a non-session order whose order code is the
         /// personal number.
         /// </summary>
-        public void createRegisterPeronalNumberData(string personalNumber)
+        public void createRegisterPersonalNumberData(string personalNumber)
         {
             Settings.ZoneText = cityAndStreetLabel.Text;
             ticketData = new TicketData();
@@ -561,28 +550,27 @@ namespace DorneNor.Shared
         /// Measures from a 1970 date with no kind against the local time, so the result is shifted
         /// from ToUnixTime by the local UTC offset.
         /// </summary>
-        public double MillisecondsTimeStamp(DateTime TheDate)
+        public double MillisecondsTimeStamp(DateTime date)
         {
-            DateTime d1 = new DateTime(1970, 1, 1);
-            DateTime d2 = TheDate.ToLocalTime();
-            TimeSpan ts = new TimeSpan(d2.Ticks - d1.Ticks);
+            DateTime epoch = new DateTime(1970, 1, 1);
+            DateTime localDate = date.ToLocalTime();
+            TimeSpan ts = new TimeSpan(localDate.Ticks - epoch.Ticks);
             return ts.TotalMilliseconds;
         }
         /// <summary>
         /// Called once per tick while app.timerRunning is set. The elapsed time is the current time
-        /// since 1970 minus the stored start and offset, in milliseconds even though the variable
-        /// is named seconds.
+        /// since 1970 minus the stored start and offset, in milliseconds.
         /// </summary>
         private void UpdateTimer()
         {
             if (app.timerRunning)
             {
                 var now = DateTime.Now.Subtract(new DateTime(1970, 1, 1));
-                var seconds = (long)now.TotalMilliseconds - Settings.SessionStartedTime - Settings.OffsetMilliseconds;
+                var millisecondsParked = (long)now.TotalMilliseconds - Settings.SessionStartedTime - Settings.OffsetMilliseconds;
                 
                 // An automatic stop ends the session handling for this tick before the label is
                 // touched.
-                if (checkIfParkingHasAutoStopped(seconds))
+                if (checkIfParkingHasAutoStopped(millisecondsParked))
                 {
                     parkingStoppedAuto();
                     return;
@@ -592,20 +580,20 @@ namespace DorneNor.Shared
                 // when it is a multiple of 10, so drift is corrected every ten ticks.
                 if (secondsParked % 10 == 0)
                 {
-                    secondsParked = (int)seconds / 1000;
+                    secondsParked = (int)millisecondsParked / 1000;
                 }
 
                 // TimeSpan text is hh:mm:ss below one day (8 characters) and d.hh:mm:ss from one
                 // day on. 90000 seconds prints 1.01:00:00, which is why the length switches at
                 // 86400.
-                var felTjänat = formatTimer(secondsParked);
+                var timerText = formatTimer(secondsParked);
                 if (secondsParked >= 86400)
                 {
-                    timerLabel.Text = felTjänat.Substring(0, 10);
+                    timerLabel.Text = timerText.Substring(0, 10);
                 }
                 else
                 {
-                    timerLabel.Text = felTjänat.Substring(0, 8);
+                    timerLabel.Text = timerText.Substring(0, 8);
                 }
                 secondsParked++;
             }

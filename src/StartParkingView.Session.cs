@@ -94,7 +94,7 @@ namespace DorneNor.Shared
                         }
                     }
 
-                    long currentTimeMillisecond = (long)((TimeSpan)(DateTime.Now - new System.DateTime(1970, 1, 1))).TotalMilliseconds;
+                    long currentTimeMillisecond = (long)(DateTime.Now - new System.DateTime(1970, 1, 1)).TotalMilliseconds;
                     long timeDiff = currentTimeMillisecond - Settings.SessionStartedTime;
                     if (timeDiff < 0 || timeDiff > 15000)
                     {
@@ -106,8 +106,8 @@ namespace DorneNor.Shared
                     }
                     try
                     {
-                        int temp = int.Parse(ongoingSessionsNumberButton.Text);
-                        ongoingSessionsNumberButton.Text = numberOfOngoingSessions(temp + 1);
+                        int shownSessionsCount = int.Parse(ongoingSessionsNumberButton.Text);
+                        ongoingSessionsNumberButton.Text = numberOfOngoingSessions(shownSessionsCount + 1);
                     }
                     catch (FormatException e)
                     {
@@ -401,13 +401,13 @@ namespace DorneNor.Shared
             createAutoStopNotification();
         }
 
-        void stopNotification(bool isAutoStoped = false)
+        void stopNotification(bool isAutoStopped = false)
         {
             if (Device.RuntimePlatform.Equals("Android"))
             {
                 
                 DependencyService.Get<ILocalNotifier>().Cancel(909090);
-                if (!isAutoStoped)
+                if (!isAutoStopped)
                 {
                     DependencyService.Get<ILocalNotifier>().Cancel(909092);
                 }
@@ -417,7 +417,7 @@ namespace DorneNor.Shared
             else
             {
                 CrossLocalNotifications.Current.Cancel(909090);
-                if (!isAutoStoped)
+                if (!isAutoStopped)
                 {
                     CrossLocalNotifications.Current.Cancel(909092);
                 }
@@ -551,9 +551,6 @@ namespace DorneNor.Shared
             timerStopTime.IsVisible = true;
             zoneInfoButton.IsVisible = true;
             helpImage.IsVisible = false;
-
-            long minutes = Settings.ZoneSelectedMinutes;
-            DateTime time = Utils.FromUnixTime(Settings.PreliminaryValidUntil);
 
             if (Settings.CompanyAccountName != null && Settings.CompanyAccountName != string.Empty)
             {

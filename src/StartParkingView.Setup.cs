@@ -10,7 +10,6 @@ using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;
 using DorneNor.Shared.Standard;
 using static DorneNor.Shared.App;
-using Ext = Android;
 
 namespace DorneNor.Shared
 {
@@ -76,14 +75,14 @@ namespace DorneNor.Shared
             var faqSL = MenuDrawer.GetFaqSL();
             var termsSL = MenuDrawer.GetTermsSL();
 
-            var clickHisoryRec = new TapGestureRecognizer
+            var clickHistoryRec = new TapGestureRecognizer
             {
                 Command = new Command(() =>
                 {
                     OnHistoryClicked(null, null);
                 })
             };
-            historySL.GestureRecognizers.Add(clickHisoryRec);
+            historySL.GestureRecognizers.Add(clickHistoryRec);
 
             var clickPaymentCardRec = new TapGestureRecognizer
             {
@@ -236,9 +235,9 @@ namespace DorneNor.Shared
                     await Navigation.PushModalAsync(faqWebView);
                     lockMenuButtons = false;
                 }
-                catch (Exception p)
+                catch (Exception ex)
                 {
-                    await DisplayAlert(Localization.errorTitle, p.Message, "OK");
+                    await DisplayAlert(Localization.errorTitle, ex.Message, "OK");
                     stopActivityIndicator();
                     lockMenuButtons = false;
                 }
@@ -508,11 +507,9 @@ namespace DorneNor.Shared
 
         void setOngoingSessionValues()
         {
-            long i = Convert.ToInt64(Settings.PreliminaryValidUntil);
-
-            DateTime dt_i = Utils.FromUnixTime(i);
+            DateTime validUntil = Utils.FromUnixTime(Settings.PreliminaryValidUntil);
             DateTime now = DateTime.Now;
-            TimeSpan span = dt_i - now;
+            TimeSpan span = validUntil - now;
 
             DateTime endTimeDate = DateTime.Now.AddMinutes(span.TotalMinutes);
             string endTime = endTimeDate.ToString("HH:mm");
@@ -591,7 +588,7 @@ namespace DorneNor.Shared
 
                 if (App.shoulImplementAndroidWhiteScreenWorkaround)
                 {
-                    var Implementer = new AndroidWhiteScreenWorkaround(this.mainStack);
+                    new AndroidWhiteScreenWorkaround(this.mainStack);
                 }
             }
 
@@ -681,7 +678,7 @@ namespace DorneNor.Shared
 
         public static void SetEstimatedEndTime(bool newTicket = true)
         {
-            DateTime eT;
+            DateTime endTime;
 
             if (startButton.Text == DorneNor.Shared.Standard.Localization.StopParking & newTicket)
             {
@@ -690,7 +687,7 @@ namespace DorneNor.Shared
                 DateTime dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0);
                 dtDateTime = TimeZoneInfo.ConvertTimeFromUtc(dtDateTime.AddMilliseconds(Settings.PreliminaryValidFrom), TimeZoneInfo.Local);
 
-                eT = dtDateTime.AddMinutes(duration);
+                endTime = dtDateTime.AddMinutes(duration);
             }
             else if (newTicket)
             {
@@ -698,7 +695,7 @@ namespace DorneNor.Shared
                 endTimeInfoText.IsVisible = true;
                 DateTime now = DateTime.Now;
 
-                eT = now.AddMinutes(duration);
+                endTime = now.AddMinutes(duration);
             }
             else
             {
@@ -706,11 +703,11 @@ namespace DorneNor.Shared
                 endTimeInfoChangeStopTimeText.IsVisible = true;
                 DateTime dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0);
                 dtDateTime = TimeZoneInfo.ConvertTimeFromUtc(dtDateTime.AddMilliseconds(Settings.PreliminaryValidFrom), TimeZoneInfo.Local);
-                eT = dtDateTime.AddMinutes(duration);
+                endTime = dtDateTime.AddMinutes(duration);
             }
 
-            string time = eT.ToString("HH:mm");
-            string day = eT.ToString("dd MMM");
+            string time = endTime.ToString("HH:mm");
+            string day = endTime.ToString("dd MMM");
 
             if (estimatedTimer != null)
             {
@@ -721,7 +718,7 @@ namespace DorneNor.Shared
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    if (DateTime.Now.ToString("dd").Equals(eT.ToString("dd")))
+                    if (DateTime.Now.ToString("dd").Equals(endTime.ToString("dd")))
                     {
                         if (newTicket)
                         {
