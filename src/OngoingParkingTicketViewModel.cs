@@ -11,7 +11,7 @@ namespace DorneNor.Shared
         private string vat = "";
         private string merchantName = "";
         private string ticketID = "";
-        private string comapny = "";
+        private string company = "";
         private string regNumber = "";
         private string companyDescription = "";
 
@@ -107,10 +107,10 @@ namespace DorneNor.Shared
 
         public string parkingTicketCompany
         {
-            get { return comapny; }
+            get { return company; }
             set
             {
-                comapny = value;
+                company = value;
                 OnPropertyChanged("parkingTicketCompany");
             }
         }

@@ -18,10 +18,10 @@ namespace DorneNor.Shared
         void OnButtonClicked(Object sender, System.EventArgs args)
         {
             var button = (Button)sender;
-            var licensePlace = ((Element)button).ClassId;
+            var licensePlate = button.ClassId;
             // Subscribers receive this only if they register for this exact sender type and
             // message name.
-            MessagingCenter.Send(this, "StopSessionForLicensePlate", licensePlace);
+            MessagingCenter.Send(this, "StopSessionForLicensePlate", licensePlate);
         }
     }
 }
