@@ -82,9 +82,7 @@ namespace DorneNor.Shared
         {
             base.OnAppearing();
 
-            var n = Model.CarList.Count;
-
-            if (n == 0)
+            if (Model.CarList.Count == 0)
             {
                 var popup = new NewCarPopupPage
                 {
@@ -97,7 +95,7 @@ namespace DorneNor.Shared
             {
                 if (App.shoulImplementAndroidWhiteScreenWorkaround)
                 {
-                    var androidWhiteScreenWorkaround = new AndroidWhiteScreenWorkaround(initialStack);
+                    new AndroidWhiteScreenWorkaround(initialStack);
                 }
             }
         }

@@ -80,8 +80,8 @@ namespace DorneNor.Shared
                 string[] cars = carList.Split(new string[] { "," }, StringSplitOptions.None);
                 foreach (string regNum in cars)
                 {
-                    Car x = CarList.FirstOrDefault(p => p.regNbr == regNum);
-                    if (x == null)
+                    Car existingCar = CarList.FirstOrDefault(p => p.regNbr == regNum);
+                    if (existingCar == null)
                     {
                         CarList.Add(new Car(regNum, ""));
                     }
@@ -107,8 +107,7 @@ namespace DorneNor.Shared
 
         private void UpdateSetting()
         {
-            var x = JsonConvert.SerializeObject(CarList);
-            Settings.GarageJSONString = x;
+            Settings.GarageJSONString = JsonConvert.SerializeObject(CarList);
         }
 
         public Car AddCar(string lpNumber, string note)
@@ -122,16 +121,16 @@ namespace DorneNor.Shared
 
         public void SelectCar(string regNbr, string note = "")
         {
-            var x = CarList.FirstOrDefault(p => p.regNbr == regNbr);
-            if (x == null)
+            var car = CarList.FirstOrDefault(p => p.regNbr == regNbr);
+            if (car == null)
             {
-                x = AddCar(regNbr, note);
+                car = AddCar(regNbr, note);
             }
-            SelectedCar = x;
+            SelectedCar = car;
         }
 
         public string showTooShortErrorTitle = Localization.tooShortErrorTitle;
-        public string shotTooShortErrorMessage = Localization.tooShortErrorMessage;
+        public string showTooShortErrorMessage = Localization.tooShortErrorMessage;
         public string showTooLongErrorTitle = Localization.tooLongErrorTitle;
         public string showTooLongErrorMessage = Localization.tooLongErrorMessage;
         public string showTooLongErrorWarningTitle = Localization.tooLongErrorWarningTitle;

@@ -109,7 +109,7 @@ namespace DorneNor.Shared
 
         async void showTooShortError()
         {
-            await DisplayAlert(Model.showTooShortErrorTitle, Model.shotTooShortErrorMessage, "OK");
+            await DisplayAlert(Model.showTooShortErrorTitle, Model.showTooShortErrorMessage, "OK");
         }
 
         async void showTooLongError()
