@@ -65,14 +65,14 @@ namespace DorneNor.Shared
         {
             activityIndicator.IsVisible = true;
             activityIndicator.IsRunning = true;
-            emptyButton.IsVisible = false;
+            backButton.IsVisible = false;
         }
 
         private void stopActivityIndicator()
         {
             activityIndicator.IsRunning = false;
             activityIndicator.IsVisible = false;
-            emptyButton.IsVisible = true;
+            backButton.IsVisible = true;
         }
     }
 }

@@ -62,7 +62,7 @@ namespace DorneNor.Shared
 
         public Position gpsPoint;
 
-        public MapZoneView(List<AppOffering> ticketOfferings, Position gpsPoint, List<Feature> featureList, QuadTree<QuadMapItem> quadTree, Dictionary<String, Feature> uniqueFeatureZones, bool IsElectric = false, ElectricOutletList electricOutletView = null)
+        public MapZoneView(List<AppOffering> ticketOfferings, Position gpsPoint, List<Feature> featureList, QuadTree<QuadMapItem> quadTree, Dictionary<String, Feature> uniqueFeatureZones, bool isElectric = false, ElectricOutletList electricOutletView = null)
         {
             screenWidth = Plugin.XamJam.Screen.CrossScreen.Current.Size.Width;
             screenHeight = Plugin.XamJam.Screen.CrossScreen.Current.Size.Height;
@@ -89,7 +89,7 @@ namespace DorneNor.Shared
             this.ticketOfferingsList = ticketOfferings;
             this.gpsPoint = gpsPoint;
             this.featureList = featureList;
-            this.isElectric = IsElectric;
+            this.isElectric = isElectric;
 
             if (isElectric)
             {
@@ -353,12 +353,12 @@ namespace DorneNor.Shared
 
                         if (feature.geometry.type.Equals("MultiLineString"))
                         {
-                            foreach (List<double> singleCoordinantPair in allCoordinatesForSingleZone)
+                            foreach (List<double> coordinatePair in allCoordinatesForSingleZone)
                             {
-                                upperBoundLat = Math.Max(upperBoundLat, singleCoordinantPair[1]); //send 0: Longitude, 1: Latitude
-                                lowerBoundLat = Math.Min(lowerBoundLat, singleCoordinantPair[1]);
-                                upperBoundLon = Math.Max(upperBoundLon, singleCoordinantPair[0]);
-                                lowerBoundLon = Math.Min(lowerBoundLon, singleCoordinantPair[0]);
+                                upperBoundLat = Math.Max(upperBoundLat, coordinatePair[1]); //send 0: Longitude, 1: Latitude
+                                lowerBoundLat = Math.Min(lowerBoundLat, coordinatePair[1]);
+                                upperBoundLon = Math.Max(upperBoundLon, coordinatePair[0]);
+                                lowerBoundLon = Math.Min(lowerBoundLon, coordinatePair[0]);
                             }
 
                             String geometryType = feature.geometry.type;
@@ -383,16 +383,16 @@ namespace DorneNor.Shared
                         }
                         else if (feature.geometry.type.Equals("Polygon"))
                         {
-                            List<Point> coordinates2 = new List<Point>();
+                            List<Point> polygonPoints = new List<Point>();
 
-                            foreach (List<double> singleCoordinantPair in allCoordinatesForSingleZone)
+                            foreach (List<double> coordinatePair in allCoordinatesForSingleZone)
                             {
-                                upperBoundLat = Math.Max(upperBoundLat, singleCoordinantPair[1]); //send 0: Longitude, 1: Latitude
-                                lowerBoundLat = Math.Min(lowerBoundLat, singleCoordinantPair[1]);
-                                upperBoundLon = Math.Max(upperBoundLon, singleCoordinantPair[0]);
-                                lowerBoundLon = Math.Min(lowerBoundLon, singleCoordinantPair[0]);
+                                upperBoundLat = Math.Max(upperBoundLat, coordinatePair[1]); //send 0: Longitude, 1: Latitude
+                                lowerBoundLat = Math.Min(lowerBoundLat, coordinatePair[1]);
+                                upperBoundLon = Math.Max(upperBoundLon, coordinatePair[0]);
+                                lowerBoundLon = Math.Min(lowerBoundLon, coordinatePair[0]);
 
-                                coordinates2.Add(new Point(singleCoordinantPair[1], singleCoordinantPair[0]));
+                                polygonPoints.Add(new Point(coordinatePair[1], coordinatePair[0]));
                             }
 
                             RectangleF mapItemArea = RectangleF.FromLTRB((float)lowerBoundLon, (float)lowerBoundLat, (float)upperBoundLon, (float)upperBoundLat);
@@ -404,7 +404,7 @@ namespace DorneNor.Shared
 
                             quadTreeBackground.Insert(new QuadMapItem(mapItemArea, mapItemObject));
 
-                            listWithPolygons.Add(new MapPolygon(coordinates2.ToArray(), feature.properties.ticketCode, feature.properties.fill));
+                            listWithPolygons.Add(new MapPolygon(polygonPoints.ToArray(), feature.properties.ticketCode, feature.properties.fill));
 
                         }
                     }
@@ -504,11 +504,10 @@ namespace DorneNor.Shared
 
         private async void zoneSelected(String pinLabel, bool pinClick)
         {
-            String tmp = pinLabel;
             String selectedZone;
             if (pinClick)
             {
-                selectedZone = tmp.Substring(0, tmp.IndexOf(","));
+                selectedZone = pinLabel.Substring(0, pinLabel.IndexOf(","));
             }
             else
             {
@@ -535,7 +534,7 @@ namespace DorneNor.Shared
             {
                 if (pinClick)
                 {
-                    cityAndStreet = tmp.Substring(tmp.IndexOf(",") + 2);
+                    cityAndStreet = pinLabel.Substring(pinLabel.IndexOf(",") + 2);
                 }
                 else
                 {
@@ -600,7 +599,7 @@ namespace DorneNor.Shared
             {
                 mapPolygonZone = zone;
 
-                polygonSelectionButton.IsVisible = comesFromAndroidPin ? false : true;
+                polygonSelectionButton.IsVisible = !comesFromAndroidPin;
                 AppOffering appOffering = findAppOfferingFromZone(zone);
 
                 if (appOffering != null)
@@ -613,7 +612,7 @@ namespace DorneNor.Shared
                 }
                 else
                 {
-                    String priceAndDescriptionLabelString = zone; ;
+                    String priceAndDescriptionLabelString = zone;
 
                     polygonSelectionButton.Text = Localization.selectSatellite + zone;
                     priceDescriptionLabel.Text = priceAndDescriptionLabelString;

@@ -45,7 +45,7 @@ namespace DorneNor.Shared
         /// collapse to one, and it is never cleared, so it keeps growing across reloads and
         /// redraws.
         /// </summary>
-        HashSet<string> uniqueCompanyCodes = new HashSet<string>();
+        HashSet<string> uniqueCompanyDescriptions = new HashSet<string>();
         List<AppOffering> ticketOfferingsList;
         List<Feature> featureList;
         ButtonAppCompat backButton;
@@ -172,8 +172,7 @@ namespace DorneNor.Shared
 
             // The screen height is read once at construction, and the list area below asks for a
             // third of it, so a height of 1920 gives a request of 640.
-            var currentCrossScreen = CrossScreen.Current;
-            double height = currentCrossScreen.Size.Height;
+            double height = CrossScreen.Current.Size.Height;
 
             zoneListStack = new StackLayout()
             {
@@ -342,14 +341,14 @@ namespace DorneNor.Shared
             // stays null and the cached list is used.
             if(savedTicketOfferingsList == null || savedTicketOfferingsList.Count == 0)
             {
-                RequestSender rs = new RequestSender();
+                RequestSender requestSender = new RequestSender();
                 if (!isElectric)
                 {
-                    response = await rs.sendOfferingsRequest(ProductType.REGULAR);
+                    response = await requestSender.sendOfferingsRequest(ProductType.REGULAR);
                 }
                 else
                 {
-                    response = await rs.sendOfferingsRequest(ProductType.CHARGING);
+                    response = await requestSender.sendOfferingsRequest(ProductType.CHARGING);
                 }
                 
                 // The list is taken from the response before the result code is checked; on
@@ -375,8 +374,8 @@ namespace DorneNor.Shared
             // whenever the cache gave nothing.
             if (featureList == null || featureList.Count == 0)
             {
-                MapPolygonDownloader vgp = new MapPolygonDownloader();
-                featureList = await vgp.getPointsFromApi();
+                MapPolygonDownloader downloader = new MapPolygonDownloader();
+                featureList = await downloader.getPointsFromApi();
                 await BlobCache.UserAccount.InsertObject(isElectric ? "eFeatureList" : "featureList", featureList, DateTime.Today.AddDays(1) - DateTime.Now);
 
                 await BlobCache.UserAccount.InsertObject("zonesUpdatedDate", DateTime.Now.ToLocalTime());
@@ -413,7 +412,7 @@ namespace DorneNor.Shared
         {
             foreach (AppOffering offering in ticketOfferingsList)
             {
-                uniqueCompanyCodes.Add(offering.companyDivisionDescription);
+                uniqueCompanyDescriptions.Add(offering.companyDivisionDescription);
 
                 // Distances are computed only when both coordinates are non-zero and polygons are
                 // loaded; otherwise offerings keep whatever distance fields they already had.
@@ -432,30 +431,30 @@ namespace DorneNor.Shared
                         // measures to that centre and leaves distance at 0.
                         if (((zone != null && zone.latitude != null && zone.longitude != null)) || uniqueClosestPointForZone.TryGetValue(offering.ticketCode, out distance))
                         {
-                            double equalDistance;
+                            double zoneDistance;
                             // A polygon distance of exactly 0 also falls through to the centre
                             // calculation.
                             if(distance != 0)
-                                equalDistance = distance;
+                                zoneDistance = distance;
                             else
                             {
                                 double latitude = double.Parse(zone.latitude, CultureInfo.InvariantCulture);
                                 double longitude = double.Parse(zone.longitude, CultureInfo.InvariantCulture);
                                 Position position = new Position(latitude, longitude);
 
-                                equalDistance = CalculateDistance(gpsPoint, position);
+                                zoneDistance = CalculateDistance(gpsPoint, position);
                             }
                             // Kept in km with two decimals, for example 0.4237 becomes "0.42".
                             // GetClosestItems treats a non-empty value as "has a distance".
-                            offering.distance = string.Format("{0:0.00}", equalDistance);
+                            offering.distance = string.Format("{0:0.00}", zoneDistance);
 
                             // Up to 1 km the value is shown in metres rounded to 10 m: 0.4237
                             // gives 0.42 and then "420 m", and 0.04 gives 40, which shows as "< 50
                             // m". Beyond 1 km it shows whole km, so 3.6 gives "4 km".
-                            if (equalDistance <= 1)
+                            if (zoneDistance <= 1)
                             {
-                                equalDistance = Math.Round(equalDistance, 2);
-                                double distancePrinted = equalDistance * 1000;
+                                zoneDistance = Math.Round(zoneDistance, 2);
+                                double distancePrinted = zoneDistance * 1000;
                                 if (distancePrinted <= 50)
                                 {
                                     offering.distancePrinted = "< 50 m";
@@ -468,11 +467,11 @@ namespace DorneNor.Shared
                             }
                             else
                             {
-                                offering.distancePrinted = string.Format("{0:0}", equalDistance) + " km";
+                                offering.distancePrinted = string.Format("{0:0}", zoneDistance) + " km";
                             }
 
                             // Used for sorting: 1.234 km rounds to 1.23 and is stored as 1230.
-                            offering.distanceInM = Math.Round(equalDistance, 2) * 1000;
+                            offering.distanceInM = Math.Round(zoneDistance, 2) * 1000;
                         }
                     }
                     catch
@@ -484,22 +483,22 @@ namespace DorneNor.Shared
             // each folded into a single city entry, added only when one of the group is present.
             companyCodeList = new List<Company>();
             companyCodeList.Add(new Company("Alla", null));
-            if (uniqueCompanyCodes.Contains("Malmö Gatumark") || uniqueCompanyCodes.Contains("ObmeVel"))
+            if (uniqueCompanyDescriptions.Contains("Malmö Gatumark") || uniqueCompanyDescriptions.Contains("ObmeVel"))
             {
                 companyCodeList.Add(new Company("Malmö", null));
             }
-            if (uniqueCompanyCodes.Contains("Linköping Peldavia") || uniqueCompanyCodes.Contains("Linköping") || uniqueCompanyCodes.Contains("Linköping Welbetix"))
+            if (uniqueCompanyDescriptions.Contains("Linköping Peldavia") || uniqueCompanyDescriptions.Contains("Linköping") || uniqueCompanyDescriptions.Contains("Linköping Welbetix"))
             {
                 companyCodeList.Add(new Company("Linköping", null));
             }
 
             // All other descriptions get their own entry. HashSet iteration order is not defined,
             // so the order of these entries is not fixed either.
-            foreach (string companyCode in uniqueCompanyCodes)
+            foreach (string companyDescription in uniqueCompanyDescriptions)
             {
-                if (!(companyCode == "Malmö Gatumark" || companyCode == "ObmeVel" || companyCode == "Linköping Peldavia" || companyCode == "Linköping" || companyCode == "Linköping Welbetix"))
+                if (!(companyDescription == "Malmö Gatumark" || companyDescription == "ObmeVel" || companyDescription == "Linköping Peldavia" || companyDescription == "Linköping" || companyDescription == "Linköping Welbetix"))
                 {
-                    companyCodeList.Add(new Company(companyCode, null));
+                    companyCodeList.Add(new Company(companyDescription, null));
                 }
             }
 
@@ -566,9 +565,7 @@ namespace DorneNor.Shared
                     return uniqueClosestPoint;
                 }).ContinueWith((t) =>
                 {
-                    Dictionary<String, double> retMap = t.Result;
-
-                    return retMap;
+                    return t.Result;
                 }, TaskScheduler.FromCurrentSynchronizationContext());
 
                 return uniqueClosestPointReturn;
@@ -793,19 +790,19 @@ namespace DorneNor.Shared
             while (count > counter)
             {
                 DateTime minDate = DateTime.Now;
-                LastPickedItem minvalue = null;
+                LastPickedItem oldestItem = null;
                 foreach (LastPickedItem item in lastPickedItems)
                 {
                     if (DateTime.Compare(item.Date, minDate) < 0)
                     {
                         minDate = item.Date;
-                        minvalue = item;
+                        oldestItem = item;
                     }
                 }
-                lastPickedItems.Remove(minvalue);
+                lastPickedItems.Remove(oldestItem);
                 count--;
             }
-            List<ZoneItem> tempItems = new List<ZoneItem>();
+            List<ZoneItem> favouriteItems = new List<ZoneItem>();
             // The count is taken after trimming, so only entries dropped for having no matching
             // offering cause the history to be rewritten below.
             int lastPickedItemsCount = lastPickedItems.Count;
@@ -823,7 +820,7 @@ namespace DorneNor.Shared
                         if (o.ticketCode.Equals(lastPickedItems[count - 1].TicketCode) &&
                             o.companyDivisionCode.Equals(lastPickedItems[count - 1].CompanyDivisionCode))
                         {
-                            tempItems.Add(new ZoneItem(o));
+                            favouriteItems.Add(new ZoneItem(o));
                             isAvailableOffer = true;
                             break;
                         }
@@ -847,10 +844,10 @@ namespace DorneNor.Shared
             }
 
             // The header is added only when at least one stored zone still exists.
-            if(tempItems.Count > 0)
+            if(favouriteItems.Count > 0)
             {
                 items.Add(new ZoneItem(Localization.LastThreePickedZones, ""));
-                items.AddRange(tempItems);
+                items.AddRange(favouriteItems);
             }
         }
 
@@ -866,14 +863,14 @@ namespace DorneNor.Shared
             {
                 items.Add(new ZoneItem(Localization.ClosestZones, ""));
 
-                List<AppOffering> tempTicketOfferingsList = new List<AppOffering>();
-                tempTicketOfferingsList.AddRange(offerings);
+                List<AppOffering> remainingOfferings = new List<AppOffering>();
+                remainingOfferings.AddRange(offerings);
 
                 // The loop runs min(Count, 25) times, for example 25 for 30 offerings and 7 for 7.
                 for (int i = offerings.Count > 25 ? 25 : offerings.Count; i != 0; i--)
                 {
-                    AppOffering closestTicket = tempTicketOfferingsList[0];
-                    foreach (AppOffering offer in tempTicketOfferingsList)
+                    AppOffering closestTicket = remainingOfferings[0];
+                    foreach (AppOffering offer in remainingOfferings)
                     {
                         if (!String.IsNullOrEmpty(offer.distance))
                         {
@@ -881,14 +878,14 @@ namespace DorneNor.Shared
                             break;
                         }
                     }
-                    foreach (AppOffering offer in tempTicketOfferingsList)
+                    foreach (AppOffering offer in remainingOfferings)
                     {
                         if (!String.IsNullOrEmpty(offer.distance) && offer.distanceInM < closestTicket.distanceInM)
                         {
                             closestTicket = offer;
                         }
                     }
-                    tempTicketOfferingsList.Remove(closestTicket);
+                    remainingOfferings.Remove(closestTicket);
                     items.Add(new ZoneItem(closestTicket));
                 }
             }
@@ -906,7 +903,7 @@ namespace DorneNor.Shared
 
             // Read before any setting is written, so the comparison below uses the previously
             // saved minutes.
-            long time = Settings.ZoneSelectedMinutes;
+            long previousMinutes = Settings.ZoneSelectedMinutes;
 
             if (isElectric)
             {
@@ -950,7 +947,7 @@ namespace DorneNor.Shared
 
             // For example, a saved 240 minutes in a zone with a maximum of 120 gives a message
             // that cites 120.
-            if (time > item.maxReserveMinutes)
+            if (previousMinutes > item.maxReserveMinutes)
             {
                 autoStopMessage = Localization.AutoStopMessage + item.maxReserveMinutes.ToString() + Localization.AutoStopMessagePart2;
             }
@@ -986,18 +983,18 @@ namespace DorneNor.Shared
             var latitude2Rad = DegreesToRadians(location2.Latitude);
             var longitude2Rad = DegreesToRadians(location2.Longitude);
 
-            var logitudeDiff = Math.Abs(longitude1Rad - longitude2Rad);
+            var longitudeDiff = Math.Abs(longitude1Rad - longitude2Rad);
 
             // The longitude gap is folded into 0..π, so a 350° difference is treated as 10°.
-            if (logitudeDiff > Math.PI)
+            if (longitudeDiff > Math.PI)
             {
-                logitudeDiff = 2.0 * Math.PI - logitudeDiff;
+                longitudeDiff = 2.0 * Math.PI - longitudeDiff;
             }
 
             var angleCalculation =
                 Math.Acos(
                   Math.Sin(latitude2Rad) * Math.Sin(latitude1Rad) +
-                  Math.Cos(latitude2Rad) * Math.Cos(latitude1Rad) * Math.Cos(logitudeDiff));
+                  Math.Cos(latitude2Rad) * Math.Cos(latitude1Rad) * Math.Cos(longitudeDiff));
 
             // The central angle in radians times the circumference over 2π is the arc length in
             // km.
@@ -1081,7 +1078,7 @@ namespace DorneNor.Shared
 
                     foreach (AppOffering offering in ticketOfferingsList)
                     {
-                        uniqueCompanyCodes.Add(offering.companyDivisionDescription);
+                        uniqueCompanyDescriptions.Add(offering.companyDivisionDescription);
                         try
                         {
                             // Offerings with no zones, or with coordinates that fail to parse, are
@@ -1092,9 +1089,9 @@ namespace DorneNor.Shared
                                 double latitude = double.Parse(zone.latitude, CultureInfo.InvariantCulture);
                                 double longitude = double.Parse(zone.longitude, CultureInfo.InvariantCulture);
                                 Position position = new Position(latitude, longitude);
-                                double equalDistance = CalculateDistance(gpsPoint, position);
-                                offering.distance = String.Format("{0:0}", equalDistance) + " km";
-                                offering.distanceInM = Math.Round(equalDistance, 2) * 1000;
+                                double zoneDistance = CalculateDistance(gpsPoint, position);
+                                offering.distance = String.Format("{0:0}", zoneDistance) + " km";
+                                offering.distanceInM = Math.Round(zoneDistance, 2) * 1000;
 
                             }
                         }

@@ -55,31 +55,31 @@ namespace DorneNor.Shared
 
         private void OnItemTapped(object sender, ItemTappedEventArgs e)
         {
-            AppOffering app = e.Item as AppOffering;
-            ltViewModel.AppOffer = app;
-            if(app.companyDivisionDescription.Equals("PMalmö") ||app.companyDivisionDescription.Equals("Malmö Gatumark")){
-                if (app.description.Contains("boende"))
+            AppOffering offering = e.Item as AppOffering;
+            ltViewModel.AppOffer = offering;
+            if(offering.companyDivisionDescription.Equals("PMalmö") ||offering.companyDivisionDescription.Equals("Malmö Gatumark")){
+                if (offering.description.Contains("boende"))
                 {
                     DisplayAlert(Localization.companyDivisionDescriptionTitle, Localization.locationPermit, Localization.dontTellAgain, "Ok").ContinueWith(t =>
                     {
                         if (t.Result)
                         {
-                            SelectListItem(app);
+                            SelectListItem(offering);
                         }
                         else
                         {
-                                SelectListItem(app);
+                                SelectListItem(offering);
                         }
                     }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
                 else
                 {
-                    SelectListItem(app);
+                    SelectListItem(offering);
                 }
             }
             else
                 {
-                    SelectListItem(app);
+                    SelectListItem(offering);
                 }
             ((ListView)sender).SelectedItem = null;
         }

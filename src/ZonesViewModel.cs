@@ -31,34 +31,34 @@ namespace DorneNor.Shared
                 if (string.IsNullOrWhiteSpace(filter))
                     AppZoneOfferings = appOfferings.Where(x => x.companyDivisionCode.Equals("MMO") || x.companyDivisionCode.Equals("PM") || x.companyDivisionCode.Equals("MKB") || x.companyDivisionCode.Equals("MKBK") || x.companyDivisionCode.Equals("MKBS"));
                 else
-                    AppZoneOfferings = AppZoneOfferings = appOfferings.Where(x => x.ticketCode.ToLower().Contains(filter.ToLower()) || x.description.ToLower().Contains(filter.ToLower())).Where(y => y.companyDivisionCode.Equals("MMO") || y.companyDivisionCode.Equals("PM") || y.companyDivisionCode.Equals("MKB") || y.companyDivisionCode.Equals("MKBK") || y.companyDivisionCode.Equals("MKBS"));
+                    AppZoneOfferings = appOfferings.Where(x => x.ticketCode.ToLower().Contains(filter.ToLower()) || x.description.ToLower().Contains(filter.ToLower())).Where(y => y.companyDivisionCode.Equals("MMO") || y.companyDivisionCode.Equals("PM") || y.companyDivisionCode.Equals("MKB") || y.companyDivisionCode.Equals("MKBK") || y.companyDivisionCode.Equals("MKBS"));
             }
             else if(companyName == "Linköping") {
                 if (string.IsNullOrWhiteSpace(filter))
                     AppZoneOfferings = appOfferings.Where(x => x.companyDivisionCode.Equals("DUK") || x.companyDivisionCode.Equals("LIN") || x.companyDivisionCode.Equals("LINSTA"));
                 else
-                    AppZoneOfferings = AppZoneOfferings = appOfferings.Where(x => x.ticketCode.ToLower().Contains(filter.ToLower()) || x.description.ToLower().Contains(filter.ToLower())).Where(y => y.companyDivisionCode.Equals("DUK") || y.companyDivisionCode.Equals("LIN") || y.companyDivisionCode.Equals("LINSTA"));
+                    AppZoneOfferings = appOfferings.Where(x => x.ticketCode.ToLower().Contains(filter.ToLower()) || x.description.ToLower().Contains(filter.ToLower())).Where(y => y.companyDivisionCode.Equals("DUK") || y.companyDivisionCode.Equals("LIN") || y.companyDivisionCode.Equals("LINSTA"));
             }
             else if (companyName == "Kalmar")
             {
                 if (string.IsNullOrWhiteSpace(filter))
                     AppZoneOfferings = appOfferings.Where(x=> x.companyDivisionCode.Equals("KAL") || x.companyDivisionCode.Equals("KALBO"));
                 else
-                    AppZoneOfferings = AppZoneOfferings = appOfferings.Where(x => x.ticketCode.ToLower().Contains(filter.ToLower()) || x.description.ToLower().Contains(filter.ToLower())).Where(y => y.companyDivisionCode.Equals("KAL") || y.companyDivisionCode.Equals("KALBO"));
+                    AppZoneOfferings = appOfferings.Where(x => x.ticketCode.ToLower().Contains(filter.ToLower()) || x.description.ToLower().Contains(filter.ToLower())).Where(y => y.companyDivisionCode.Equals("KAL") || y.companyDivisionCode.Equals("KALBO"));
             }
             else if (companyName == "Huddinge")
             {
                 if (string.IsNullOrWhiteSpace(filter))
                     AppZoneOfferings = appOfferings.Where(x => x.companyDivisionCode.Equals("HUG") || x.companyDivisionCode.Equals("HUK") || x.companyDivisionCode.Equals("HUS"));
                 else
-                    AppZoneOfferings = AppZoneOfferings = appOfferings.Where(x => x.ticketCode.ToLower().Contains(filter.ToLower()) || x.description.ToLower().Contains(filter.ToLower())).Where(y => y.companyDivisionCode.Equals("HUG") || y.companyDivisionCode.Equals("HUK") || y.companyDivisionCode.Equals("HUS"));
+                    AppZoneOfferings = appOfferings.Where(x => x.ticketCode.ToLower().Contains(filter.ToLower()) || x.description.ToLower().Contains(filter.ToLower())).Where(y => y.companyDivisionCode.Equals("HUG") || y.companyDivisionCode.Equals("HUK") || y.companyDivisionCode.Equals("HUS"));
             }
             else if (companyName == "Lund")
             {
                 if (string.IsNullOrWhiteSpace(filter))
                     AppZoneOfferings = appOfferings.Where(x => x.companyDivisionCode.Equals("LKP"));
                 else
-                    AppZoneOfferings = AppZoneOfferings = appOfferings.Where(x => x.ticketCode.ToLower().Contains(filter.ToLower()) || x.description.ToLower().Contains(filter.ToLower())).Where(y => y.companyDivisionCode.Equals("LKP"));
+                    AppZoneOfferings = appOfferings.Where(x => x.ticketCode.ToLower().Contains(filter.ToLower()) || x.description.ToLower().Contains(filter.ToLower())).Where(y => y.companyDivisionCode.Equals("LKP"));
             }
             else if (string.IsNullOrWhiteSpace(filter) && (string.IsNullOrWhiteSpace(companyName) || companyName.Equals("Alla")))
             {
@@ -79,15 +79,15 @@ namespace DorneNor.Shared
             PopulateZoneList(AppZoneOfferings);
         }
 
-        private void PopulateZoneList(IEnumerable<AppOffering> AppZoneOfferings)
+        private void PopulateZoneList(IEnumerable<AppOffering> offerings)
         {
             ZonesList.Clear();
-            foreach (AppOffering p in AppZoneOfferings)
+            foreach (AppOffering p in offerings)
                 ZonesList.Add(p);
         }
 
         
-        public void filterCompany(List<AppOffering> ticketOfferings, string CompanyName)
+        public void filterCompany(List<AppOffering> ticketOfferings, string companyName)
         {
             longTermTicketOfferings = ticketOfferings.Where(t => t.restriction.Equals(Restriction.NONE) || t.restriction.Equals(Restriction.REQUIRES_UTILITY_PERMIT) || t.restriction.Equals(Restriction.WARN)).ToList();
 
@@ -115,7 +115,7 @@ namespace DorneNor.Shared
             }
 
 
-            switch(CompanyName)
+            switch(companyName)
             {
                 case "Malmö":
                     List<AppOffering> MMO = longTermTicketOfferings.Where(y => y.companyDivisionCode.Equals("MMO")).ToList();
@@ -170,10 +170,10 @@ namespace DorneNor.Shared
                     break;
 
                 default:
-                    if (!CompanyName.Equals(Localization.All) && !CompanyName.Equals(string.Empty))
+                    if (!companyName.Equals(Localization.All) && !companyName.Equals(string.Empty))
                     {
                         List<AppOffering> selectedCompany =
-                               longTermTicketOfferings.Where(y => y.companyDivisionDescription.Equals(CompanyName)).ToList();
+                               longTermTicketOfferings.Where(y => y.companyDivisionDescription.Equals(companyName)).ToList();
 
                         longTermTicketOfferings = selectedCompany;
                     }
