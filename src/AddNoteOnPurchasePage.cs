@@ -16,7 +16,7 @@ namespace DorneNor.Shared {
             }
             var mainContainer = new StackLayout {Margin = 20,Padding = 10,HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center, BackgroundColor = Color.White.ToFormsColor() };
 
-            var RateUsTitle = new FixedSizeLabel(18) {TextColor = Color.Black.ToFormsColor(), Text = Localization.ParkingNoteTitle, FontAttributes =FontAttributes.Bold  };
+            var noteTitle = new FixedSizeLabel(18) {TextColor = Color.Black.ToFormsColor(), Text = Localization.ParkingNoteTitle, FontAttributes =FontAttributes.Bold  };
             this.editor = new Editor() {Placeholder = Localization.ParkingNotePlaceholder,PlaceholderColor =Color.Gray.ToFormsColor(),  HeightRequest = 120,WidthRequest = 240, MaxLength = 255   };
             
             var btnClose = new ButtonAppCompat(16) { TextColor = Color.White.ToFormsColor(), BackgroundColor = Color.DarkGrayButton.ToFormsColor(), Text = Localization.close, HeightRequest = 40, WidthRequest = 110, CornerRadius = 20 };
@@ -41,7 +41,7 @@ namespace DorneNor.Shared {
                 HorizontalOptions = LayoutOptions.Center,
                 Padding = new Thickness(10,0,10,0)
             };
-            stackMain.Children.Add (RateUsTitle);
+            stackMain.Children.Add (noteTitle);
             stackMain.Children.Add (editor);
             stackMain.Children.Add (btnClose);
             stackMain.Children.Add (btnStartParking);

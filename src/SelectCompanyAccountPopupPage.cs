@@ -49,7 +49,7 @@ namespace DorneNor.Shared
             companyAccounts.Add(new CompanyAccount(new EntityId("PERSONAL"), Localization.Privat, "NO_NOTE"));
             companyAccounts.Sort();
 
-            ButtonAppCompat closeButton = new ButtonAppCompat(System.Single.Parse("16"))
+            ButtonAppCompat closeButton = new ButtonAppCompat(16)
             {
                 TextColor = Color.White.ToFormsColor(),
                 BackgroundColor = Color.DarkGrayButton.ToFormsColor(),
@@ -87,7 +87,7 @@ namespace DorneNor.Shared
             int counter = 0;
             foreach (CompanyAccount companyAccount in companyAccounts)
             {
-                ButtonAppCompat companyButton = new ButtonAppCompat(System.Single.Parse("16"))
+                ButtonAppCompat companyButton = new ButtonAppCompat(16)
                 {
                     TextColor = Color.White.ToFormsColor(),
                     BackgroundColor = Color.DarkGrayButton.ToFormsColor(),
