@@ -40,10 +40,8 @@ namespace DorneNor.Shared
                 BackgroundColor = Xamarin.Forms.Color.Transparent
             };
 
-            var deviceWidth = CrossScreen.Current.Size;
-            screenWidth = deviceWidth.Width;
-            var deviceHeight = CrossScreen.Current.Size;
-            screenHeight = deviceHeight.Height;
+            screenWidth = CrossScreen.Current.Size.Width;
+            screenHeight = CrossScreen.Current.Size.Height;
 
             NavigationPage.SetHasNavigationBar(this, false);
 
@@ -51,7 +49,7 @@ namespace DorneNor.Shared
                 theParentView = parentScreen as StartParkingView;
             }
 
-            StackLayout topTopBar = new StackLayout
+            StackLayout topBar = new StackLayout
             {
                 VerticalOptions = LayoutOptions.Start,
                 BackgroundColor = Color.White.ToFormsColor(),
@@ -76,10 +74,10 @@ namespace DorneNor.Shared
                 HeightRequest = 25,
                 HorizontalOptions = LayoutOptions.CenterAndExpand
             };
-            topTopBar.Children.Add(backButton);
-            topTopBar.Children.Add(logoImage);
-            topTopBar.Children.Add(emptyButton);
-            topTopBar.Children.Add(activityIndicator);
+            topBar.Children.Add(backButton);
+            topBar.Children.Add(logoImage);
+            topBar.Children.Add(emptyButton);
+            topBar.Children.Add(activityIndicator);
 
             StackLayout containerArea = new StackLayout
             {
@@ -137,7 +135,7 @@ namespace DorneNor.Shared
 
             StackLayout containerAreaMain = new StackLayout();
             containerAreaMain.BackgroundColor = Color.Background.ToFormsColor();
-            containerAreaMain.Children.Add(topTopBar);
+            containerAreaMain.Children.Add(topBar);
             containerAreaMain.Children.Add(ongoingParkings);
             containerAreaMain.Children.Add(scrollArea);
             containerAreaMain.Children.Add(startParkingButton);
