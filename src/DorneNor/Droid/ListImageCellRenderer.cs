@@ -10,7 +10,7 @@ using Color = Xamarin.Forms.Color;
 
 using Xamarin.Forms.Internals;
 
-namespace ValroBex
+namespace DorneNor.Droid
 {
     public class ListImageCellRenderer : ImageCellRenderer
     {
