@@ -1,10 +1,10 @@
 namespace DorneNor.Shared
 {
-    public class CardViewModle
+    public class CardViewModel
     {
         public string ZoneNumberAndType { get; set; }
         public string ParkingType { get; set; }
-        public string RegistrationNumebr { get; set; }
+        public string RegistrationNumber { get; set; }
         public string PreliminaryPrice { get; set; }
         public string StopTime { get; set; }
         public string StartTime { get; set; }
@@ -12,6 +12,6 @@ namespace DorneNor.Shared
         public string TicketCode { get; set; }
         public string CompanyDivisionCode { get; set; }
 
-        public string ButtonClassId { get { return RegistrationNumebr + "," + TicketCode + "," + CompanyDivisionCode; } }
+        public string ButtonClassId { get { return RegistrationNumber + "," + TicketCode + "," + CompanyDivisionCode; } }
     }
 }
