@@ -22,7 +22,7 @@ namespace DorneNor.Shared
 
         public static INavigation Navigation { get; private set; }
 
-        public static bool shoulImplementAndroidWhiteScreenWorkaround { get; set; } = false;
+        public static bool shouldImplementAndroidWhiteScreenWorkaround { get; set; } = false;
 
         public App()
         {
@@ -134,7 +134,7 @@ namespace DorneNor.Shared
                 var height = mainDisplayInfo.Height;
                 if ((width == 1080 && height == 2400) || (width == 1080 && height == 2316))
                 {
-                    shoulImplementAndroidWhiteScreenWorkaround = true;
+                    shouldImplementAndroidWhiteScreenWorkaround = true;
                 }
             }
         }

@@ -95,7 +95,7 @@ namespace DorneNor.Shared
             }
             else
             {
-                if (App.shoulImplementAndroidWhiteScreenWorkaround)
+                if (App.shouldImplementAndroidWhiteScreenWorkaround)
                 {
                     var androidWhiteScreenWorkaround = new AndroidWhiteScreenWorkaround(initialStack);
                 }

@@ -41,7 +41,7 @@ namespace DorneNor.Shared
 			}
 
             //Android with white screen
-            if (App.shoulImplementAndroidWhiteScreenWorkaround)
+            if (App.shouldImplementAndroidWhiteScreenWorkaround)
             {
                 new AndroidWhiteScreenWorkaround(companiesListMainStack);
             }

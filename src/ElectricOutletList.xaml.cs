@@ -76,7 +76,7 @@ namespace DorneNor.Shared
 
             }
             onAppearingCalled = false;
-            if (App.shoulImplementAndroidWhiteScreenWorkaround == true)
+            if (App.shouldImplementAndroidWhiteScreenWorkaround == true)
             {
                 new AndroidWhiteScreenWorkaround(electricOutletListMainStack);
             }

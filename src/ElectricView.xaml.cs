@@ -612,7 +612,7 @@ namespace DorneNor.Shared
             }
 
             onAppearingCalled = false;
-            if (App.shoulImplementAndroidWhiteScreenWorkaround == true)
+            if (App.shouldImplementAndroidWhiteScreenWorkaround == true)
             {
                 new AndroidWhiteScreenWorkaround(electricViewMainStack);
             }

@@ -63,7 +63,7 @@ namespace DorneNor.Shared
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (App.shoulImplementAndroidWhiteScreenWorkaround)
+            if (App.shouldImplementAndroidWhiteScreenWorkaround)
             {
                 new AndroidWhiteScreenWorkaround(longTimeParkingAddNewMainStack);
             }
@@ -173,7 +173,7 @@ namespace DorneNor.Shared
                 Model.IncreaseUnit((sender as Button).CommandParameter as TimerModel);
                 lockButtons = false;
 
-                if (App.shoulImplementAndroidWhiteScreenWorkaround)
+                if (App.shouldImplementAndroidWhiteScreenWorkaround)
                 {
                     new AndroidWhiteScreenWorkaround(longTimeParkingAddNewMainStack);
                 }
@@ -188,7 +188,7 @@ namespace DorneNor.Shared
                 Model.DecreaseUnit((sender as Button).CommandParameter as TimerModel);
                 lockButtons = false;
 
-                if (App.shoulImplementAndroidWhiteScreenWorkaround)
+                if (App.shouldImplementAndroidWhiteScreenWorkaround)
                 {
                     new AndroidWhiteScreenWorkaround(longTimeParkingAddNewMainStack);
                 }

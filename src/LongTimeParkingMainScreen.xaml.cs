@@ -106,7 +106,7 @@ namespace DorneNor.Shared
 				await DisplayAlert(Localization.errorTitle, e.Message, "OK");
 			}
 			stopActivityIndicator();
-			if (App.shoulImplementAndroidWhiteScreenWorkaround)
+			if (App.shouldImplementAndroidWhiteScreenWorkaround)
 				new AndroidWhiteScreenWorkaround(longTimeParkingMainStack);
 		}
 

@@ -318,7 +318,7 @@ namespace DorneNor.Shared
                 PositionMap(pins);
             }
 
-            if (App.shoulImplementAndroidWhiteScreenWorkaround)
+            if (App.shouldImplementAndroidWhiteScreenWorkaround)
             {
                 //We have to implement a workaround so the map will be rendered/
                 //Just forcing a small layout update/change will make the map render

@@ -589,7 +589,7 @@ namespace DorneNor.Shared
                 CheckIfUserIsLoggedIn();
                 CheckForReview();
 
-                if (App.shoulImplementAndroidWhiteScreenWorkaround)
+                if (App.shouldImplementAndroidWhiteScreenWorkaround)
                 {
                     var Implementer = new AndroidWhiteScreenWorkaround(this.mainStack);
                 }

@@ -599,7 +599,7 @@ namespace DorneNor.Shared
             
             app.timerRunning = false;
             startButton.BackgroundColor = Color.StartParkingButton.ToFormsColor();
-            if (App.shoulImplementAndroidWhiteScreenWorkaround)
+            if (App.shouldImplementAndroidWhiteScreenWorkaround)
             {
                 new AndroidWhiteScreenWorkaround(mainStack);
             }
@@ -621,7 +621,7 @@ namespace DorneNor.Shared
             }
 
             startButton.BackgroundColor = Color.StopParkingButton.ToFormsColor();
-            if (App.shoulImplementAndroidWhiteScreenWorkaround)
+            if (App.shouldImplementAndroidWhiteScreenWorkaround)
             {
                 new AndroidWhiteScreenWorkaround(mainStack);
             }

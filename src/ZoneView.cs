@@ -402,7 +402,7 @@ namespace DorneNor.Shared
             }
 
             // Applied after every load, successful or not, whenever the app-wide flag is set.
-            if(App.shoulImplementAndroidWhiteScreenWorkaround) new AndroidWhiteScreenWorkaround(stack);
+            if(App.shouldImplementAndroidWhiteScreenWorkaround) new AndroidWhiteScreenWorkaround(stack);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace DorneNor.Shared
             Model.filterCompany(cModel.offerings, company.name);
 
             //Android with white screen
-            if (App.shoulImplementAndroidWhiteScreenWorkaround)
+            if (App.shouldImplementAndroidWhiteScreenWorkaround)
             {
                 new AndroidWhiteScreenWorkaround(zoneListScreenMainStack);
             }
