@@ -113,8 +113,8 @@ namespace DorneNor.Shared
             }
             else
             {
-                //NOTE: This is for when the user does an update and restores from backup, here is when the user is missing the needed value for firstTimeRegisterFunctinality
-                if (Settings.firstTimeRegisterFunctinality || string.IsNullOrEmpty(Settings.UserId))
+                //NOTE: This is for when the user does an update and restores from backup, here is when the user is missing the needed value for firstTimeRegisterFunctionality
+                if (Settings.firstTimeRegisterFunctionality || string.IsNullOrEmpty(Settings.UserId))
                 {
                     checkForUserId();
                 }
@@ -353,7 +353,7 @@ namespace DorneNor.Shared
 
         public async void checkForUserId()
         {
-            Settings.firstTimeRegisterFunctinality = false;
+            Settings.firstTimeRegisterFunctionality = false;
             //if nu användare finns skapa en och lägg in den i Settings, spara ner anviändare med post id (uur appen), om inte registeringsview
             AppRequest request = new AppRequest();
             AppUserIdResponse response = await new RestServiceBase().getUserId(request);

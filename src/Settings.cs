@@ -556,15 +556,15 @@ namespace DorneNor.Shared
     /// The constant and property names are spelled differently from the key text, which reads
     /// first_time_register_functionality_key. Only the key text decides where the value lives.
     /// </summary>
-    private const string FirstTimeRegisterFunctinalityKey = "first_time_register_functionality_key";
+    private const string FirstTimeRegisterFunctionalityKey = "first_time_register_functionality_key";
     /// <summary>
     /// Defaults to true, so the first-time state holds until a caller stores false.
     /// </summary>
-    private static readonly bool FirstTimeRegisterFunctinalityDefault = true;
-    public static bool firstTimeRegisterFunctinality
+    private static readonly bool FirstTimeRegisterFunctionalityDefault = true;
+    public static bool firstTimeRegisterFunctionality
     {
-      get => AppSettings.GetValueOrDefault(FirstTimeRegisterFunctinalityKey, FirstTimeRegisterFunctinalityDefault);
-      set => AppSettings.AddOrUpdateValue(FirstTimeRegisterFunctinalityKey, value);
+      get => AppSettings.GetValueOrDefault(FirstTimeRegisterFunctionalityKey, FirstTimeRegisterFunctionalityDefault);
+      set => AppSettings.AddOrUpdateValue(FirstTimeRegisterFunctionalityKey, value);
     }
 
     private const string OngoingNotificationEnabledKey = "ongoing_notification_enabled_key";
