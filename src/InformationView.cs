@@ -16,7 +16,7 @@ namespace DorneNor.Shared
 
             var backButton = new ToolbarItem
             {
-                Command = GoBackInBrower,
+                Command = GoBackInBrowser,
                 Icon = "ic_arrow_left_white_48dp.png",
                 Text = "Back",
                 Priority = 0
@@ -34,12 +34,12 @@ namespace DorneNor.Shared
             };
         }
 
-        Command goBackInBrower;
-        Command GoBackInBrower =>
-            goBackInBrower ?? (goBackInBrower = new Command(ExecuteGoBackInBrowerCommand));
+        Command goBackInBrowser;
+        Command GoBackInBrowser =>
+            goBackInBrowser ?? (goBackInBrowser = new Command(ExecuteGoBackInBrowserCommand));
 
 
-        private void ExecuteGoBackInBrowerCommand()
+        private void ExecuteGoBackInBrowserCommand()
         {
             webView.GoBack();
         }

@@ -17,7 +17,7 @@ namespace DorneNor.Shared
             };
             var toolbarItem2 = new ToolbarItem
             {
-                Command = GoBackInBrower,
+                Command = GoBackInBrowser,
                 Icon = "ic_arrow_left_white_48dp.png",
                 Text = "Back",
                 Priority = 0
@@ -29,14 +29,14 @@ namespace DorneNor.Shared
             };
         }
 
-        Command goBackInBrower;
+        Command goBackInBrowser;
 
-        Command GoBackInBrower
+        Command GoBackInBrowser
         {
-            get { return goBackInBrower ?? (goBackInBrower  = new Command(ExecuteGoBackInBrowerCommand)); }
+            get { return goBackInBrowser ?? (goBackInBrowser  = new Command(ExecuteGoBackInBrowserCommand)); }
         }
 
-        void ExecuteGoBackInBrowerCommand()
+        void ExecuteGoBackInBrowserCommand()
         {
             webView.GoBack();
         }
