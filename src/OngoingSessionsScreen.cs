@@ -208,7 +208,7 @@ namespace DorneNor.Shared
             };
             cardView.Children.Add(uiElements.headerView(sessionInfo), 0, 0);
             cardView.Children.Add(uiElements.cardContent(sessionInfo), 0, 1);
-            cardView.Children.Add(uiElements.botomGrid(sessionInfo), 0, 2);
+            cardView.Children.Add(uiElements.bottomGrid(sessionInfo), 0, 2);
 
 
             return cardView;

@@ -207,7 +207,7 @@ namespace DorneNor.Shared
             return cardContent;
         }
 
-        public Grid botomGrid(OngoingSessionInfoForAllSessions sessionInfo)
+        public Grid bottomGrid(OngoingSessionInfoForAllSessions sessionInfo)
         {
 
             Grid grid = new Grid
