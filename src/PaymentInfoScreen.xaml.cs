@@ -17,7 +17,7 @@ namespace DorneNor.Shared
 		public Boolean shouldShowEmptyPickerField = true;
 
         private PaymentMethod oldMethod = PaymentMethod.NONE;
-        public bool hasDisapeared;
+        public bool hasDisappeared;
 		public PaymentInfoScreen(PaymentInfoViewModel model)
 		{
 
@@ -62,16 +62,16 @@ namespace DorneNor.Shared
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (hasDisapeared)
+            if (hasDisappeared)
             {
                 UpdatePaymentTypeView();
-                hasDisapeared = false;
+                hasDisappeared = false;
             }
         }
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            hasDisapeared = true;
+            hasDisappeared = true;
         }
 
         private void OnBackClicked(object sender, EventArgs e)

@@ -13,7 +13,7 @@ namespace DorneNor.Shared
 
         private const string PAGE_ID = "Settings Screen";
 
-        public bool hasDisapeared;
+        public bool hasDisappeared;
 
         public SettingsScreen(App app = null)
         {
@@ -35,16 +35,16 @@ namespace DorneNor.Shared
             Model.IsReminderToggled = Settings.ReminderNotificationEnabled;
             Model.IsRegistrationToggled = Settings.StartParkingConfirmation;
             CheckIfUserIsLoggedIn();
-            if (hasDisapeared)
+            if (hasDisappeared)
             {
-                hasDisapeared = false;
+                hasDisappeared = false;
             }
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            this.hasDisapeared = true;
+            this.hasDisappeared = true;
         }
 
         private void BackButtonClicked(object sender, EventArgs e)
