@@ -122,7 +122,7 @@ namespace DorneNor.Shared
                     StopIndicator();
                     await Navigation.PushModalAsync(new PaymentWebView(Model));
                     lockButtons = false;
-                    Model.OnAddCardSucceded += (s, ev) =>
+                    Model.OnAddCardSucceeded += (s, ev) =>
                     {
                         UpdatePaymentTypeView();
                     };

@@ -7,11 +7,11 @@ namespace DorneNor.Shared
 {
     public class PaymentInfoViewModel : BaseViewModel
     {
-        public delegate void AddCardSucceded(object sender, EventArgs e);
-        public event AddCardSucceded OnAddCardSucceded;
+        public delegate void AddCardSucceeded(object sender, EventArgs e);
+        public event AddCardSucceeded OnAddCardSucceeded;
 
         public delegate void AddCardFailed(object sender, EventArgs e);
-        public event AddCardSucceded OnAddCardFailed;
+        public event AddCardSucceeded OnAddCardFailed;
 
         private static string[] DELIVERY_TYPES = { Localization.Electronic + " (*)", Localization.Paper + " (" + Settings.invoiceFeePaper + ":-)" };
         private static string[] PAYMENT_TYPE = { Localization.Card, Localization.Invoice };
@@ -180,9 +180,9 @@ namespace DorneNor.Shared
 
         public void AddCard()
         {
-            if (OnAddCardSucceded != null)
+            if (OnAddCardSucceeded != null)
             {
-                OnAddCardSucceded(this, null);
+                OnAddCardSucceeded(this, null);
             }
         }
 
