@@ -21,17 +21,17 @@ namespace DorneNor.Shared
             StartIndicator();
             var url = e.Url;
 
-            var hasSuccessReponseCode2 = url.IndexOf("Success.html") >= 0;
-            var hasFailedReponseCode2 = url.IndexOf("Failure.html") >= 0;
-            if (hasSuccessReponseCode2 || hasFailedReponseCode2)
+            var hasSuccessResponseCode = url.IndexOf("Success.html") >= 0;
+            var hasFailedResponseCode = url.IndexOf("Failure.html") >= 0;
+            if (hasSuccessResponseCode || hasFailedResponseCode)
             {
                 await Model.Init();
-                if (hasSuccessReponseCode2)
+                if (hasSuccessResponseCode)
                 {
                     Model.AddCard();
                 }
 
-                if (hasFailedReponseCode2)
+                if (hasFailedResponseCode)
                 {
                     Model.CouldntAddCard();
                 }
