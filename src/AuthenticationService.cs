@@ -12,7 +12,7 @@ namespace DorneNor.Shared
 
         bool authenticate(AuthenticatedMessageRequest request);
 
-        String createHash(Dictionary<string, string> paramaterValueMap, String secret);
+        String createHash(Dictionary<string, string> parameterValueMap, String secret);
 
         String createHash(AuthenticatedMessageRequest request, String secret);
 

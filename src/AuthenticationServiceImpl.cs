@@ -39,9 +39,9 @@ namespace DorneNor.Shared
             return false;
         }
 
-        public String createHash(Dictionary<string, string> paramaterValueMap, String secret)
+        public String createHash(Dictionary<string, string> parameterValueMap, String secret)
         {
-            return this.sortAndHash(paramaterValueMap, secret);
+            return this.sortAndHash(parameterValueMap, secret);
         }
 
         public String createHash(AuthenticatedMessageRequest request, String secret)
