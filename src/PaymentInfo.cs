@@ -18,7 +18,7 @@ namespace DorneNor.Shared
         public event PropertyChangedEventHandler PropertyChanged;
 
         private PaymentMethod method;
-        private string prefferedPaymentMethod;
+        private string preferredPaymentMethod;
         private string maskedCardNumber;
         private PaymentCard card = new PaymentCard();
         private InvoiceInfo invoice = new InvoiceInfo();
@@ -39,17 +39,17 @@ namespace DorneNor.Shared
 
         [JsonProperty("preferredPaymentMethod")]
         public string PreferredPaymentMethod {
-            get { return prefferedPaymentMethod; }
+            get { return preferredPaymentMethod; }
             set {
-                if (prefferedPaymentMethod != value) {
-                    prefferedPaymentMethod = value;
+                if (preferredPaymentMethod != value) {
+                    preferredPaymentMethod = value;
                     // Matching is exact and case-sensitive. "Invoice" and "Undefined" give
                     // PREFER_INVOICE, "Card" and "CARD" give PREFER_CARD, and "card" reaches the
                     // throw.
                     if (PreferredPaymentMethod == PAYMENT_METHOD_INVOICE) {
                         Method = PaymentMethod.PREFER_INVOICE;
                     } else if (PreferredPaymentMethod == PAYMENT_METHOD_CARD ||
-                               prefferedPaymentMethod == PAYMENT_METHOD_CARD_CAPITOL ) {
+                               preferredPaymentMethod == PAYMENT_METHOD_CARD_CAPITOL ) {
                         Method = PaymentMethod.PREFER_CARD;
                     } else if (PreferredPaymentMethod == "Undefined") {
                         Method = PaymentMethod.PREFER_INVOICE;
