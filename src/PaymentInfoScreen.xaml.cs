@@ -267,25 +267,25 @@ namespace DorneNor.Shared
             }
         }
 
-        private async void updateCustomerDetails(string emailAdress = null, string personalNumber = null)
+        private async void updateCustomerDetails(string emailAddress = null, string personalNumber = null)
         {
-            var appUpdateCustomerDetailResquest = new AppUpdateCustomerDetailRequest();
+            var appUpdateCustomerDetailRequest = new AppUpdateCustomerDetailRequest();
 
-            if (emailAdress != "")
+            if (emailAddress != "")
             {
-                appUpdateCustomerDetailResquest.emailAddress = emailAdress;
+                appUpdateCustomerDetailRequest.emailAddress = emailAddress;
             }
             if (personalNumber != "")
             {
-                appUpdateCustomerDetailResquest.personalIdentityNumber = personalNumber;
+                appUpdateCustomerDetailRequest.personalIdentityNumber = personalNumber;
             }
-            appUpdateCustomerDetailResquest.userId = Settings.UserId;
+            appUpdateCustomerDetailRequest.userId = Settings.UserId;
 
             try
             {
                 StartIndicator();
                 lockButtons = true;
-                var response = await new RestServiceBase().UpdateCustomerDetails(appUpdateCustomerDetailResquest);
+                var response = await new RestServiceBase().UpdateCustomerDetails(appUpdateCustomerDetailRequest);
                 lockButtons = false;
                 StopIndicator();
                 //On success update labes
