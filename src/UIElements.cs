@@ -179,7 +179,7 @@ namespace DorneNor.Shared
 
             Label topValidFromLabel = new Label
             {
-                Text = Standard.Localization.validFromLabel + "\n" + this.dateFromMiliseconds(sessionInfo.startDate),
+                Text = Standard.Localization.validFromLabel + "\n" + this.dateFromMilliseconds(sessionInfo.startDate),
                 BackgroundColor = Xamarin.Forms.Color.Transparent,
                 TextColor = Color.Gray.ToFormsColor(),
                 HorizontalOptions = LayoutOptions.End,
@@ -190,7 +190,7 @@ namespace DorneNor.Shared
 
             Label topValidUntilLabel = new Label
             {
-                Text = Standard.Localization.validUntilLabel + "\n" + this.dateFromMiliseconds(sessionInfo.endDate),
+                Text = Standard.Localization.validUntilLabel + "\n" + this.dateFromMilliseconds(sessionInfo.endDate),
                 BackgroundColor = Xamarin.Forms.Color.Transparent,
                 TextColor = Color.Gray.ToFormsColor(),
                 HorizontalOptions = LayoutOptions.End,
@@ -261,9 +261,9 @@ namespace DorneNor.Shared
             return value;
         }
 
-        public string dateFromMiliseconds(long miliseconds)
+        public string dateFromMilliseconds(long milliseconds)
         {
-            String date = Utils.parseDateTimeToENCulture(Utils.FromUnixTime(miliseconds));
+            String date = Utils.parseDateTimeToENCulture(Utils.FromUnixTime(milliseconds));
             return date;
         }
 
