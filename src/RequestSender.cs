@@ -508,7 +508,6 @@ namespace DorneNor.Shared
 
                             if (result2.messageType != null)
                             {
-                                String message1 = result2.infoText;
                                 return new PurchaseTicketResult(new InternalResultCode(result2.messageType, result2.infoText), appTicketResponse);
                             }
                             else
