@@ -75,7 +75,7 @@ namespace DorneNor.Shared
 
 
 
-        public async Task<PaymentInfoScreen> getPaymentyScreen()
+        public async Task<PaymentInfoScreen> getPaymentScreen()
         {
             if (paymentView != null)
             {

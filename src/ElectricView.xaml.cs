@@ -1912,7 +1912,7 @@ namespace DorneNor.Shared
                     await CheckUserName();
                     try
                     {
-                        PaymentInfoScreen paymentView = await app.getPaymentyScreen();
+                        PaymentInfoScreen paymentView = await app.getPaymentScreen();
                         await CloseLeftPanel();
                         stopActivityIndicator();
                         await Navigation.PushModalAsync(paymentView);

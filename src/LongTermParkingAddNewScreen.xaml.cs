@@ -597,7 +597,7 @@ namespace DorneNor.Shared
 
                     try
                     {
-                        PaymentInfoScreen paymentView = await app.getPaymentyScreen();
+                        PaymentInfoScreen paymentView = await app.getPaymentScreen();
                         await CloseLeftPanel();
                         stopActivityIndicator();
                         await Navigation.PushModalAsync(paymentView);

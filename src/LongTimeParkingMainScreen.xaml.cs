@@ -500,7 +500,7 @@ namespace DorneNor.Shared
                     await CheckUserName();
                     try
                     {
-                        var paymentView = await app.getPaymentyScreen();
+                        var paymentView = await app.getPaymentScreen();
                         await CloseLeftPanel();
                         stopActivityIndicator();
                         await Navigation.PushModalAsync(paymentView);

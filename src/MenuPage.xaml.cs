@@ -101,7 +101,7 @@ namespace DorneNor.Shared
                     await CheckUserName();
                     try
                     {
-                        var paymentInfoScreen = await app.getPaymentyScreen();
+                        var paymentInfoScreen = await app.getPaymentScreen();
                         StopIndicator();
                         await Navigation.PushModalAsync(paymentInfoScreen);
                         lockButtons = false;

@@ -724,7 +724,7 @@ namespace DorneNor.Shared
 
                     try
                     {
-                        var paymentView = await app.getPaymentyScreen();
+                        var paymentView = await app.getPaymentScreen();
                         await CloseLeftPanel();
                         stopActivityIndicator();
                         await Navigation.PushModalAsync(paymentView);
