@@ -64,8 +64,8 @@ namespace DorneNor.Shared
 
                     default:
                         {
-                            StartParkingView m1 = new StartParkingView(app);
-                            navigationPage = new NavigationPage(m1)
+                            StartParkingView startParkingView = new StartParkingView(app);
+                            navigationPage = new NavigationPage(startParkingView)
                             {
                                 IconImageSource = iconImageSource,
                                 Title = tabTitle
