@@ -39,10 +39,8 @@ namespace DorneNor.Shared
 
             try
             {
-                var Response = client.PostAsync(url, content);
-                var response = await Response;
-                string responsehutt = await response.Content.ReadAsStringAsync();
-                responseStr = responsehutt;
+                var response = await client.PostAsync(url, content);
+                responseStr = await response.Content.ReadAsStringAsync();
 
                 if ((int)response.StatusCode == 200)
                 {
