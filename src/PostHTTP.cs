@@ -42,7 +42,7 @@ namespace DorneNor.Shared
                 var response = await client.PostAsync(url, content);
                 responseStr = await response.Content.ReadAsStringAsync();
 
-                if ((int)response.StatusCode == 200)
+                if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
 
                     watch1 = new Stopwatch();
@@ -65,7 +65,7 @@ namespace DorneNor.Shared
 
                     return authenticatedMessageResponse;
                 }
-                else if ((int)response.StatusCode == 408)
+                else if (response.StatusCode == System.Net.HttpStatusCode.RequestTimeout)
                 {
                     Console.WriteLine("Timeout Exception");
 
@@ -74,7 +74,7 @@ namespace DorneNor.Shared
                     return new AuthenticatedMessageResponse(ok: false, message: ErrorText(Localization.TimeoutMessage), messageType: MessageType.APP_ERROR_RESPONSE);
 
                 }
-                else if ((int)response.StatusCode == 503)
+                else if (response.StatusCode == System.Net.HttpStatusCode.ServiceUnavailable)
                 {
                     Console.WriteLine("Service Unavailable");
 
