@@ -6,7 +6,7 @@ namespace DorneNor.Shared
 {
     public static class Utilities
     {
-        private static readonly object cc = new object();
+        private static readonly object sender = new object();
 
         public static void Subscribe<TArgs>(this object subscriber, Events eventSubscribed, Action<TArgs> callBack)
         {
@@ -18,7 +18,7 @@ namespace DorneNor.Shared
 
         public static void Notify<TArgs>(Events eventNotified, TArgs argument)
         {
-            MessagingCenter.Send(cc, eventNotified.ToString(), argument);
+            MessagingCenter.Send(sender, eventNotified.ToString(), argument);
         }
 
 
