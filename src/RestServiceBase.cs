@@ -43,7 +43,6 @@ namespace DorneNor.Shared
             request.clientId = RequestSender.CLIENT_ID;
             request.synchronous = true;
 
-            var authService = new AuthenticationServiceImpl();
             request.messageService = messageService;
             request.messageType = messageType;
             request.requestId = Guid.NewGuid().ToString();
