@@ -91,7 +91,7 @@ namespace DorneNor.Shared
                 cardInvoice.IsVisible = false;
                 cardStack.IsVisible = false;
                 emailInvoiceStack.IsVisible = false;
-                personNumerStack.IsVisible = false;
+                personNumberStack.IsVisible = false;
                 registerButtonStack.IsVisible = false;
                 pickerStack.IsVisible = false;
                 emptyPickingStack.IsVisible = true;
@@ -229,7 +229,7 @@ namespace DorneNor.Shared
                     }
                 } else 
                 {
-                    if (personNumerStack.IsVisible)
+                    if (personNumberStack.IsVisible)
                     {
                         showPersonalNumberError();
                         return;
@@ -297,7 +297,7 @@ namespace DorneNor.Shared
                     Settings.userEmail = response.emailAddress;
                     if (Settings.hasPersonnummer)
                     {
-                        personNumerStack.IsVisible = false;
+                        personNumberStack.IsVisible = false;
                     }
                     Model.EmailText = Settings.userEmail;
                     if (Model.Info.InvoiceCardType == InvoiceDeliveryType.ELECTRONIC_AND_PRINTED) 
@@ -391,7 +391,7 @@ namespace DorneNor.Shared
                 //Check if has personal number, if no update view to show personnumber input
                 if (!Settings.hasPersonnummer)
                 {
-                    personNumerStack.IsVisible = true;
+                    personNumberStack.IsVisible = true;
                 }
                 else 
                 {
