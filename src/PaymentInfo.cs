@@ -49,7 +49,7 @@ namespace DorneNor.Shared
                     if (PreferredPaymentMethod == PAYMENT_METHOD_INVOICE) {
                         Method = PaymentMethod.PREFER_INVOICE;
                     } else if (PreferredPaymentMethod == PAYMENT_METHOD_CARD ||
-                               preferredPaymentMethod == PAYMENT_METHOD_CARD_CAPITOL ) {
+                               preferredPaymentMethod == PAYMENT_METHOD_CARD_CAPITAL ) {
                         Method = PaymentMethod.PREFER_CARD;
                     } else if (PreferredPaymentMethod == "Undefined") {
                         Method = PaymentMethod.PREFER_INVOICE;
@@ -64,7 +64,7 @@ namespace DorneNor.Shared
         }
         private static string PAYMENT_METHOD_CARD = "Card";
         private static string PAYMENT_METHOD_INVOICE = "Invoice";
-        private static string PAYMENT_METHOD_CARD_CAPITOL = "CARD";
+        private static string PAYMENT_METHOD_CARD_CAPITAL = "CARD";
 
         [JsonProperty("maskedCardNumber")]
         public string MaskedCardNumber {
