@@ -93,7 +93,7 @@ namespace DorneNor.Shared
             }
             else
             {
-                if (App.shoulImplementAndroidWhiteScreenWorkaround)
+                if (App.shouldImplementAndroidWhiteScreenWorkaround)
                 {
                     new AndroidWhiteScreenWorkaround(initialStack);
                 }

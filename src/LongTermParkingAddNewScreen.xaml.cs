@@ -62,7 +62,7 @@ namespace DorneNor.Shared
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (App.shoulImplementAndroidWhiteScreenWorkaround)
+            if (App.shouldImplementAndroidWhiteScreenWorkaround)
             {
                 new AndroidWhiteScreenWorkaround(longTimeParkingAddNewMainStack);
             }
@@ -172,7 +172,7 @@ namespace DorneNor.Shared
                 Model.IncreaseUnit((sender as Button).CommandParameter as TimerModel);
                 lockButtons = false;
 
-                if (App.shoulImplementAndroidWhiteScreenWorkaround)
+                if (App.shouldImplementAndroidWhiteScreenWorkaround)
                 {
                     new AndroidWhiteScreenWorkaround(longTimeParkingAddNewMainStack);
                 }
@@ -187,7 +187,7 @@ namespace DorneNor.Shared
                 Model.DecreaseUnit((sender as Button).CommandParameter as TimerModel);
                 lockButtons = false;
 
-                if (App.shoulImplementAndroidWhiteScreenWorkaround)
+                if (App.shouldImplementAndroidWhiteScreenWorkaround)
                 {
                     new AndroidWhiteScreenWorkaround(longTimeParkingAddNewMainStack);
                 }
@@ -595,7 +595,7 @@ namespace DorneNor.Shared
 
                     try
                     {
-                        PaymentInfoScreen paymentView = await app.getPaymentyScreen();
+                        PaymentInfoScreen paymentView = await app.getPaymentScreen();
                         await CloseLeftPanel();
                         stopActivityIndicator();
                         await Navigation.PushModalAsync(paymentView);

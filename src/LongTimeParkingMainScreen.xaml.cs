@@ -106,7 +106,7 @@ namespace DorneNor.Shared
 				await DisplayAlert(Localization.errorTitle, e.Message, "OK");
 			}
 			stopActivityIndicator();
-			if (App.shoulImplementAndroidWhiteScreenWorkaround)
+			if (App.shouldImplementAndroidWhiteScreenWorkaround)
 				new AndroidWhiteScreenWorkaround(longTimeParkingMainStack);
 		}
 
@@ -500,7 +500,7 @@ namespace DorneNor.Shared
                     await CheckUserName();
                     try
                     {
-                        var paymentView = await app.getPaymentyScreen();
+                        var paymentView = await app.getPaymentScreen();
                         await CloseLeftPanel();
                         stopActivityIndicator();
                         await Navigation.PushModalAsync(paymentView);

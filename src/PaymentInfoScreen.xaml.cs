@@ -17,7 +17,7 @@ namespace DorneNor.Shared
 		public Boolean shouldShowEmptyPickerField = true;
 
         private PaymentMethod oldMethod = PaymentMethod.NONE;
-        public bool hasDisapeared;
+        public bool hasDisappeared;
 		public PaymentInfoScreen(PaymentInfoViewModel model)
 		{
 
@@ -62,16 +62,16 @@ namespace DorneNor.Shared
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (hasDisapeared)
+            if (hasDisappeared)
             {
                 UpdatePaymentTypeView();
-                hasDisapeared = false;
+                hasDisappeared = false;
             }
         }
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            hasDisapeared = true;
+            hasDisappeared = true;
         }
 
         private void OnBackClicked(object sender, EventArgs e)
@@ -91,7 +91,7 @@ namespace DorneNor.Shared
                 cardInvoice.IsVisible = false;
                 cardStack.IsVisible = false;
                 emailInvoiceStack.IsVisible = false;
-                personNumerStack.IsVisible = false;
+                personNumberStack.IsVisible = false;
                 registerButtonStack.IsVisible = false;
                 pickerStack.IsVisible = false;
                 emptyPickingStack.IsVisible = true;
@@ -122,7 +122,7 @@ namespace DorneNor.Shared
                     StopIndicator();
                     await Navigation.PushModalAsync(new PaymentWebView(Model));
                     lockButtons = false;
-                    Model.OnAddCardSucceded += (s, ev) =>
+                    Model.OnAddCardSucceeded += (s, ev) =>
                     {
                         UpdatePaymentTypeView();
                     };
@@ -229,7 +229,7 @@ namespace DorneNor.Shared
                     }
                 } else 
                 {
-                    if (personNumerStack.IsVisible)
+                    if (personNumberStack.IsVisible)
                     {
                         showPersonalNumberError();
                         return;
@@ -267,25 +267,25 @@ namespace DorneNor.Shared
             }
         }
 
-        private async void updateCustomerDetails(string emailAdress = null, string personalNumber = null)
+        private async void updateCustomerDetails(string emailAddress = null, string personalNumber = null)
         {
-            var appUpdateCustomerDetailResquest = new AppUpdateCustomerDetailRequest();
+            var appUpdateCustomerDetailRequest = new AppUpdateCustomerDetailRequest();
 
-            if (emailAdress != "")
+            if (emailAddress != "")
             {
-                appUpdateCustomerDetailResquest.emailAddress = emailAdress;
+                appUpdateCustomerDetailRequest.emailAddress = emailAddress;
             }
             if (personalNumber != "")
             {
-                appUpdateCustomerDetailResquest.personalIdentityNumber = personalNumber;
+                appUpdateCustomerDetailRequest.personalIdentityNumber = personalNumber;
             }
-            appUpdateCustomerDetailResquest.userId = Settings.UserId;
+            appUpdateCustomerDetailRequest.userId = Settings.UserId;
 
             try
             {
                 StartIndicator();
                 lockButtons = true;
-                var response = await new RestServiceBase().UpdateCustomerDetails(appUpdateCustomerDetailResquest);
+                var response = await new RestServiceBase().UpdateCustomerDetails(appUpdateCustomerDetailRequest);
                 lockButtons = false;
                 StopIndicator();
                 //On success update labes
@@ -297,7 +297,7 @@ namespace DorneNor.Shared
                     Settings.userEmail = response.emailAddress;
                     if (Settings.hasPersonnummer)
                     {
-                        personNumerStack.IsVisible = false;
+                        personNumberStack.IsVisible = false;
                     }
                     Model.EmailText = Settings.userEmail;
                     if (Model.Info.InvoiceCardType == InvoiceDeliveryType.ELECTRONIC_AND_PRINTED) 
@@ -391,7 +391,7 @@ namespace DorneNor.Shared
                 //Check if has personal number, if no update view to show personnumber input
                 if (!Settings.hasPersonnummer)
                 {
-                    personNumerStack.IsVisible = true;
+                    personNumberStack.IsVisible = true;
                 }
                 else 
                 {

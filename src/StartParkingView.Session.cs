@@ -596,7 +596,7 @@ namespace DorneNor.Shared
             
             app.timerRunning = false;
             startButton.BackgroundColor = Color.StartParkingButton.ToFormsColor();
-            if (App.shoulImplementAndroidWhiteScreenWorkaround)
+            if (App.shouldImplementAndroidWhiteScreenWorkaround)
             {
                 new AndroidWhiteScreenWorkaround(mainStack);
             }
@@ -618,7 +618,7 @@ namespace DorneNor.Shared
             }
 
             startButton.BackgroundColor = Color.StopParkingButton.ToFormsColor();
-            if (App.shoulImplementAndroidWhiteScreenWorkaround)
+            if (App.shouldImplementAndroidWhiteScreenWorkaround)
             {
                 new AndroidWhiteScreenWorkaround(mainStack);
             }

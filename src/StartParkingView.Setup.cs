@@ -586,7 +586,7 @@ namespace DorneNor.Shared
                 CheckIfUserIsLoggedIn();
                 CheckForReview();
 
-                if (App.shoulImplementAndroidWhiteScreenWorkaround)
+                if (App.shouldImplementAndroidWhiteScreenWorkaround)
                 {
                     new AndroidWhiteScreenWorkaround(this.mainStack);
                 }
